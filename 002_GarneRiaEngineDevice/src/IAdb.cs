@@ -1,0 +1,52 @@
+using GarneRia.Common;
+
+namespace GarneRia.Engine.Device;
+
+/// <summary>
+/// Интерфейс для ADB.
+/// </summary>
+public interface IAdb
+{
+    /// <summary>
+    /// Выполняемая команда.
+    /// </summary>
+    /// <param name="command">Выполняемая команда.</param>
+    /// <param name="timeout">Таймоут выполнения команды.</param>
+    /// <returns>Результат выполнения.</returns>
+    string RunCommand(string command, TimeSpan timeout = default);
+
+    /// <summary>
+    /// Перезапуск adb сервера.
+    /// </summary>
+    void Restart();
+}
+
+/// <summary>
+/// Расширение для десериализации.
+/// </summary>
+public static class SerializationInfoEx
+{
+    /// <summary>
+    /// Безопасное извлечение параметра из десериализованных параметров.
+    /// </summary>
+    /// <param name="info">Десериализованные параметры.</param>
+    /// <param name="name">Имя параметра.</param>
+    /// <param name="type">Тип параметра.</param>
+    /// <param name="defaultValue">Значение по умолчанию.</param>
+    /// <returns>Значение параметра.</returns>
+    public static object? GetValueOrDefault(
+        this System.Runtime.Serialization.SerializationInfo info,
+        string name,
+        Type type,
+        object? defaultValue)
+    {
+        try
+        {
+            return info.GetValue(name, type);
+        }
+        catch
+        {
+            return defaultValue;
+        }
+    }
+}

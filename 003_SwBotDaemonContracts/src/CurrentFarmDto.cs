@@ -1,0 +1,11 @@
+using System;
+
+namespace SwBot.Daemon.Contracts;
+
+public sealed record CurrentFarmDto(
+    FarmArt Art,
+    string Title,
+    string DungeonName,
+    string Stage,
+    DateTime StartedAtUtc,
+    Interlude Interlude);

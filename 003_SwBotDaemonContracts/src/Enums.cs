@@ -1,0 +1,292 @@
+namespace SwBot.Daemon.Contracts;
+
+/// <summary>
+/// Outcome of a battle.
+/// </summary>
+public enum RewardResult
+{
+    None = 0,
+    Victory = 1,
+    Defeat = 2,
+    Draw = 3,
+    Unexpected = 4,
+}
+
+/// <summary>
+/// Kind of a reward item.
+/// </summary>
+public enum RewardItem
+{
+    Unknown = 0,
+    Rune = 1,
+    Artifact = 2,
+    Grindstone = 3,
+    EnchantedGem = 4,
+    ConversionStone = 5,
+    ShapeshiftingStone = 6,
+    ReappraisalStone = 7,
+    MagicDust = 8,
+    RunePiece = 9,
+    UnknownScroll = 10,
+    MysticalScroll = 11,
+    LegendaryScroll = 12,
+    LegendaryAllAttributeScroll = 13,
+    WaterScroll = 14,
+    WindScroll = 15,
+    FireScroll = 16,
+    LightDarkScroll = 17,
+    EngravedScroll = 18,
+    LightDarkSummoningPiece = 19,
+    LegendarySummoningPiece = 20,
+    EngravedSummoningPiece = 21,
+    SymbolOfDeath = 22,
+    SymbolOfGiant = 23,
+    SymbolOfDragon = 24,
+    SymbolOfSpirit = 25,
+    BeastClaw = 26,
+    EventItem = 27,
+    EventReward = 28,
+    Crystal = 29,
+    Mana = 30,
+    Energy = 31,
+    Glory = 32,
+    Mob1 = 33,
+    Mob2 = 34,
+    Mob3 = 35,
+    Mob4 = 36,
+    Mob5 = 37,
+    MobPieces = 38,
+    MobPieces4 = 39,
+    Rainbowmon2 = 40,
+    Rainbowmon3 = 41,
+    Rainbowmon4 = 42,
+    Rainbowmon5 = 43,
+    Devilmon = 44,
+    Angelmon = 45,
+    GoldAngelmon = 46,
+    RedAngelmon = 47,
+    BlueAngelmon = 48,
+    DarkAngelmon = 49,
+    LightAngelmon = 50,
+    EssenceMagicLow = 51,
+    EssenceMagicMid = 52,
+    EssenceMagicHigh = 53,
+    EssenceWaterLow = 54,
+    EssenceWaterMid = 55,
+    EssenceWaterHigh = 56,
+    EssenceWindLow = 57,
+    EssenceWindMid = 58,
+    EssenceWindHigh = 59,
+    EssenceFireLow = 60,
+    EssenceFireMid = 61,
+    EssenceFireHigh = 62,
+    EssenceLightLow = 63,
+    EssenceLightMid = 64,
+    EssenceLightHigh = 65,
+    EssenceDarkLow = 66,
+    EssenceDarkMid = 67,
+    EssenceDarkHigh = 68,
+    HardWood = 69,
+    ToughLeather = 70,
+    SolidRock = 71,
+    SolidIronOre = 72,
+    ShiningMythril = 73,
+    ThickCloth = 74,
+    FrozenWaterCrystal = 75,
+    FlamingFireCrystal = 76,
+    WhirlingWindCrystal = 77,
+    ShinyLightCrystal = 78,
+    PitchBlackDarkCrystal = 79,
+    CondensedMagicCrystal = 80,
+    PureMagicCrystal = 81,
+    InferathRuneOre = 82,
+    AncientMagicStone = 83,
+    AncientMagicOrigin = 84,
+    ElluniaRuneOre = 85,
+    KarzhanRuneOre = 86,
+    KhalderunRuneOre = 87,
+    LumelRuneOre = 88,
+    SacreonRuneOre = 89,
+}
+
+/// <summary>
+/// How a routine recurs.
+/// </summary>
+public enum RoutineCadence
+{
+    /// <summary>Once a day.</summary>
+    Daily = 0,
+
+    /// <summary>Every fixed number of minutes.</summary>
+    Timer = 1,
+}
+
+/// <summary>
+/// The per-item state of a routine.
+/// </summary>
+public enum RoutineItemState
+{
+    /// <summary>Ran already.</summary>
+    Done = 0,
+
+    /// <summary>Running right now.</summary>
+    Running = 1,
+
+    /// <summary>Waiting its turn.</summary>
+    Queued = 2,
+
+    /// <summary>Waiting on something else.</summary>
+    Waiting = 3,
+
+    /// <summary>Failed its last attempt and will retry.</summary>
+    Retry = 4,
+
+    /// <summary>Blocked until unblocked.</summary>
+    Blocked = 5,
+
+    /// <summary>Disabled.</summary>
+    Off = 6,
+}
+
+/// <summary>
+/// Why an item is blocked.
+/// </summary>
+public enum RoutineReason
+{
+    /// <summary>Storage is full.</summary>
+    StorageFull = 2,
+
+    /// <summary>A routine failed.</summary>
+    Failed = 1,
+
+    /// <summary>Schedule closed.</summary>
+    Closed = 0,
+}
+
+/// <summary>
+/// Lifecycle state of the scout.
+/// </summary>
+public enum ScoutStatus
+{
+    /// <summary>State unknown.</summary>
+    Unknown = 0,
+
+    /// <summary>Nothing in flight.</summary>
+    Idle = 1,
+
+    /// <summary>In flight.</summary>
+    Running = 2,
+
+    /// <summary>Ended.</summary>
+    Completed = 3,
+}
+
+/// <summary>
+/// Free-trial lifecycle.
+/// </summary>
+public enum TrialStatus
+{
+    None = 0,
+    Validating = 1,
+    Active = 2,
+    Used = 3,
+    Paid = 4,
+}
+
+/// <summary>
+/// Storage posture for the account.
+/// </summary>
+public enum StorageStatus
+{
+    Unknown = 0,
+    Ok = 1,
+    Full = 2,
+}
+
+/// <summary>
+/// Schedule-row state.
+/// </summary>
+public enum ScheduleRowState
+{
+    /// <summary>Rule off.</summary>
+    Off = 0,
+
+    /// <summary>Parent routine disabled.</summary>
+    ParentOff = 1,
+
+    /// <summary>Ran in current window.</summary>
+    Done = 2,
+
+    /// <summary>Outside the configured window.</summary>
+    OutOfWindow = 3,
+
+    /// <summary>Window hit, parent stopped.</summary>
+    Blocked = 4,
+
+    /// <summary>Window open and due.</summary>
+    Queued = 5,
+
+    /// <summary>Active right now.</summary>
+    Running = 6,
+}
+
+/// <summary>
+/// Settings-window tab keys.
+/// </summary>
+public static class SettingsKinds
+{
+    public const string Main = "main";
+    public const string Arena = "arena";
+    public const string MagicShop = "magicshop";
+    public const string Notifications = "notifications";
+}
+
+/// <summary>
+/// Auto-update state.
+/// </summary>
+public enum UpdateState
+{
+    Unsupported = 0,
+    Idle = 1,
+    Downloading = 2,
+    Ready = 3,
+    Failed = 4,
+}
+
+/// <summary>
+/// Rune sets.
+/// </summary>
+public enum RuneSet
+{
+    Energy = 0, Guard, Swift, Blade, Rage, Focus, Endure, Fatal, Despair, Vampire,
+    Violent, Nemesis, Will, Shield, Revenge, Destroy, Determination, Tolerance, Accuracy,
+    Fight, Enhance, Seal, Intangible,
+}
+
+public enum RuneGrade
+{
+    Common = 0, Magic, Rare, Hero, Legend,
+}
+
+/// <summary>
+/// A stat kind: hp/flat/%, atk/flat/%, def/flat/%, speed, crit rate,
+/// crit damage, resist, accuracy.
+/// </summary>
+public enum RuneStatKind
+{
+    Hp = 0, HpPercent,
+    Atk, AtkPercent,
+    Def, DefPercent,
+    Spd,
+    CritRate, CritDmg,
+    Resistance, Accuracy,
+}
+
+/// <summary>
+/// Where a stat comes from.
+/// </summary>
+public enum RuneStatOrigin
+{
+    Rune = 0,
+    NewStat,
+}

@@ -1,0 +1,10 @@
+namespace SwBot.Daemon.Contracts;
+
+public enum FarmStatus
+{
+    Stopped,
+
+    Running,
+
+    Stopping,
+}

@@ -1,0 +1,11 @@
+namespace SwBot.Daemon.Contracts;
+
+// A game interlude the farm runtime is currently relaying through.
+public enum Interlude
+{
+    None,
+
+    Arena,
+
+    MagicShop,
+}

@@ -1,0 +1,3 @@
+namespace SwBot.Daemon.Contracts;
+
+public sealed record LoginRequest(string Nickname, string Password);

@@ -1,0 +1,4 @@
+namespace SwBot.Daemon.Contracts;
+
+public sealed record MatSampleListDto(
+    IReadOnlyList<MatSampleInfoDto> Samples);

@@ -1,0 +1,6 @@
+namespace SwBot.Daemon.Contracts;
+
+public sealed record PriceTestAddedDto(
+    string File,
+    string Folder,
+    int Count);
