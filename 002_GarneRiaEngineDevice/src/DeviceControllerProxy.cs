@@ -75,6 +75,8 @@ public class DeviceControllerProxy : IDeviceController
         return RetryHelper.Do(() => _deviceController.SendKeyevent(keyCode), DeviceInfo.GetFriendlyName());
     }
 
+    public bool SendKeyevent() => SendKeyevent(KeyCode.Back);
+
     public bool Touch(int x, int y, int count = 1)
     {
         return RetryHelper.Do(() => _deviceController.Touch(x, y, count), DeviceInfo.GetFriendlyName());

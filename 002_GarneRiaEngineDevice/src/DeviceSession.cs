@@ -57,9 +57,9 @@ public class DeviceSession
         ActionWait(SwipeWaitMs);
     }
 
-    public void SendBack(int wait = 1500) => SendKey(KeyCode.BACK, wait);
-    public void SendEnter(int wait = 1500) => SendKey(KeyCode.ENTER, wait);
-    public void SendDelete() => SendKey(KeyCode.DEL, DeleteWaitMs);
+    public void SendBack(int wait = 1500) => SendKey(KeyCode.Back, wait);
+    public void SendEnter(int wait = 1500) => SendKey(KeyCode.Enter, wait);
+    public void SendDelete() => SendKey(KeyCode.Del, DeleteWaitMs);
 
     public void SendText(string text)
     {

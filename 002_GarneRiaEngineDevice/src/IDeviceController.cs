@@ -24,6 +24,16 @@ public enum KeyCode
     Back = 4,
 
     /// <summary>
+    /// ENTER
+    /// </summary>
+    Enter = 66,
+
+    /// <summary>
+    /// DEL (backspace)
+    /// </summary>
+    Del = 67,
+
+    /// <summary>
     /// Call
     /// </summary>
     Call = 5,

@@ -2,17 +2,6 @@ using System.Collections.Generic;
 
 namespace SwBot.Daemon.Contracts;
 
-public enum ScheduleRowState
-{
-    Line,
-    Ready,
-    Left,
-    Done,
-    Passed
-}
-
-public enum FarmArt { None, Mine, Fog, Force }
-
 public sealed record ScheduleRowDto(
     string Id,
     string Kind,

@@ -1,4 +1,3 @@
-using SwBot.Services.ReleaseNotes;
 using System.Collections.Generic;
 
 namespace SwBot.Daemon.Contracts;
