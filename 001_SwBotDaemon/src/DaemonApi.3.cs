@@ -21,9 +21,6 @@ namespace SwBot.Daemon;
 /// <summary>The api of the daemon: the phone connects to it and it answers about the bot.</summary>
 internal static partial class DaemonApi
 {
-    /// <summary>A picture is a few megabytes: not this much.</summary>
-    const int MaxScreenshotBytes = 20000000;
-
     // ---------------------------------------------------------------- network
 
     static DaemonSettingsDto ToDto(

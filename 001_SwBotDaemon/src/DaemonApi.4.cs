@@ -11,11 +11,6 @@ using SwBot.Core.Runes;
 namespace SwBot.Daemon;
 
 internal static partial class DaemonApi {
-    /// <summary>
-    /// The limit is on the declared size of an imported filter document.
-    /// </summary>
-    private const int MaxSettingsDocumentBytes = 1000000;
-    private const string TelegramBotUrl = "https://t.me/ExampleHelperBot?start=666";
 
     private static IResult AddRepeatBattleTest(string id, AddRepeatBattleTestRequest request, DaemonRuntime runtime, IBots bots, IConfiguration configuration) {
 

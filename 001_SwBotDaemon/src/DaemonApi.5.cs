@@ -18,11 +18,6 @@ namespace SwBot.Daemon;
 
 internal static partial class DaemonApi
 {
-  /// <summary>
-  /// Cap for imported settings files, checked against the declared Content-Length before the body
-  /// is read.
-  /// </summary>
-  private const int MaxSettingsDocumentBytes = 1_000_000;
   private static IResult PostGrindFiltersImpact(string id, GrindFiltersDto list, DaemonRuntime runtime, IBots bots)
   {
     var found = FindBot(runtime, id, bots, out var bot);

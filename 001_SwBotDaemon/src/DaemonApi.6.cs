@@ -20,10 +20,6 @@ namespace SwBot.Daemon;
 
 internal static partial class DaemonApi
 {
-    private const string DaemonTag = "Daemon";
-    private const int MaxDescriptionLength = 50_000;
-    private const int BugReportScreenshots = 20;
-
     private static IResult DeleteProfile(string id, DaemonRuntime runtime, IBots bots, IProfiles profiles)
     {
         var existing = Guid.TryParse(id, out var profileId)

@@ -300,11 +300,4 @@ internal static partial class DaemonApi
     internal static TimeSpan ProfileSwitchTimeout { get; set; } = TimeSpan.FromSeconds(60);
 
     private sealed record SettingsTarget(object Gate, Func<string> Export, Action<string> Apply, Func<bool> Save);
-
-    private readonly partial struct Found : IEquatable<Found>
-    {
-        private readonly BotHost botHost;
-        private readonly DeviceEntry device;
-        private readonly IResult error;
-    }
 }

@@ -1,30 +1,3 @@
-using GarneRia.Common;
-using GarneRia.Engine.Device;
-using GarneRia.Engine.Vision;
-using GarneRia.Engine.Vision.RapidOcr;
-
-using Microsoft.AspNetCore.StaticFiles;
-using Microsoft.Extensions.Hosting;
-using Microsoft.Extensions.Primitives;
-using Microsoft.Net.Http.Headers;
-
-using OpenCvSharp;
-
-using RemotingData;
-using RemotingData.Grpc;
-
-using SwBot.Core.Changelog;
-using SwBot.Core.Devices;
-using SwBot.Core.Planning;
-using SwBot.Core.Planning.GenericProcedure;
-using SwBot.Core.Planning.Raids;
-using SwBot.Core.Vision.Templates;
-using SwBot.Daemon.Contracts;
-using SwBot.Model.Takes;
-using SwBot.Model.UI;
-using SwBot.Model.UI.Unshared;
-using SwBot.Model.Updates;
-
 namespace SwBot.Daemon;
 
 /// <summary>

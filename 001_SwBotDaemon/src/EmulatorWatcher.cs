@@ -180,7 +180,7 @@ public sealed class EmulatorWatcher
 
         // Adb is turned on per kind, so every running emulator of an affected kind is closed, even
         // one whose own adb is already on.
-        HashSet<EmulatorKind> kinds = affected.Select(instance => instance.Kind).ToHashSet();
+        HashSet<GarneRia.Engine.Device.EmulatorKind> kinds = affected.Select(instance => instance.Kind).ToHashSet();
         List<EmulatorInstance> running = emulators
             .Where(instance => instance.IsRunning && kinds.Contains(instance.Kind))
             .ToList();
