@@ -46,9 +46,9 @@ internal static class ArtifactFilterMapper
 
     private static ArtifactMainStat? MainStatOf(StatType type) => type switch
     {
-        StatType.HPPercent => ArtifactMainStat.Hp,
-        StatType.ATKPercent => ArtifactMainStat.Atk,
-        StatType.SPD => ArtifactMainStat.Spd,
+        StatType.HpPercent => ArtifactMainStat.Hp,
+        StatType.AttackPercent => ArtifactMainStat.Atk,
+        StatType.SpeedFlat => ArtifactMainStat.Spd,
         _ => null
     };
 
@@ -58,9 +58,9 @@ internal static class ArtifactFilterMapper
     /// </summary>
     private static StatType StatOf(ArtifactMainStat stat) => stat switch
     {
-        ArtifactMainStat.Hp => StatType.HPPercent,
-        ArtifactMainStat.Atk => StatType.ATKPercent,
-        _ => StatType.SPD
+        ArtifactMainStat.Hp => StatType.HpPercent,
+        ArtifactMainStat.Atk => StatType.AttackPercent,
+        _ => StatType.SpeedFlat
     };
 
     // The bot has effects the list does not offer, and there are kinds of effect; an effect
@@ -222,9 +222,9 @@ internal static class ArtifactFilterMapper
         }
 
         return new ArtifactFiltersImpactDto(
-            Over: artifacts.Count,
+            Artifacts: artifacts.Count,
             Kept: kept,
-            Discarded: artifacts.Count - kept,
-            PerFilter: filters.Select((_, index) => new ArtifactFilterImpactDto(keeps[index], onlyThis[index])).ToList());
+            NotKept: artifacts.Count - kept,
+            Filters: filters.Select((_, index) => new ArtifactFilterImpactDto(keeps[index], onlyThis[index])).ToList());
     }
 }

@@ -64,6 +64,7 @@ internal static class GrindFilterMapper
             Grade.Rare => GrindGrade.Rare,
             Grade.Hero => GrindGrade.Hero,
             Grade.Legend => GrindGrade.Legend,
+            Grade.Ancient => GrindGrade.Ancient,
             _ => null
         };
     }
@@ -80,6 +81,7 @@ internal static class GrindFilterMapper
             GrindGrade.Rare => Grade.Rare,
             GrindGrade.Hero => Grade.Hero,
             GrindGrade.Legend => Grade.Legend,
+            GrindGrade.Ancient => Grade.Ancient,
             _ => Grade.None
         };
     }

@@ -367,11 +367,11 @@ internal static class RewardMapper
         // A missing or empty off-stat ships as a null Sub.
         var sub = ToDto(rune.OffStat);
         // Null sub-stats count as none. Stats that map to null, because they are empty or of the
-        // Null type, are dropped, so Subs can be shorter than the stored list.
+        // None type, are dropped, so Subs can be shorter than the stored list.
         var subs = (rune.AddStats ?? []).Select(ToDto).OfType<RuneStatDto>().ToList();
         // Stored -1 grades are recomputed from the stats.
         var grade = rune.Grade == Grade.None ? rune.GradeByStats() : rune.Grade;
-        // Main is non-null here, but if its type is Null or Empty it maps to null and ships as "?"
+        // Main is non-null here, but if its type is None it maps to null and ships as "?"
         // with value 0.
         return new RuneDto(
             Type: rune.RuneType.ToString(),
@@ -464,22 +464,22 @@ internal static class RewardMapper
     /// flat stats → <c>Percent = false</c>, unknown stats → their enum name.</summary>
     private static RuneStatDto? ToDto(Stat? stat)
     {
-        // Null and Empty stat types are both treated as no stat.
-        if (stat == null || stat.StatType == StatType.Null || stat.StatType == StatType.Empty)
+        // A None stat type is treated as no stat.
+        if (stat == null || stat.StatType == StatType.None)
             return null;
         // Speed is flat. Unlisted stat types ship under their enum name and are flagged as flat.
         var (name, percent) = stat.StatType switch
         {
-            StatType.HPFlat => ("HP", false),
-            StatType.HPPct => ("HP", true),
-            StatType.AtkFlat => ("ATK", false),
-            StatType.AtkPct => ("ATK", true),
-            StatType.DefFlat => ("DEF", false),
-            StatType.DefPct => ("DEF", true),
-            StatType.Speed => ("SPD", false),
-            StatType.CriRate => ("CRI Rate", true),
-            StatType.CriDmg => ("CRI Dmg", true),
-            StatType.Resist => ("Res", true),
+            StatType.HpFlat => ("HP", false),
+            StatType.HpPercent => ("HP", true),
+            StatType.AttackFlat => ("ATK", false),
+            StatType.AttackPercent => ("ATK", true),
+            StatType.DefenseFlat => ("DEF", false),
+            StatType.DefensePercent => ("DEF", true),
+            StatType.SpeedFlat => ("SPD", false),
+            StatType.CriticalRate => ("CRI Rate", true),
+            StatType.CriticalDamage => ("CRI Dmg", true),
+            StatType.Resistance => ("Res", true),
             StatType.Accuracy => ("Acc", true),
             _ => (stat.StatType.ToString(), false),
         };

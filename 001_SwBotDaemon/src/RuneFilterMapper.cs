@@ -44,7 +44,7 @@ internal static class RuneFilterMapper
 		filter.IsPredictiveFilter);
 
 	private static RuneSet? SetOf(RuneType type) =>
-		type != RuneType.Type && Enum.TryParse(type.ToString(), out RuneSet set) ? set : null;
+		type != RuneType.None && Enum.TryParse(type.ToString(), out RuneSet set) ? set : null;
 
 	private static GoodSubStatDto? SubStatOf(CStat stat)
 	{
@@ -54,55 +54,57 @@ internal static class RuneFilterMapper
 
 	internal static RuneStatKind? StatOf(StatType type) => type switch
 	{
-		StatType.AttackPercent => RuneStatKind.AttackPercent,
-		StatType.AttackFlat => RuneStatKind.AttackFlat,
-		StatType.DefensePercent => RuneStatKind.DefensePercent,
-		StatType.DefenseFlat => RuneStatKind.DefenseFlat,
+		StatType.AttackPercent => RuneStatKind.AtkPercent,
+		StatType.AttackFlat => RuneStatKind.Atk,
+		StatType.DefensePercent => RuneStatKind.DefPercent,
+		StatType.DefenseFlat => RuneStatKind.Def,
 		StatType.HpPercent => RuneStatKind.HpPercent,
-		StatType.HpFlat => RuneStatKind.HpFlat,
-		StatType.SpeedFlat => RuneStatKind.Speed,
+		StatType.HpFlat => RuneStatKind.Hp,
+		StatType.SpeedFlat => RuneStatKind.Spd,
 		StatType.Accuracy => RuneStatKind.Accuracy,
 		StatType.Resistance => RuneStatKind.Resistance,
-		StatType.CriticalRate => RuneStatKind.CriticalRate,
-		StatType.CriticalDamage => RuneStatKind.CriticalDamage,
+		StatType.CriticalRate => RuneStatKind.CritRate,
+		StatType.CriticalDamage => RuneStatKind.CritDmg,
 		_ => null,
 	};
 
 	internal static StatType StatOf(RuneStatKind kind) => kind switch
 	{
-		RuneStatKind.AttackPercent => StatType.AttackPercent,
-		RuneStatKind.AttackFlat => StatType.AttackFlat,
-		RuneStatKind.DefensePercent => StatType.DefensePercent,
-		RuneStatKind.DefenseFlat => StatType.DefenseFlat,
+		RuneStatKind.AtkPercent => StatType.AttackPercent,
+		RuneStatKind.Atk => StatType.AttackFlat,
+		RuneStatKind.DefPercent => StatType.DefensePercent,
+		RuneStatKind.Def => StatType.DefenseFlat,
 		RuneStatKind.HpPercent => StatType.HpPercent,
-		RuneStatKind.HpFlat => StatType.HpFlat,
-		RuneStatKind.Speed => StatType.SpeedFlat,
+		RuneStatKind.Hp => StatType.HpFlat,
+		RuneStatKind.Spd => StatType.SpeedFlat,
 		RuneStatKind.Accuracy => StatType.Accuracy,
 		RuneStatKind.Resistance => StatType.Resistance,
-		RuneStatKind.CriticalRate => StatType.CriticalRate,
-		RuneStatKind.CriticalDamage => StatType.CriticalDamage,
+		RuneStatKind.CritRate => StatType.CriticalRate,
+		RuneStatKind.CritDmg => StatType.CriticalDamage,
 		_ => throw new ArgumentOutOfRangeException(nameof(kind), kind, null),
 	};
 
 	/// <summary>
-	/// Any grade not listed becomes Any, and Any maps back to UnknownGrade.
+	/// Any grade not listed (None, Ancient) becomes Any, and Any maps back to None.
 	/// </summary>
 	internal static RuneGrade GradeOf(Grade grade) => grade switch
 	{
 		Grade.Common => RuneGrade.Common,
-		Grade.Uncommon => RuneGrade.Uncommon,
+		Grade.Magic => RuneGrade.Magic,
 		Grade.Rare => RuneGrade.Rare,
-		Grade.Epic => RuneGrade.Epic,
+		Grade.Hero => RuneGrade.Hero,
+		Grade.Legend => RuneGrade.Legend,
 		_ => RuneGrade.Any,
 	};
 
 	private static Grade GradeOf(RuneGrade grade) => grade switch
 	{
 		RuneGrade.Common => Grade.Common,
-		RuneGrade.Uncommon => Grade.Uncommon,
+		RuneGrade.Magic => Grade.Magic,
 		RuneGrade.Rare => Grade.Rare,
-		RuneGrade.Epic => Grade.Epic,
-		_ => Grade.UnknownGrade,
+		RuneGrade.Hero => Grade.Hero,
+		RuneGrade.Legend => Grade.Legend,
+		_ => Grade.None,
 	};
 
 	private static IReadOnlyList<LevelBand> LevelsOf(EPowerUpIntervals intervals) =>
@@ -211,13 +213,13 @@ internal static class RuneFilterMapper
 		filter.Name.Trim(),
 		filter.Stars,
 		[.. filter.Slots.Distinct().OrderBy(slot => slot)],
-		[RuneType.Type, .. filter.Sets.Distinct().Select(set => Enum.Parse<RuneType>(set.ToString()))],
+		[RuneType.None, .. filter.Sets.Distinct().Select(set => Enum.Parse<RuneType>(set.ToString()))],
 		[.. filter.MainStats.Distinct().Select(StatOf)],
 		GradeOf(filter.MinGrade),
 		filter.GoodSubStats,
 		[.. filter.SubStats.Select(stat => new CStat(StatOf(stat.Stat), stat.MinValue, stat.Mandatory))],
-		StatType.Type,
-		StatType.Type,
+		StatType.None,
+		StatType.None,
 		filter.Levels.Distinct().Aggregate(EPowerUpIntervals.None, (all, band) => all | Levels.First(level => level.Band == band).Intervals),
 		filter.MinEfficiency,
 		filter.UseForShop,

@@ -405,7 +405,7 @@ internal static class RuneProfileMapper
                 var maximum = SRuneProfileScore.CalculateMaximum(rune, [profile]);
 
                 return new RuneProfileScoreDto(
-                    Profile: profile.Name,
+                    Name: profile.Name,
                     Points: score.Points,
                     Ideal: ideals[index],
                     Percent: score.Percent,
@@ -420,9 +420,9 @@ internal static class RuneProfileMapper
             // PassesAtMax is reported only for a rune that fails now. A rune that already passes
             // always gets false here.
             return new RuneCheckDto(
-                Passes: passes,
-                PassesAtMax: !passes && scores.Any(score => score.PassesAtMax),
-                Scores: scores);
+                Good: passes,
+                PowerUp: !passes && scores.Any(score => score.PassesAtMax),
+                Profiles: scores);
         }).ToList();
 
         // Both Passes and PassesAtMax are judged against MinimumPercent, not ShopMinimumPercent.
@@ -485,7 +485,7 @@ internal static class RuneProfileMapper
         return new StatPointsDto(
             stat,
             line.Innate,
-            line.Origin == StatOrigin.Gem ? RuneStatOrigin.Swap : RuneStatOrigin.Substat,
+            line.Origin == StatOrigin.Gem ? RuneStatOrigin.NewStat : RuneStatOrigin.Rune,
             line.Value,
             line.Points,
             line.Gem == null ? null : new GemSwapDto(

@@ -1,15 +1,15 @@
 namespace SwBot.Daemon.Contracts;
 
-// The five artifact grades.
+// An artifact filter's minimum grade: from grade X (Common = 1 .. Legend = 5) up; Discard keeps none.
 public enum ArtifactGrade
 {
-    Common,
+    OneToTwo,
 
-    Magic,
+    TwoToThree,
 
-    Rare,
+    ThreeToFour,
 
-    Hero,
+    FourToFive,
 
-    Legend,
+    Discard,
 }

@@ -1,6 +1,6 @@
 namespace SwBot.Daemon.Contracts;
 
-// An artifact's main stat: flat HP/ATK/DEF only.
+// An artifact's main stat as a filter asks for it: HP%, ATK% or SPD (Def reads as SPD).
 public enum ArtifactMainStat
 {
     Hp,
@@ -8,4 +8,6 @@ public enum ArtifactMainStat
     Atk,
 
     Def,
+
+    Spd,
 }

@@ -266,6 +266,9 @@ public enum RuneSet
 public enum RuneGrade
 {
     Common = 0, Magic, Rare, Hero, Legend,
+
+    /// <summary>No grade: as a filter's minimum, any grade.</summary>
+    Any,
 }
 
 /// <summary>

@@ -1,6 +1,6 @@
 namespace SwBot.Daemon.Contracts;
 
-// A grind grant's quality: Common, Magic, Rare, Hero, Legend.
+// A grind's quality: Common, Magic, Rare, Hero, Legend, Ancient.
 public enum GrindGrade
 {
     Common,
@@ -12,4 +12,6 @@ public enum GrindGrade
     Hero,
 
     Legend,
+
+    Ancient,
 }

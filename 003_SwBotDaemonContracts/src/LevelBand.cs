@@ -1,15 +1,15 @@
 namespace SwBot.Daemon.Contracts;
 
-// A grind grant's arena-cost band.
+// A band of rune levels a rune filter judges runes in.
 public enum LevelBand
 {
-    Level0To2,
+    ZeroToFive,
 
-    Level3To5,
+    SixToEleven,
 
-    Level6To8,
+    TwelveToFourteen,
 
-    Level9To11,
+    FifteenToTwenty,
 
-    Level12Plus,
+    TwentyOne,
 }

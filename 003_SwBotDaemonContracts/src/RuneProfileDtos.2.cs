@@ -44,7 +44,7 @@ public sealed record StatPointsDto(
     RuneStatOrigin Origin,
     int Value,
     double Points,
-    GemSwapDto Gem);
+    GemSwapDto? Gem);
 
 /// <summary>Ask for one rune's per-profile score breakdown. <c>Profile</c> filters to one
 /// profile's stat set (case-insensitive); empty scores against every loaded profile.
