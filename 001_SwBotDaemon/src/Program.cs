@@ -135,7 +135,7 @@ builder.Services.AddSingleton<IDefenderExclusion, DefenderExclusion>();
 // In developer mode no emulator instances are discovered.
 builder.Services.AddSingleton<IEmulatorInstances>(mode.IsOn
     ? NoEmulatorInstances.Instance
-    : EmulatorInstances.ForCurrentPlatform());
+    : EmulatorInstances.ForCurrentPlatform(builder.Configuration["Daemon:BlueStacks"]));
 builder.Services.AddSingleton<EmulatorWatcher>();
 builder.Services.AddHostedService<EmulatorWatcherWorker>();
 builder.Services.AddSingleton(new ResourceMonitor(

@@ -214,7 +214,7 @@ public static class BluestacksConf
             NumberOf(values, RamKey),
             NumberOf(values, CpusKey),
             values.TryGetValue(RendererKey, out var renderer)
-                ? Renderers.TryGetValue(renderer, out var match) ? match : EmulatorRenderer.Vulkan
+                ? Renderers.TryGetValue(renderer, out var match) ? match : EmulatorRenderer.Other
                 : null);
 
         // status.adb_port takes precedence over adb_port.

@@ -81,7 +81,7 @@ public class DeviceDiscovery : IDeviceDiscovery
         }
         catch (Exception e)
         {
-            Log.Error(e, Log.DefaultLogName);
+            Log.Error(e, logName: Log.DefaultLogName);
         }
     }
 

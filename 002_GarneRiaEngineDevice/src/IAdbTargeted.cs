@@ -26,7 +26,7 @@ public interface IAdbTargeted
     /// </summary>
     byte[] GetRawScreenshotBytes();
 
-    /// <summary>Run raw command via ADB shell.</summary>
+    /// <summary>Runs an adb command (not a shell one) targeted at the device.</summary>
     string RunCommand(string command);
 
     /// <summary>Gets a value of the given device property</summary>
