@@ -44,10 +44,10 @@ internal static class ActionSettingsMapper
     }
 
     /// <summary>
-    /// Only CompletionCampaign names a Scenario; every other kind names a TypeOfFarm.
+    /// Only Encyclopedia names a Scenario; every other kind names a TypeOfFarm.
     /// </summary>
     private static Enum? PlaceOf(EActionType kind, string name) =>
-        kind == EActionType.CompletionCampaign
+        kind == EActionType.Encyclopedia
             ? Enum.TryParse<Scenario>(name, out var scenario) ? scenario : null
             : Enum.TryParse<TypeOfFarm>(name, out var typeOfFarm)
                 ? typeOfFarm

@@ -43,7 +43,7 @@ internal static class CurrentFarmMapper {
     /// <summary>
     /// Picks the illustration for this farm. Dungeon farms key off their dungeon, encyclopedia
     /// farms off their scenario; the rest are fixed by the kind of content. Anything without a
-    /// dedicated art falls to <see cref="FarmArt.None"/>.
+    /// dedicated art falls to <see cref="FarmArt.Unknown"/>.
     /// </summary>
     public static Daemon.Contracts.FarmArt ArtOf(EActionType kind, System.Enum? place) {
         // Each cast yields null when place is null or is of another enum type. At most one of the
@@ -52,7 +52,7 @@ internal static class CurrentFarmMapper {
         Scenario? scenario = place as Scenario?;
         // Each kind is a distinct constant, so arm order does not matter. For
         // DimensionHoleAscensionItems, any place other than HallOfAscensionItems, null included,
-        // gets the stones art. A kind added to EActionType shows FarmArt.None until it gets an arm
+        // gets the stones art. A kind added to EActionType shows FarmArt.Unknown until it gets an arm
         // here.
         return kind switch {
             EActionType.ClimbingTower => CairosArt(dungeon),
@@ -78,7 +78,7 @@ internal static class CurrentFarmMapper {
             EActionType.WindRealm => FarmArt.WindRealm,
             EActionType.DarkRealm => FarmArt.DarkRealm,
             EActionType.GuildHunt => FarmArt.GuildHunt,
-            _ => FarmArt.None,
+            _ => FarmArt.Unknown,
         };
     }
 
@@ -87,7 +87,7 @@ internal static class CurrentFarmMapper {
     /// generic one.
     /// </summary>
     private static Daemon.Contracts.FarmArt RtaArt(TypeOfFarm? place) {
-        // A null place or any dungeon besides these three gets FarmArt.Generic, not FarmArt.None.
+        // A null place or any dungeon besides these three gets FarmArt.Generic, not FarmArt.Unknown.
         return place switch {
             TypeOfFarm.RiftOfWorlds => FarmArt.RtaRift,
             TypeOfFarm.DimensionHole => FarmArt.RtaDimensionHole,

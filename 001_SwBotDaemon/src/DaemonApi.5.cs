@@ -13,6 +13,7 @@ using SwBot.Core.Routine;
 using SwBot.Core.Stats;
 using SwBot.Daemon.Contracts;
 using SwBot.Model;
+using RoutineCadence = SwBot.Core.Routine.RoutineCadence;
 
 namespace SwBot.Daemon;
 
@@ -450,7 +451,7 @@ internal static partial class DaemonApi
     }
     // Only timer things can be reset; things done a number of times a day have nothing to start
     // over.
-    if (command == RoutineCommandKind.Reset && duty.Cadence != RoutineCadence.Timer)
+    if (command == RoutineCommandKind.Reset && duty.Cadence != RoutineCadence.Interval)
     {
       return Results.Problem($"'{kind}' is done a number of times a day, it has no timer to start over.",
                              statusCode: StatusCodes.Status400BadRequest, title: "No timer");

@@ -70,9 +70,9 @@ public static class RoutineMapper
 
         return new RoutineItemDto(
             item.Kind.ToString(),
-            CurrentFarmMapper.ArtOf(item.Kind),
+            CurrentFarmMapper.ArtOf(item.Kind, null),
             item.Kind.ToDisplayName(),
-            interval ? RoutineCadence.Interval : RoutineCadence.Daily,
+            interval ? RoutineCadence.Timer : RoutineCadence.Daily,
             item.IsTurnedOn,
             state,
             reason,
@@ -108,7 +108,7 @@ public static class RoutineMapper
             kind,
             art,
             title,
-            RoutineCadence.Interval,
+            RoutineCadence.Timer,
             timer.IsTurnedOn,
             state,
             null,

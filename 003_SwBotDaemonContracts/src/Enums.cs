@@ -146,6 +146,15 @@ public enum RoutineItemState
 
     /// <summary>Disabled.</summary>
     Off = 6,
+
+    /// <summary>Nothing to do now.</summary>
+    Idle = 7,
+
+    /// <summary>Waits until its next time.</summary>
+    Scheduled = 8,
+
+    /// <summary>To be done now.</summary>
+    Due = 9,
 }
 
 /// <summary>
@@ -161,6 +170,15 @@ public enum RoutineReason
 
     /// <summary>Schedule closed.</summary>
     Closed = 0,
+
+    /// <summary>Something keeps it from running.</summary>
+    Blocked = 3,
+
+    /// <summary>No energy left for it.</summary>
+    NoEnergy = 4,
+
+    /// <summary>The settings say not to spend on it.</summary>
+    WasteMode = 5,
 }
 
 /// <summary>
@@ -228,6 +246,24 @@ public enum ScheduleRowState
 
     /// <summary>Active right now.</summary>
     Running = 6,
+
+    /// <summary>Nothing to do now.</summary>
+    Idle = 7,
+
+    /// <summary>Waits for its window.</summary>
+    Waiting = 8,
+
+    /// <summary>The next one the farm takes.</summary>
+    Next = 9,
+
+    /// <summary>Runs now.</summary>
+    Active = 10,
+
+    /// <summary>Held while something else runs.</summary>
+    Paused = 11,
+
+    /// <summary>Its last run failed.</summary>
+    Failed = 12,
 }
 
 /// <summary>

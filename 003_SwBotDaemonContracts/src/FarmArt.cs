@@ -169,4 +169,20 @@ public enum FarmArt
     MagicShop,
 
     CompoundAction,
+
+    // The arts the farm, the schedule and the routine show.
+    AscensionItems, AscensionStones, CainFarm, CairosAntuba, CairosAura, CairosBoss,
+    CairosDeathTemple, CairosMinotaurs, CairosTournament, Chimera, ChimeraGloryReturns, DarkDimensionHole,
+    DarkDimensionHoleHard, DarkDimensionHoleKey, DarkDimensionHoleKeyHard, DarkRealm, Darkling, DimensionPredator,
+    DimensionPredatorDark, DimensionPredatorFire, DimensionPredatorHard, DimensionPredatorLight, DimensionPredatorWater, DimensionPredatorWind,
+    Emblem, Encyclopedia, FairySpawn, FireDimensionHole, FireDimensionHoleHard, FireDimensionHoleKey,
+    FireDimensionHoleKeyHard, FireHellhound, FireKnight, FireRealm, FireSprite, ForestSpawn,
+    GdhGeneral, Generic, GenericDimensionHole, GenericEssences, GenericRift, GloryDarkelfSpawn,
+    GloryDarksoulSpawn, GloryFireknightSpawn, GloryGhostSpawn, GloryHarpySpawn, GloryIceGolemSpawn, GloryPixieSpawn,
+    GlorySamuraiSpawn, GuildHunt, HoOFarm, Hydra, HydraFriendsSummon, IceGolem,
+    IceGuardian, ImmortalTower, LightningRealm, LostContinentSpawn, RiftColosseum, RiftFaimon,
+    RiftHard, RiftMechanics, RiftMechanicsHard, RiftNormal, RtaCairos, RtaDimensionHole,
+    RtaRift, Snowman, TinyTitanFarm, Todo, TournamentSummon, VolcanoSpawn,
+    WaterDimensionHole, WaterDimensionHoleHard, WaterDimensionHoleKey, WaterDimensionHoleKeyHard, WaterRealm, WildSpawn,
+    WindDimensionHole, WindDimensionHoleHard, WindDimensionHoleKey, WindDimensionHoleKeyHard, WindRealm,
 }

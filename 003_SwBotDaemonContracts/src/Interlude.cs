@@ -8,4 +8,8 @@ public enum Interlude
     Arena,
 
     MagicShop,
+
+    Main,
+
+    Event,
 }
