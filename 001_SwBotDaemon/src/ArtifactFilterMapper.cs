@@ -67,7 +67,7 @@ internal static class ArtifactFilterMapper
     // the list does not offer is left out of that list rather than shown with a name it has not.
     private static ArtifactEffect? EffectOf(EArtifactProperty property) =>
         property != EArtifactProperty.None
-        && Enum.TryParse<ArtifactEffect>(property.ToString(), out var effect)
+        && Enum.TryParse<ArtifactEffect>(property.ToString(), out var effect) && Enum.IsDefined(effect)
             ? effect
             : null;
 
@@ -174,9 +174,9 @@ internal static class ArtifactFilterMapper
         }
 
         // `CJsonHelper` returns null for text it cannot read, and a null element, or one
-        // without its lists, would fail later in `ToDto` instead of being reported here.
+        // without its lists or with a null main stat, would fail later in `ToDto` instead of being reported here.
         if (filters == null || filters.Any(filter => filter == null
-            || filter.MainProperties == null || filter.Properties == null))
+            || filter.MainProperties == null || filter.MainProperties.Any(stat => stat == null) || filter.Properties == null))
             throw new FormatException("This is not a file of artifact filters.");
 
         return ToDto(filters);

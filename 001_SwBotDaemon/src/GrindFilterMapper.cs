@@ -40,7 +40,7 @@ internal static class GrindFilterMapper
     private static RuneSet? SetOf(RuneType type)
     {
         // None is left out because ToModel puts it at the head of every list of types.
-        return type != RuneType.None && Enum.TryParse<RuneSet>(type.ToString(), out RuneSet set) ? set : null;
+        return type != RuneType.None && Enum.TryParse<RuneSet>(type.ToString(), out RuneSet set) && Enum.IsDefined(set) ? set : null;
     }
 
     /// <summary>The minimum grade a stat must have to keep a grind, from the stat grade of the filter of the bot. A stat that is not saved,

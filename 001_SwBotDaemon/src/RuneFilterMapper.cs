@@ -44,7 +44,7 @@ internal static class RuneFilterMapper
 		filter.IsPredictiveFilter);
 
 	private static RuneSet? SetOf(RuneType type) =>
-		type != RuneType.None && Enum.TryParse(type.ToString(), out RuneSet set) ? set : null;
+		type != RuneType.None && Enum.TryParse(type.ToString(), out RuneSet set) && Enum.IsDefined(set) ? set : null;
 
 	private static GoodSubStatDto? SubStatOf(CStat stat)
 	{
@@ -239,9 +239,10 @@ internal static class RuneFilterMapper
 			throw new FormatException("This is not a file of rune filters: " + ex.Message, ex);
 		}
 
-		// A JSON null, or a null entry in the array, is rejected here, before the mapper reads any
-		// field.
-		if (filters is null || filters.Any(filter => filter is null))
+		// A JSON null, a null entry in the array, or a filter with a null list or substat, is
+		// rejected here, before the mapper reads any field.
+		if (filters is null || filters.Any(filter => filter?.Slots is null || filter.Types is null || filter.MainProperties is null
+			|| filter.Properties is null || filter.Properties.Any(stat => stat is null)))
 		{
 			throw new FormatException("This is not a file of rune filters.");
 		}
