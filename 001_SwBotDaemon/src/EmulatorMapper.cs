@@ -37,11 +37,11 @@ static class EmulatorMapper
     }
 
     /// <summary>
-    /// Only MumuPlayer is mapped; any other kind throws.
+    /// Only BlueStacks is mapped; any other kind throws.
     /// </summary>
     static Contracts.EmulatorKind ToDto(GarneRia.Engine.Device.EmulatorKind kind) => kind switch
     {
-        GarneRia.Engine.Device.EmulatorKind.MumuPlayer => Contracts.EmulatorKind.MumuPlayer,
+        GarneRia.Engine.Device.EmulatorKind.BlueStacks => Contracts.EmulatorKind.BlueStacks,
         _ => throw new ArgumentOutOfRangeException(nameof(kind), kind, null)
     };
 }

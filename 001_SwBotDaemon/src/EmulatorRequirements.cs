@@ -10,7 +10,7 @@ static class EmulatorRequirements
     public const int RecommendedRamMb = 4096;
     public const int MinCpus = 2;
     public const int RecommendedCpus = 4;
-    public const EmulatorRenderer Renderer = EmulatorRenderer.TextureView;
+    public const EmulatorRenderer Renderer = EmulatorRenderer.OpenGL;
 
     /// <summary>
     /// Unknown (null) values never raise an issue. RAM and CPU are checked against the minimum, not
@@ -22,7 +22,7 @@ static class EmulatorRequirements
 
         // Reported only when both width and height are known.
         if (WrongScreen(settings))
-            issues.Add(new EmulatorSettingIssueDto(EmulatorSetting.Display, $"{settings.Width} x {settings.Height}", "1280 x 720"));
+            issues.Add(new EmulatorSettingIssueDto(EmulatorSetting.Resolution, $"{settings.Width} x {settings.Height}", "1280 x 720"));
         if (settings.Dpi is { } dpi && dpi != Dpi)
             issues.Add(new EmulatorSettingIssueDto(EmulatorSetting.Dpi, Text(dpi), Text(Dpi)));
         if (settings.RamMb is { } ram && ram < MinRamMb)

@@ -29,8 +29,9 @@ public sealed class CAdb : IAdb
         Encoding.UTF8.GetString(RunBytes(command, timeout));
 
     /// <summary>
-    /// Standard output of the command as bytes. A missing adb or an exit code other than 0 gives
-    /// an <see cref="AdbException"/>, a command that outlives the timeout is killed and gives an
+    /// Standard output of the command as bytes. A command that fails on the device is only logged:
+    /// its callers look at what it left (no file, no process). An adb that can not run gives an
+    /// <see cref="AdbException"/>, a command that outlives the timeout is killed and gives an
     /// <see cref="AdbTimeoutException"/>.
     /// </summary>
     internal byte[] RunBytes(string command, TimeSpan timeout = default)
@@ -57,7 +58,7 @@ public sealed class CAdb : IAdb
 
         process.WaitForExit();
         if (process.ExitCode != 0)
-            throw new AdbException($"adb {command} failed ({process.ExitCode}): {error.Result.Trim()} {Encoding.UTF8.GetString(output.Result).Trim()}".Trim(), this);
+            Log.Error($"adb {command} failed ({process.ExitCode}): {error.Result.Trim()}", Log.DefaultLogName);
         return output.Result;
     }
 
