@@ -21,9 +21,9 @@ internal static partial class DaemonApi
 
 		app.MapPost("/api/daemon/update/check", (AppUpdater updater) =>
 			{
-				// NotUpdatable is the only state refused here. Every other state, including one
+				// Unsupported is the only state refused here. Every other state, including one
 				// where a check is already under way, calls CheckAsync again.
-				if (updater.Current.State == UpdateState.NotUpdatable)
+				if (updater.Current.State == UpdateState.Unsupported)
 					return Conflict("This bot is not installed by the installer, so it does not update itself.");
 
 				// A check looks at the network for a while, it is not the answer to the request.

@@ -29,8 +29,8 @@ internal static partial class DaemonApi
         IDefenderExclusion defender) =>
         new(
             ListenOnNetwork: settings.ListenOnNetwork,
-            AddressFixed: configuration["urls"] is not null,
-            Addresses: NetworkAddresses.Local(),
+            ListenAddressIsFixed: configuration["urls"] is not null,
+            NetworkAddresses: NetworkAddresses.Local(),
             DefenderExclusionSupported: defender.IsSupported);
 
     static async Task<IResult> AddDefenderExclusionAsync(

@@ -93,7 +93,7 @@ public sealed class DaemonRuntime
     public DaemonDto ToDto(UpdateDto? update = null, bool developerDaemon = false)
     {
         lock (_lock) return new(SwBot.Core.Services.SwBotServices.Version.ToString(), _state, _message,
-            _host?.User.Nickname, StartedAtUtc, ToLicenseDto(_host?.LastLicense), update ?? new(), IsDeveloper(developerDaemon));
+            _host?.User.Nickname, StartedAtUtc, ToLicenseDto(_host?.LastLicense), update, IsDeveloper(developerDaemon));
     }
 
     /// <summary>
@@ -122,7 +122,7 @@ public sealed class DaemonRuntime
     {
         TrialState.Active => TrialStatus.Active,
         TrialState.Available => TrialStatus.Available,
-        TrialState.Exhausted => TrialStatus.Exhausted,
+        TrialState.Exhausted => TrialStatus.Used,
         TrialState.NeverEligible => TrialStatus.NeverEligible,
         _ => TrialStatus.Unknown
     };

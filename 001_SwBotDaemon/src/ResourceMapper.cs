@@ -11,12 +11,12 @@ public static class ResourceMapper
 {
     public static ResourcesDto ToDto(ResourceState state)
     {
-        // Any level other than Warning or Critical is reported as Ok.
+        // Any level other than Warning or Critical is reported as Normal.
         var level = state.Level switch
         {
-            SwBot.Core.Resources.ResourceLevel.Warning => ResourceLevelDto.Warning,
+            SwBot.Core.Resources.ResourceLevel.Warning => ResourceLevelDto.High,
             SwBot.Core.Resources.ResourceLevel.Critical => ResourceLevelDto.Critical,
-            _ => ResourceLevelDto.Ok,
+            _ => ResourceLevelDto.Normal,
         };
 
         var last = state.History.Count == 0 ? null : state.History[^1];

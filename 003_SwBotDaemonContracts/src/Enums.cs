@@ -209,6 +209,9 @@ public enum TrialStatus
     Active = 2,
     Used = 3,
     Paid = 4,
+    Available = 5,
+    NeverEligible = 6,
+    Unknown = 7,
 }
 
 /// <summary>
@@ -287,6 +290,7 @@ public enum UpdateState
     Downloading = 2,
     Ready = 3,
     Failed = 4,
+    UpToDate = 5,
 }
 
 /// <summary>

@@ -29,9 +29,9 @@ public sealed class AppUpdater
         // The note is taken before anything can overwrite it: a note whose starting version is
         // still the running one is the sign that the put-in-place did not work.
         _lastApplyFailed = updates.IsInstalled && TakeFailedAttempt();
-        // When the application is not installed the state stays Idle, because CheckAsync returns
-        // early. _lastApplyFailed is carried into every later state.
-        _current = new UpdateDto(updates.IsInstalled ? UpdateState.UpToDate : UpdateState.Idle, null, 0, null, _lastApplyFailed);
+        // When the application is not installed the state stays Unsupported, because CheckAsync
+        // returns early. _lastApplyFailed is carried into every later state.
+        _current = new UpdateDto(updates.IsInstalled ? UpdateState.UpToDate : UpdateState.Unsupported, null, 0, null, _lastApplyFailed);
     }
 
     public UpdateDto Current { get { lock (_lock) { return _current; } } }
