@@ -21,13 +21,3 @@ public interface IAccounts
     /// <summary>Forgets the saved sign-in.</summary>
     void Forget();
 }
-
-/// <summary>
-/// Starts the bot host of a signed-in user, and stops it.
-/// </summary>
-public interface IHostStarter
-{
-    BotHost Start(CUser user);
-
-    void Stop(BotHost host);
-}
