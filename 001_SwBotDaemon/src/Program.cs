@@ -10,6 +10,7 @@ using Microsoft.Extensions.FileProviders;
 using SwBot.Core.EventPacks;
 using SwBot.Core.Settings;
 using SwBot.Daemon;
+using SwBot.Daemon.Player;
 using SwBot.Daemon.Updating;
 using Microsoft.Extensions.Options;
 using System.Text.Json.Serialization;
