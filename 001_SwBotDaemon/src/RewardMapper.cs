@@ -76,10 +76,10 @@ internal static class RewardMapper
             Result: battle ? ResultOf(reward.Result) : RewardResult.None,
             IsBattle: battle,
             art,
-            Station: place,
-            StationKey: reward.Stage is null or Stage.None ? null : CurrentFarmMapper.EnglishName(reward.Stage.Value),
+            Place: place,
+            Stage: reward.Stage is null or Stage.None ? null : CurrentFarmMapper.EnglishName(reward.Stage.Value),
             Drops: reward.Drops.Select(drop => ToDto(drop, screens, profiles)).ToList(),
-            ScreenCount: screens.Count);
+            Screens: screens.Count);
     }
 
     internal static DropDto ToDto(CRewardDrop drop, IReadOnlyList<string> screens, CRuneProfileSettings profiles)
@@ -94,10 +94,10 @@ internal static class RewardMapper
             Text: TextOf(drop),
             Count: Math.Max(drop.Count, 0),
             Rune: IsRune(type) ? ToDto(drop.Rune, profiles) : null,
-            GrindGem: type.IsGrind() ? ToDto(drop.Grind) : null,
+            Grind: type.IsGrind() ? ToDto(drop.Grind) : null,
             IsSold: drop.IsSold,
-            ScreenIndex: screenIndex >= 0 ? screenIndex : null,
-            NameFilter: drop.NameFilter is { Count: > 0 } ? drop.NameFilter.ToList() : null,
+            Screen: screenIndex >= 0 ? screenIndex : null,
+            KeptBy: drop.NameFilter is { Count: > 0 } ? drop.NameFilter.ToList() : null,
             SellPrice: drop.SellPrice,
             PowerUpCost: drop.PowerUpCost,
             BuyPrice: drop.BuyPrice);
@@ -168,8 +168,8 @@ internal static class RewardMapper
     /// </summary>
     private static RewardResult ResultOf(BattleResult? result) => result switch
     {
-        BattleResult.Win => RewardResult.Win,
-        BattleResult.Lose or BattleResult.Breakage => RewardResult.Lose,
+        BattleResult.Win => RewardResult.Victory,
+        BattleResult.Lose or BattleResult.Breakage => RewardResult.Defeat,
         BattleResult.Escape => RewardResult.Escape,
         BattleResult.Raid => RewardResult.Raid,
         _ => RewardResult.None,
@@ -293,7 +293,7 @@ internal static class RewardMapper
     {
         RewardItem.Energy or RewardItem.Mana or RewardItem.Crystal or RewardItem.SocialPoint => RewardCategory.Currency,
         RewardItem.Rune or RewardItem.Grindstone or RewardItem.EnchantedGem or RewardItem.Artifact => RewardCategory.Equipment,
-        RewardItem.UnknownScroll or RewardItem.MysticalScroll or RewardItem.LightDarkScroll or RewardItem.LegendaryScroll or RewardItem.FireScroll or RewardItem.WaterScroll or RewardItem.WindScroll or RewardItem.TranscendenceScroll or RewardItem.SummoningStone or RewardItem.MysticalScrollPiece or RewardItem.LightDarkScrollPiece or RewardItem.LegendaryScrollPiece => RewardCategory.Scroll,
+        RewardItem.UnknownScroll or RewardItem.MysticalScroll or RewardItem.LightDarkScroll or RewardItem.LegendaryScroll or RewardItem.FireScroll or RewardItem.WaterScroll or RewardItem.WindScroll or RewardItem.TranscendenceScroll or RewardItem.SummoningStone or RewardItem.MysticalScrollPiece or RewardItem.LightDarkScrollPiece or RewardItem.LegendaryScrollPiece => RewardCategory.Summoning,
         RewardItem.Monster1Star or RewardItem.Monster2Star or RewardItem.Monster3Star or RewardItem.Monster4Star or RewardItem.Monster5Star or RewardItem.WaterPiece or RewardItem.FirePiece or RewardItem.WindPiece or RewardItem.LightDarkPiece or RewardItem.Monster6Star => RewardCategory.Monster,
         RewardItem.GloryPoint or RewardItem.GuildPoint => RewardCategory.Other,
         >= RewardItem.HardWood and <= RewardItem.LightDarkCrystal => RewardCategory.Material,
@@ -374,15 +374,15 @@ internal static class RewardMapper
         // Main is non-null here, but if its type is None it maps to null and ships as "?"
         // with value 0.
         return new RuneDto(
-            Type: rune.RuneType.ToString(),
+            Set: rune.RuneType.ToString(),
             Slot: rune.Slot,
             Stars: rune.Stars,
             Level: rune.Level,
             Main: ToDto(rune.Main) ?? new RuneStatDto("?", 0, false),
-            Sub: sub,
+            Innate: sub,
             Subs: subs,
             Efficiency: Efficiency(() => CEfficiencyCalculator.Calculate(rune)),
-            MaximumEfficiency: Efficiency(() => CEfficiencyCalculator.CalculateMaximum(rune)),
+            MaxEfficiency: Efficiency(() => CEfficiencyCalculator.CalculateMaximum(rune)),
             Grade: RuneFilterMapper.GradeOf(grade),
             ProfilePoints: ProfilePoints(rune, profiles));
     }
@@ -413,10 +413,10 @@ internal static class RewardMapper
                 IdealPoints: Math.Round(SRuneProfileScore.IdealPoints(profile), 1),
                 Percent: Math.Round(score.Percent, 1),
                 MinimumPercent: profiles.MinimumPercent,
-                MaximumProfile: max.Profile,
-                MaximumPoints: Math.Round(max.Points, 1),
-                MaximumIdealPoints: Math.Round(SRuneProfileScore.IdealPoints(maxProfile), 1),
-                MaximumPercent: Math.Round(max.Percent, 1));
+                MaxProfile: max.Profile,
+                MaxPoints: Math.Round(max.Points, 1),
+                MaxIdealPoints: Math.Round(SRuneProfileScore.IdealPoints(maxProfile), 1),
+                MaxPercent: Math.Round(max.Percent, 1));
         }
         catch (NullReferenceException)
         {

@@ -2,5 +2,5 @@ namespace SwBot.Daemon.Contracts;
 
 public sealed record GrindGemDto(
     string Set,
-    RuneStatDto Stat,
+    RuneStatDto? Stat,
     GrindGrade? Grade);

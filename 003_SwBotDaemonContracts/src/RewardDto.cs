@@ -10,8 +10,8 @@ public sealed record RewardDto(
     RewardResult Result,
     bool IsBattle,
     FarmArt Art,
-    string Place,
-    string Stage,
+    string? Place,
+    string? Stage,
     System.Collections.Generic.IReadOnlyList<DropDto> Drops,
     int Screens);
 

@@ -8,7 +8,7 @@ public sealed record RuneDto(
     int Stars,
     int Level,
     RuneStatDto Main,
-    RuneStatDto Innate,
+    RuneStatDto? Innate,
     IReadOnlyList<RuneStatDto> Subs,
     double? Efficiency,
     double? MaxEfficiency,
