@@ -1,3 +1,4 @@
+using SwBot.Model;
 using SwBot.Model.Enums;
 
 namespace SwBot.Core.Rewards;
@@ -8,6 +9,12 @@ public class CRewardDrop
     public RewardType Type { get; set; }
 
     public int Count { get; set; }
+
+    /// <summary>The rune of a rune drop.</summary>
+    public Rune? Rune { get; set; }
+
+    /// <summary>The artifact of an artifact drop.</summary>
+    public CArtifact? Artifact { get; set; }
 
     /// <summary>Whether the bot sold the drop (a rune no filter kept).</summary>
     public bool IsSold { get; set; }

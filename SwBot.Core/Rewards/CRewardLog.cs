@@ -3,6 +3,7 @@ using GarneRia.Common;
 using Microsoft.Data.Sqlite;
 using SwBot.Core.Paths;
 using SwBot.Core.Settings;
+using SwBot.Model;
 
 namespace SwBot.Core.Rewards;
 
@@ -72,6 +73,10 @@ public sealed class CRewardLog : IRewardLog
     public IReadOnlyList<CRewardModel> Older(long beforeSeq, int days) =>
         Query("Seq < $before AND Time >= $from", ("$before", beforeSeq), ("$from", Since(days)));
 
+    public IReadOnlyList<Rune> Runes(int days) => DropsOf(days).Select(drop => drop.Rune).OfType<Rune>().ToList();
+
+    public IReadOnlyList<CArtifact> Artifacts(int days) => DropsOf(days).Select(drop => drop.Artifact).OfType<CArtifact>().ToList();
+
     public CRewardModel? Find(long seq)
     {
         lock (_gate)
@@ -88,6 +93,8 @@ public sealed class CRewardLog : IRewardLog
 
     public IReadOnlyList<CRewardModel> Between(DateTime fromUtc, DateTime toUtc) =>
         Query("Time >= $from AND Time < $to", ("$from", fromUtc.Ticks), ("$to", toUtc.Ticks));
+
+    private IEnumerable<CRewardDrop> DropsOf(int days) => Query("Time >= $from", ("$from", Since(days))).SelectMany(reward => reward.Drops);
 
     /// <summary>Copies every screen of the reward that lies elsewhere into the log's folder and points its drops at the copy.</summary>
     private void KeepScreens(CRewardModel reward)

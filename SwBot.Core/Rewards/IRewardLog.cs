@@ -1,3 +1,5 @@
+using SwBot.Model;
+
 namespace SwBot.Core.Rewards;
 
 /// <summary>
@@ -17,6 +19,12 @@ public interface IRewardLog
 
     /// <summary>The rewards numbered below <paramref name="beforeSeq"/> of the last days, from the database.</summary>
     IReadOnlyList<CRewardModel> Older(long beforeSeq, int days);
+
+    /// <summary>The runes the rewards of the last days brought, from the database.</summary>
+    IReadOnlyList<Rune> Runes(int days);
+
+    /// <summary>The artifacts the rewards of the last days brought, from the database.</summary>
+    IReadOnlyList<CArtifact> Artifacts(int days);
 
     /// <summary>One reward by its number, or null.</summary>
     CRewardModel? Find(long seq);
