@@ -16,6 +16,12 @@ public class CRewardModel
     /// <summary>How the battle ended; null when the reward was no battle.</summary>
     public BattleResult? Result { get; set; }
 
+    /// <summary>Where the reward came from; null when not known.</summary>
+    public TypeOfFarm? TypeOfFarm { get; set; }
+
+    /// <summary>The scenario of a <see cref="Model.Enums.TypeOfFarm.Scenario"/> reward.</summary>
+    public Scenario? Scenario { get; set; }
+
     public Stage? Stage { get; set; }
 
     public List<CRewardDrop> Drops { get; set; } = [];

@@ -1,3 +1,5 @@
+using SwBot.Core.Settings;
+
 namespace SwBot.Core.Stats;
 
 /// <summary>
@@ -23,6 +25,10 @@ public sealed class GameDayRule
 
     /// <summary>The days of the game's server and its events: from midnight UTC.</summary>
     public static GameDayRule Events { get; } = new(TimeZoneInfo.Utc, TimeSpan.Zero);
+
+    /// <summary>The days the main settings of a profile choose (<see cref="CMainSettings.GameDayMode"/>).</summary>
+    public static GameDayRule From(CMainSettings main) =>
+        main.GameDayMode == GameDayMode.ServerTime ? Events : LocalTime();
 
     /// <summary>The day a moment belongs to.</summary>
     public DateOnly DayOf(DateTimeOffset moment) =>
