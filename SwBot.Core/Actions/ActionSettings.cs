@@ -1,3 +1,5 @@
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using SwBot.Model.Enums;
 using static SwBot.Model.Enums.TypeOfFarm;
 
@@ -45,4 +47,76 @@ public static class ActionSettings
         if (kind == EActionType.DepositWonBid && placement != ActionPlacement.Automation) sections.Add(Name);
         return sections;
     }
+    /// <summary>
+    /// The settings document of the action: its kind, the blocks of its form, the places to choose
+    /// from ("options") and the values.
+    /// </summary>
+    public static string Export(CActionModel action, ActionPlacement placement)
+    {
+        var sections = SectionsOf(action.Kind, placement);
+        var values = new JsonObject();
+        var document = new JsonObject
+        {
+            ["kind"] = action.Kind.ToString(),
+            ["sections"] = new JsonArray(sections.Select(section => (JsonNode?)section).ToArray()),
+        };
+        if (sections.Contains(Location))
+        {
+            document["options"] = new JsonObject
+            {
+                [Location] = new JsonArray(PlacesOf(action.Kind).Select(place => (JsonNode?)new JsonObject { ["value"] = place.ToString() }).ToArray()),
+            };
+            values[Location] = action.Location;
+            values["stage"] = action.Stage;
+        }
+        if (sections.Contains(Window))
+        {
+            values["startMinute"] = action.StartMinute;
+            values["endMinute"] = action.EndMinute;
+            values["days"] = (int)action.Days;
+            values["repeatCount"] = action.RepeatCount;
+        }
+        if (sections.Contains(Name)) values[Name] = action.Name;
+        document["values"] = values;
+        return document.ToJsonString();
+    }
+
+    /// <summary>
+    /// Takes the values of a whole settings document (as <see cref="Export"/> writes it) into the
+    /// action. Throws (JsonException, ArgumentException, InvalidOperationException or
+    /// FormatException) for one that does not fit, and then the action is left as it was.
+    /// </summary>
+    public static void Apply(CActionModel action, string document, ActionPlacement placement)
+    {
+        var root = JsonNode.Parse(document) as JsonObject ?? throw new ArgumentException("The settings are not an object.");
+        if (root["kind"]?.GetValue<string>() != action.Kind.ToString())
+            throw new ArgumentException("The kind of an action can not be changed.");
+        var values = root["values"] as JsonObject ?? throw new ArgumentException("The settings have no values.");
+        var sections = SectionsOf(action.Kind, placement);
+        var copy = new CActionModel { Location = action.Location, Stage = action.Stage, StartMinute = action.StartMinute,
+            EndMinute = action.EndMinute, Days = action.Days, RepeatCount = action.RepeatCount, Name = action.Name };
+        if (sections.Contains(Location))
+        {
+            copy.Location = values[Location]?.GetValue<string>();
+            if (PlaceOf(action.Kind, copy.Location) is null)
+                throw new ArgumentException($"{action.Kind} can not farm '{copy.Location}'.");
+            copy.Stage = values["stage"]?.GetValue<string>();
+        }
+        if (sections.Contains(Window))
+        {
+            copy.StartMinute = Minute(values["startMinute"]);
+            copy.EndMinute = Minute(values["endMinute"]);
+            var days = values["days"]?.GetValue<int>() ?? 0;
+            if (days is < 0 or > (int)ScheduleDays.All) throw new ArgumentException("The days are a mask of 7 bits.");
+            copy.Days = (ScheduleDays)days;
+            copy.RepeatCount = values["repeatCount"]?.GetValue<int>();
+            if (copy.RepeatCount < 1) throw new ArgumentException("An action repeats at least once.");
+        }
+        if (sections.Contains(Name)) copy.Name = values[Name]?.GetValue<string>();
+        (action.Location, action.Stage, action.StartMinute, action.EndMinute, action.Days, action.RepeatCount, action.Name) =
+            (copy.Location, copy.Stage, copy.StartMinute, copy.EndMinute, copy.Days, copy.RepeatCount, copy.Name);
+    }
+
+    private static int Minute(JsonNode? node) =>
+        node?.GetValue<int>() is int minute and >= 0 and <= 24 * 60 ? minute : throw new ArgumentException("A minute of the day is from 0 to 1440.");
 }
