@@ -95,11 +95,10 @@ public static class SRuneProfileScore
         GemValues.Keys.Where(stat => stat != rune.Main?.StatType && lines.All(line => line.Stat != stat))
             .OrderByDescending(profile.SubstatRatio).Cast<StatType?>().FirstOrDefault();
 
-    private static StatGem? GemFor(Rune rune, CRuneProfile profile, List<StatLine> lines, StatLine worst)
-    {
-        var stat = Free(rune, profile, lines.Where(line => line != worst));
-        return stat == null ? null : new StatGem(stat.Value, GemValues[stat.Value], PointsOf(profile, stat.Value, GemValues[stat.Value]));
-    }
+    /// <summary>The gem scoring most in place of the worst substat: any stat not on the rune but that one.</summary>
+    private static StatGem? GemFor(Rune rune, CRuneProfile profile, List<StatLine> lines, StatLine worst) =>
+        GemValues.Where(gem => gem.Key != rune.Main?.StatType && lines.All(line => line == worst || line.Stat != gem.Key))
+            .Select(gem => new StatGem(gem.Key, gem.Value, PointsOf(profile, gem.Key, gem.Value))).MaxBy(gem => gem.Points);
 
     private static List<StatLine> MaxLines(Rune rune, CRuneProfile profile)
     {
