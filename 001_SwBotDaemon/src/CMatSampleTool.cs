@@ -133,7 +133,7 @@ internal static class CMatSampleTool
         // A sample size of 0 x 0, as ImageSize gives for an unreadable picture, lets any area pass
         // here.
         if (area.Width < sampleWidth || area.Height < sampleHeight)
-            return $"The area is not smaller than the sample ({sampleWidth} x {sampleHeight}).";
+            return $"The area is smaller than the sample ({sampleWidth} x {sampleHeight}).";
 
         return null;
     }
@@ -348,7 +348,7 @@ internal static class CMatSampleTool
     }
 
     /// <summary>The member of the enum a name stands for, with the path of its picture.</summary>
-    internal static (SourceSample Sample, string? PicturePath)? FindSource(string root, string name)
+    internal static (SourceSample Source, string? Image)? FindSource(string root, string name)
     {
         SourceSample? sample = ParseSamples(File.ReadAllText(Path.Combine(root, EnumsFile))).FirstOrDefault(sample => sample.Name == name);
         return sample is null ? null : (sample, PicturePath(root, sample.File));

@@ -4,7 +4,7 @@ public sealed record MatSampleInfoDto(
     string Name,
     string? File,
     double Threshold,
-    MatSampleAreaDto SearchArea,
+    MatSampleAreaDto? SearchArea,
     int Width,
     int Height,
     bool Editable);

@@ -3,7 +3,7 @@ namespace SwBot.Daemon.Contracts;
 /// <summary>Запрос на добавление образца шаблона; изображение закодировано в Base64.</summary>
 public sealed record AddMatSampleRequest(
     string Name,
-    string Subfolder,
+    string? Subfolder,
     double Threshold,
     string ImageBase64,
     MatSampleAreaDto? SearchArea = null);

@@ -2,5 +2,5 @@ namespace SwBot.Daemon.Contracts;
 
 public sealed record UpdateMatSampleRequest(
     double Threshold,
-    MatSampleAreaDto SearchArea,
+    MatSampleAreaDto? SearchArea,
     string? ImageBase64 = null);
