@@ -7,7 +7,6 @@ using SwBot.Core.Services;
 using SwBot.Daemon.Contracts;
 using SwBot.Model;
 using SwBot.Model.Enums;
-using SwBot.Model.Sources;
 
 /// <summary><see cref="CRewardModel"/>/<see cref="CRewardDrop"/>/<see cref="Rune"/> -> contract DTOs for the
 /// daemon's live reward read paths. Shaping only - every decision a consumer needs (station, place art,

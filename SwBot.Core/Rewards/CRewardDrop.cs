@@ -1,3 +1,4 @@
+using SwBot.Core.Runes;
 using SwBot.Model;
 using SwBot.Model.Enums;
 
@@ -12,6 +13,9 @@ public class CRewardDrop
 
     /// <summary>The rune of a rune drop.</summary>
     public Rune? Rune { get; set; }
+
+    /// <summary>The gem of a grindstone or enchanted gem drop.</summary>
+    public Grind? Grind { get; set; }
 
     /// <summary>The artifact of an artifact drop.</summary>
     public CArtifact? Artifact { get; set; }

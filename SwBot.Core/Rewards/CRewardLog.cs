@@ -2,8 +2,10 @@ using System.Text.Json;
 using GarneRia.Common;
 using Microsoft.Data.Sqlite;
 using SwBot.Core.Paths;
+using SwBot.Core.Runes;
 using SwBot.Core.Settings;
 using SwBot.Model;
+using SwBot.Model.Enums;
 
 namespace SwBot.Core.Rewards;
 
@@ -76,6 +78,9 @@ public sealed class CRewardLog : IRewardLog
     public IReadOnlyList<Rune> Runes(int days) => DropsOf(days).Select(drop => drop.Rune).OfType<Rune>().ToList();
 
     public IReadOnlyList<CArtifact> Artifacts(int days) => DropsOf(days).Select(drop => drop.Artifact).OfType<CArtifact>().ToList();
+
+    public IReadOnlyList<Grind> Grinds(int days) =>
+        DropsOf(days).Where(drop => drop.Type.IsGrind()).Select(drop => drop.Grind).OfType<Grind>().ToList();
 
     public CRewardModel? Find(long seq)
     {

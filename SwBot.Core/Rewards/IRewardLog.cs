@@ -1,3 +1,4 @@
+using SwBot.Core.Runes;
 using SwBot.Model;
 
 namespace SwBot.Core.Rewards;
@@ -25,6 +26,9 @@ public interface IRewardLog
 
     /// <summary>The artifacts the rewards of the last days brought, from the database.</summary>
     IReadOnlyList<CArtifact> Artifacts(int days);
+
+    /// <summary>The grindstones and enchanted gems the rewards of the last days brought, from the database.</summary>
+    IReadOnlyList<Grind> Grinds(int days);
 
     /// <summary>One reward by its number, or null.</summary>
     CRewardModel? Find(long seq);
