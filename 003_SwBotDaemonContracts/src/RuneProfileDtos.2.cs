@@ -22,7 +22,7 @@ public sealed record RuneCheckDto(
     IReadOnlyList<RuneProfileScoreDto> Profiles);
 
 /// <summary>Every rune scored against every loaded profile — the dashboard's single read.
-/// <c>Runes</c> mirrors the equipped-rune set order (slot 1..6).</summary>
+/// <c>Runes</c> keeps the order of the runes in the request.</summary>
 public sealed record RuneProfilesCheckDto(
     double MinimumPercent,
     IReadOnlyList<RuneCheckDto> Runes);
@@ -46,8 +46,8 @@ public sealed record StatPointsDto(
     double Points,
     GemSwapDto? Gem);
 
-/// <summary>Ask for one rune's per-profile score breakdown. <c>Profile</c> filters to one
-/// profile's stat set (case-insensitive); empty scores against every loaded profile.
+/// <summary>Ask for one rune's per-profile score breakdown. <c>Profile</c> names the one
+/// profile (case-insensitive) the rune is scored against.
 /// <c>Rune</c> is input-only — point the daemon at the same JSON the install UI dumps
 /// (<c>runeset.Rune[slot-1]</c>) to compute the exact same breakdown.</summary>
 public sealed record RuneBreakdownRequest(
