@@ -1,3 +1,4 @@
+using SwBot.Core.Paths;
 using SwBot.Core.Runes;
 using SwBot.Core.Services;
 using SwBot.Model;
@@ -5,6 +6,7 @@ using SwBot.Model.Enums;
 
 namespace SwBot.Tests.Filters;
 
+[Collection("AppPaths")]
 public class ArtifactGrindFilterTests
 {
     private static CArtifact Artifact(EArtifactType type = EArtifactType.Fire, StatType main = StatType.HpPercent, Grade grade = Grade.Hero) => new()
@@ -51,5 +53,28 @@ public class ArtifactGrindFilterTests
         Assert.True(filter.IsGoodGrind(Of(RuneType.Energy, StatType.SpeedFlat, Grade.Legend)));
         filter.IsEnabled = false;
         Assert.False(filter.IsGoodGrind(Of(RuneType.Energy, StatType.SpeedFlat, Grade.Legend)));
+    }
+
+    [Fact]
+    public void Artifact_and_grind_filters_start_from_the_defaults_and_are_kept_in_the_profile()
+    {
+        AppPaths.SettingsFolder = Path.Combine(Path.GetTempPath(), "swbot-tests-" + Guid.NewGuid().ToString("N"));
+        var profile = Guid.NewGuid();
+        var artifacts = CArtifactFilters.Load(profile);
+        var grinds = CGrindFilters.Load(profile);
+        Assert.Equal(CArtifactFilters.GetDefaultFilters().Length, artifacts.ArtifactFilters.Length);
+        Assert.Equal(CGrindFilters.GetDefaultFilters().Length, grinds.GrindFilters.Length);
+
+        artifacts.ArtifactFilters = [Filter(Grade.Grade2ToGrade3)];
+        artifacts.Save();
+        grinds.GrindFilters = [new(true, "g", true, [RuneType.None, RuneType.Will], [new(StatType.Accuracy, Grade.Rare)])];
+        grinds.Save();
+
+        var artifact = Assert.Single(CArtifactFilters.Load(profile).ArtifactFilters);
+        Assert.Equal((EArtifactType.Fire | EArtifactType.Attack, Grade.Grade2ToGrade3), (artifact.Types, artifact.MinimumGrade));
+        Assert.Equal([StatType.HpPercent, StatType.SpeedFlat], artifact.MainProperties.Select(stat => stat.StatType));
+        var grind = Assert.Single(CGrindFilters.Load(profile).GrindFilters);
+        Assert.Equal([RuneType.None, RuneType.Will], grind.RuneType);
+        Assert.Equal((StatType.Accuracy, Grade.Rare), (grind.StatGrades[0].Stat, grind.StatGrades[0].MinGrade));
     }
 }
