@@ -25,9 +25,9 @@ internal static class EnergyTests
     public static string Scenario(EnergyScreen screen) => screen switch
     {
         EnergyScreen.MainScreen => "MainScreenLastEnergy",
-        EnergyScreen.RepeatFight => "RepeatBattleEnergy",
-        EnergyScreen.Victory => "BattleEndLastEnergy",
-        EnergyScreen.VictoryRift => "BattleRiftEndLastEnergy",
+        EnergyScreen.RepeatBattle => "RepeatBattleEnergy",
+        EnergyScreen.BattleEnd => "BattleEndLastEnergy",
+        EnergyScreen.RiftBattleEnd => "BattleRiftEndLastEnergy",
         _ => throw new ArgumentOutOfRangeException(nameof(screen), screen, null),
     };
 

@@ -32,8 +32,8 @@ internal static class PriceTests
     /// <summary>The folder name the tests of a screen are laid out under.</summary>
     public static string Scenario(PriceScreen screen) => screen switch
     {
-        PriceScreen.RuneDrop => "RuneDrop",
-        PriceScreen.Shops => "Shops",
+        PriceScreen.RuneDropSell => "RuneDrop",
+        PriceScreen.ShopBuy => "Shops",
         _ => throw new ArgumentOutOfRangeException(nameof(screen), screen, null),
     };
 

@@ -6,10 +6,10 @@ internal static class TestDataFolder
 {
     public static string Root(IConfiguration configuration)
     {
-        // The configuration key wins over the environment variable. A blank result falls back to
-        // SwBotTestData under the user profile.
-        string? configured = configuration["Daemon:TestData"]
-            ?? Environment.GetEnvironmentVariable("SWBOT_TESTDATA_DIR");
+        // The configuration key wins over the environment variable unless it is blank. With both
+        // blank, SwBotTestData under the user profile is the folder.
+        string? configured = new[] { configuration["Daemon:TestData"], Environment.GetEnvironmentVariable("SWBOT_TESTDATA_DIR") }
+            .FirstOrDefault(value => !string.IsNullOrWhiteSpace(value));
 
         if (!string.IsNullOrWhiteSpace(configured))
         {

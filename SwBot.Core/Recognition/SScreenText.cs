@@ -16,9 +16,6 @@ internal static class SScreenText
     /// <summary>The engine every recognizer reads with; its models load at the first reading.</summary>
     public static readonly IOcrEngine Engine = new RapidOcrEngine(null);
 
-    /// <summary>The name the developer tools report the engine under.</summary>
-    public const string EngineName = "RapidOcr";
-
     /// <summary>A number, with or without separators of thousands (12,345 / 12.345 / 12 345).</summary>
     private static readonly Regex NumberPattern = new(@"\d{1,3}(?:[,.' ]\d{3})+(?!\d)|\d+", RegexOptions.Compiled);
 
