@@ -7,7 +7,7 @@ namespace GarneRia.Engine.Vision.Ocr
     {
         /// <summary>Finds every line of text; lines on one row are joined by spaces, rows by new lines.</summary>
         Auto,
-        /// <summary>The picture holds one line of text and nothing else.</summary>
+        /// <summary>The picture holds one line of text: everything read is joined into it.</summary>
         SingleWord
     }
 

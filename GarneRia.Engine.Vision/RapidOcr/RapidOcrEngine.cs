@@ -12,11 +12,8 @@ namespace GarneRia.Engine.Vision.RapidOcr
     /// </summary>
     public sealed class RapidOcrEngine : IOcrEngine
     {
-        /// <summary>Height a single line is scaled to before it is read.</summary>
-        private const int LineHeight = 48;
-
-        private static readonly ConcurrentDictionary<string, Lazy<Models>> Loaded = new();
-        private readonly Lazy<Models> _models;
+        private static readonly ConcurrentDictionary<string, Lazy<RapidOcrNet.RapidOcr>> Loaded = new();
+        private readonly Lazy<RapidOcrNet.RapidOcr> _ocr;
 
         /// <param name="modelFolder">The folder of the model files; null for the package's models beside the program.</param>
         public RapidOcrEngine(string? modelFolder)
@@ -24,29 +21,22 @@ namespace GarneRia.Engine.Vision.RapidOcr
             string folder = Path.GetFullPath(string.IsNullOrEmpty(modelFolder)
                 ? Path.Combine(AppContext.BaseDirectory, "models", "v5")
                 : modelFolder);
-            _models = Loaded.GetOrAdd(folder, f => new Lazy<Models>(() => new Models(f)));
+            _ocr = Loaded.GetOrAdd(folder, f => new Lazy<RapidOcrNet.RapidOcr>(() => Load(f)));
         }
 
         public string Recognize(Color[,] image, string whitelist, OcrPageMode mode)
         {
             using SKBitmap bitmap = ToBitmap(image);
-            Models models = _models.Value;
+            RapidOcrNet.RapidOcr ocr = _ocr.Value;
             string text;
-            lock (models)
+            lock (ocr)
             {
-                text = mode == OcrPageMode.SingleWord ? ReadLine(models.Line, bitmap) : ReadPage(models.Page, bitmap);
+                text = ReadPage(ocr, bitmap);
             }
+            if (mode == OcrPageMode.SingleWord) text = text.Replace('\n', ' ');
             return string.IsNullOrEmpty(whitelist)
                 ? text
                 : new string(text.Where(c => char.IsWhiteSpace(c) || whitelist.Contains(c)).ToArray()).Trim();
-        }
-
-        private static string ReadLine(TextRecognizer recognizer, SKBitmap bitmap)
-        {
-            if (bitmap.Height >= LineHeight) return string.Concat(recognizer.GetTextLine(bitmap, default).Chars).Trim();
-            float scale = (float)LineHeight / bitmap.Height;
-            using SKBitmap scaled = bitmap.Resize(new SKImageInfo((int)(bitmap.Width * scale), LineHeight), SKSamplingOptions.Default);
-            return string.Concat(recognizer.GetTextLine(scaled, default).Chars).Trim();
         }
 
         /// <summary>Lines whose middles lie within the other's height form one row, read left to right.</summary>
@@ -62,8 +52,7 @@ namespace GarneRia.Engine.Vision.RapidOcr
                 if (rows.Count == 0 || (block.Top + block.Bottom) / 2 > rows[^1][0].Bottom) rows.Add([]);
                 rows[^1].Add(block);
             }
-            var text = string.Join('\n', rows.Select(row => string.Join(' ', row.OrderBy(b => b.Left).Select(b => b.Text.Trim()))));
-            return text;
+            return string.Join('\n', rows.Select(row => string.Join(' ', row.OrderBy(b => b.Left).Select(b => b.Text.Trim()))));
         }
 
         private static SKBitmap ToBitmap(Color[,] image)
@@ -79,18 +68,12 @@ namespace GarneRia.Engine.Vision.RapidOcr
             return bitmap;
         }
 
-        private sealed class Models
+        private static RapidOcrNet.RapidOcr Load(string folder)
         {
-            public readonly RapidOcrNet.RapidOcr Page = new();
-            public readonly TextRecognizer Line = new();
-
-            public Models(string folder)
-            {
-                string rec = Path.Combine(folder, "latin_PP-OCRv5_rec_mobile_infer.onnx"), keys = Path.Combine(folder, "ppocrv5_latin_dict.txt");
-                Page.InitModels(Path.Combine(folder, "ch_PP-OCRv5_mobile_det.onnx"),
-                    Path.Combine(folder, "ch_PP-LCNet_x0_25_textline_ori_cls_mobile.onnx"), rec, keys, 0);
-                Line.InitModel(rec, keys, 0);
-            }
+            var ocr = new RapidOcrNet.RapidOcr();
+            ocr.InitModels(Path.Combine(folder, "ch_PP-OCRv5_mobile_det.onnx"), Path.Combine(folder, "ch_PP-LCNet_x0_25_textline_ori_cls_mobile.onnx"),
+                Path.Combine(folder, "latin_PP-OCRv5_rec_mobile_infer.onnx"), Path.Combine(folder, "ppocrv5_latin_dict.txt"), 0);
+            return ocr;
         }
     }
 }

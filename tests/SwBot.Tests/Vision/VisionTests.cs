@@ -9,7 +9,7 @@ namespace SwBot.Tests.Vision;
 public class VisionTests
 {
     [Fact]
-    public void OcrReadsRowsInOrderAndKeepsOnlyTheWhitelist()
+    public void OcrReadsRowsInOrderOrOneLineAndKeepsOnlyTheWhitelist()
     {
         using var screens = new Screens();
         using Mat screen = Cv2.ImRead(screens.Draw(("Glory", 100, 200), ("25", 400, 200), ("Victory", 100, 400)));
@@ -24,6 +24,7 @@ public class VisionTests
 
         Assert.Equal("Glory 25\nVictory", engine.Recognize(image, "", OcrPageMode.Auto));
         Assert.Equal("25", engine.Recognize(image, "0123456789", OcrPageMode.Auto));
+        Assert.Equal("Glory 25 Victory", engine.Recognize(image, "", OcrPageMode.SingleWord));
     }
 
     [Fact]
