@@ -1,0 +1,164 @@
+using GarneRia.Engine.Device;
+using SwBot.Core.Actions;
+using SwBot.Core.Hosting;
+using SwBot.Core.Rewards;
+using SwBot.Core.Stats;
+using SwBot.Model.Enums;
+
+namespace SwBot.Core.FarmControl;
+
+/// <summary>
+/// The farm of a bot. Started, it runs on a thread of its own, pass after pass: the first due row
+/// of the schedule (the due children of a compound row), else the main farm. Each action takes a
+/// screenshot, reads a reward on it and counts a repeat of its row. The stop flag is checked
+/// between actions; a device error ends the farm.
+/// </summary>
+public sealed class FarmController : IFarmController
+{
+    private readonly BotInstance _bot;
+    private readonly object _gate = new();
+    private CancellationTokenSource? _stop;
+    private volatile ETaskStatus _status = ETaskStatus.NotStarted;
+
+    public FarmController(BotInstance bot) => _bot = bot;
+
+    public ETaskStatus Status => _status;
+
+    public CurrentFarmInfo? CurrentFarm { get; private set; }
+
+    public FarmInterlude Interlude { get; private set; }
+
+    /// <summary>The row (or main farm) that runs now.</summary>
+    public Guid? ActiveActionId { get; private set; }
+
+    /// <summary>The row whose last run failed.</summary>
+    public Guid? FailedActionId { get; private set; }
+
+    public FarmToggleState GetToggleState() => _status switch
+    {
+        ETaskStatus.Running => FarmToggleState.Running,
+        ETaskStatus.Stopping => FarmToggleState.Stopping,
+        _ when !_bot.Device.IsConnected => FarmToggleState.NotReady,
+        _ when !_bot.Schedule.Main.IsTurnedOn => FarmToggleState.Disabled,
+        _ => FarmToggleState.Enabled,
+    };
+
+    public void Start(StartOrigin origin)
+    {
+        lock (_gate)
+        {
+            if (_status is ETaskStatus.Running or ETaskStatus.Stopping) return;
+            _stop = new CancellationTokenSource();
+            _bot.Session.Cancellation.Bind(_stop.Token);
+            _status = ETaskStatus.Running;
+            new Thread(() => Run(_stop.Token)) { IsBackground = true, Name = "Farm of " + _bot.Device.Serial }.Start();
+        }
+    }
+
+    public void Stop()
+    {
+        lock (_gate)
+        {
+            if (_status == ETaskStatus.Running)
+            {
+                _status = ETaskStatus.Stopping;
+                _stop!.Cancel();
+            }
+            else if (_status == ETaskStatus.NotStarted) _status = ETaskStatus.Stopped;
+        }
+    }
+
+    private void Run(CancellationToken stop)
+    {
+        var run = _bot.Log.NextActionId();
+        _bot.Log.Add(run, "Farm", "The farm is started.", StepStatus.Succeeded);
+        FailedActionId = null;
+        try
+        {
+            while (!stop.IsCancellationRequested)
+                Pass();
+        }
+        catch (OperationCanceledException) { }
+        catch (Exception error)
+        {
+            _bot.Log.Add(run, "Farm", "The farm is stopped: " + error.Message, StepStatus.Failed);
+        }
+        finally
+        {
+            lock (_gate)
+            {
+                (CurrentFarm, ActiveActionId, Interlude) = (null, null, FarmInterlude.None);
+                _status = ETaskStatus.Stopped;
+            }
+            _bot.Log.Add(run, "Farm", "The farm is stopped.", StepStatus.Succeeded);
+        }
+    }
+
+    /// <summary>One pass: the first due row, or the main farm when none is due.</summary>
+    private void Pass()
+    {
+        var schedule = _bot.Schedule;
+        var row = schedule.FirstDue(DateTime.Now);
+        if (row is null)
+        {
+            if (!schedule.Main.IsTurnedOn) throw new InvalidOperationException("No row of the schedule is due and the main farm is off.");
+            Interlude = FarmInterlude.Main;
+            RunAction(schedule.Main, schedule.Main.Id);
+            return;
+        }
+        Interlude = FarmInterlude.None;
+        var actions = row.Kind == EActionType.Compound
+            ? row.Children.Where(child => CSchedule.IsDue(child, DateTime.Now)).ToList()
+            : [row];
+        foreach (var action in actions)
+        {
+            RunAction(action, row.Id);
+            if (action != row) action.RepeatDone++;
+        }
+        row.RepeatDone++;
+        _bot.SaveSchedule();
+    }
+
+    private void RunAction(CActionModel action, Guid rowId)
+    {
+        var farm = CurrentFarmInfo.From(action);
+        (CurrentFarm, ActiveActionId) = (farm, rowId);
+        var step = _bot.Log.Add(_bot.Log.NextActionId(), action.Kind.ToDisplayName(),
+            farm?.Place is { } place ? "Farming " + place + "." : "Running.");
+        try
+        {
+            var screen = _bot.Session.DoScreenshot();
+            var reading = SRewardRecognizer.Recognize(screen);
+            if (reading.Found)
+                _bot.Rewards.Add(new CRewardModel
+                {
+                    TypeOfFarm = farm?.Place as Scenario? is null ? farm?.Place as TypeOfFarm? : TypeOfFarm.Scenario,
+                    Scenario = farm?.Place as Scenario?,
+                    Drops = [new CRewardDrop { Type = reading.Type, Count = reading.Count, Rune = reading.Rune, ScreenPath = screen }],
+                });
+            _bot.Log.Update(step.Id, StepStatus.Succeeded, reading.Found ? $"Reward: {reading.Name} x{reading.Count}." : null);
+            RecordRoutine(action.Kind, true);
+        }
+        catch (OperationCanceledException)
+        {
+            _bot.Log.Update(step.Id, StepStatus.Warning, "Stopped.");
+            throw;
+        }
+        catch (Exception error)
+        {
+            FailedActionId = rowId;
+            _bot.Log.Update(step.Id, StepStatus.Failed, error.Message);
+            RecordRoutine(action.Kind, false);
+            throw;
+        }
+        _bot.Session.ActionWait(DeviceSession.DefaultWaitMs);
+    }
+
+    /// <summary>An action of a kind of the routine counts for the routine too.</summary>
+    private void RecordRoutine(EActionType kind, bool succeeded)
+    {
+        var now = DateTime.UtcNow;
+        _bot.Routine.Record(kind, succeeded, now, GameDayRule.From(_bot.MainSettings).DayOf(new DateTimeOffset(now)));
+        _bot.SaveRoutine();
+    }
+}

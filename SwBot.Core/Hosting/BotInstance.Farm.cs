@@ -1,0 +1,79 @@
+using SwBot.Core.Actions;
+using SwBot.Core.FarmControl;
+using SwBot.Core.Routine;
+using SwBot.Core.Settings;
+using SwBot.Core.Stats;
+
+namespace SwBot.Core.Hosting;
+
+/// <summary>The farm of the bot, and the settings, schedule and routine of its profile.</summary>
+public partial class BotInstance
+{
+    private FarmController? _farm;
+
+    public FarmController FarmController => LazyInitializer.EnsureInitialized(ref _farm, () => new FarmController(this));
+
+    public IFarmController Farm => FarmController;
+
+    public CMainSettings MainSettings => Part(() => Load<CMainSettings>(CMainSettings.DocumentName));
+    public CCheckOptions ArenaOptions => Part(() => Load<CCheckOptions>(CCheckOptions.ArenaDocument));
+    public CCheckOptions MagicShopOptions => Part(() => Load<CCheckOptions>(CCheckOptions.MagicShopDocument));
+    public CSchedule Schedule => Part(() => CSchedule.Load(ProfileId));
+    public CRoutine Routine => Part(() => CRoutine.Load(ProfileId));
+
+    public bool SaveMainSettings() => Save(CMainSettings.DocumentName, MainSettings);
+    public bool SaveArenaOptions() => Save(CCheckOptions.ArenaDocument, ArenaOptions);
+    public bool SaveMagicShopOptions() => Save(CCheckOptions.MagicShopDocument, MagicShopOptions);
+    public bool SaveSchedule() => Save(CSchedule.DocumentName, Schedule);
+    public bool SaveRoutine() => Save(CRoutine.DocumentName, Routine);
+
+    public ScheduleInfo ReadSchedule()
+    {
+        lock (Schedule)
+            return Schedule.Read(DateTime.Now, FarmController.ActiveActionId, FarmController.FailedActionId);
+    }
+
+    public RoutineInfo ReadRoutine() => Routine.Read(GameDayRule.From(MainSettings), DateTime.UtcNow, FarmController.CurrentFarm?.Kind);
+
+    public BotStatusInfo ReadStatus() => Routine.Status(MagicShopOptions, ArenaOptions);
+
+    /// <summary>False when the kind is no thing of the routine or the change could not be saved.</summary>
+    public bool SetRoutineEnabled(EActionType kind, bool enabled) => Routine.SetEnabled(kind, enabled) && SaveRoutine();
+
+    public void ResetTimer(BotCheck check) => Change(routine => routine.ResetTimer(check, DateTime.UtcNow));
+    public void ExpireTimer(BotCheck check) => Change(routine => routine.ExpireTimer(check));
+    public void RestartRoutine(EActionType kind) => Change(routine => routine.Restart(kind, DateTime.UtcNow));
+    public void MakeRoutineDue(EActionType kind) => Change(routine => routine.MakeDue(kind));
+
+    public void MarkRoutineDone(EActionType kind, bool done) =>
+        Change(routine => routine.MarkDone(kind, done, GameDayRule.From(MainSettings).DayOf(DateTimeOffset.UtcNow)));
+
+    /// <summary>Stops the farm and says why in the task log.</summary>
+    public void StopFarmWithWarning(string title, string message, string telegram)
+    {
+        Log.Add(Log.NextActionId(), title, message, StepStatus.Warning);
+        FarmController.Stop();
+    }
+
+    private void Change(Action<CRoutine> change)
+    {
+        change(Routine);
+        SaveRoutine();
+    }
+
+    private T Load<T>(string name) where T : class, new() => ProfileDocuments.Load<T>(ProfileId, name) ?? new T();
+
+    private bool Save<T>(string name, T document)
+    {
+        try
+        {
+            ProfileDocuments.Save(ProfileId, name, document);
+            return true;
+        }
+        catch (Exception error) when (error is IOException or UnauthorizedAccessException)
+        {
+            GarneRia.Common.Log.Error(error, $"The {name} settings of {Device.Serial} could not be saved.");
+            return false;
+        }
+    }
+}
