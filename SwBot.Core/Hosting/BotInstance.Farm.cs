@@ -1,8 +1,10 @@
+using RemotingData;
 using SwBot.Core.Actions;
 using SwBot.Core.FarmControl;
 using SwBot.Core.Routine;
 using SwBot.Core.Settings;
 using SwBot.Core.Stats;
+using SwBot.Model;
 
 namespace SwBot.Core.Hosting;
 
@@ -48,11 +50,30 @@ public partial class BotInstance
     public void MarkRoutineDone(EActionType kind, bool done) =>
         Change(routine => routine.MarkDone(kind, done, GameDayRule.From(MainSettings).DayOf(DateTimeOffset.UtcNow)));
 
-    /// <summary>Stops the farm and says why in the task log.</summary>
+    /// <summary>The account the bot works for; set by the host that takes the bot in.</summary>
+    public CUser? User { get; set; }
+
+    /// <summary>
+    /// The text to send the Telegram bot to connect it to the account: the server's token for it;
+    /// empty without an account.
+    /// </summary>
+    public string TelegramRegisterCommand => User is null ? string.Empty
+        : Remoting.RemotingCore.User.GetTokenForTelegram(new User(User.Nickname, User.PasswordHash ?? string.Empty, User.HardwareId), User.HardwareId);
+
+    /// <summary>Stops the farm, says why in the task log and sends the telegram text to the player's Telegram.</summary>
     public void StopFarmWithWarning(string title, string message, string telegram)
     {
         Log.Add(Log.NextActionId(), title, message, StepStatus.Warning);
         FarmController.Stop();
+        try
+        {
+            if (TelegramRegisterCommand is { Length: > 0 } token)
+                Remoting.RemotingCore.Communication.SendMessageToUser(token, telegram, false);
+        }
+        catch (Exception error)
+        {
+            GarneRia.Common.Log.Error(error, "The warning could not be sent to Telegram.");
+        }
     }
 
     private void Change(Action<CRoutine> change)

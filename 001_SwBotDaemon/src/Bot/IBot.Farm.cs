@@ -32,4 +32,7 @@ public partial interface IBot
     void MarkRoutineDone(EActionType kind, bool done);
 
     void StopFarmWithWarning(string title, string message, string telegram);
+
+    /// <summary>The text to send the Telegram bot to connect it.</summary>
+    string TelegramRegisterCommand { get; }
 }
