@@ -5,7 +5,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using SwBot.Core;
 using SwBot.Core.Actions;
-using SwBot.Core.Actions.Helper;
 using SwBot.Core.FarmControl;
 using SwBot.Core.Hosting;
 using SwBot.Core.Licensing;
