@@ -98,25 +98,30 @@ public sealed class FarmController : IFarmController
     private void Pass()
     {
         var schedule = _bot.Schedule;
-        var row = schedule.FirstDue(DateTime.Now);
-        if (row is null)
+        CActionModel? row;
+        List<CActionModel> actions;
+        lock (schedule)
         {
-            if (!schedule.Main.IsTurnedOn) throw new InvalidOperationException("No row of the schedule is due and the main farm is off.");
-            Interlude = FarmInterlude.Main;
-            RunAction(schedule.Main, schedule.Main.Id);
-            return;
+            row = schedule.FirstDue(DateTime.Now);
+            if (row is null && !schedule.Main.IsTurnedOn)
+                throw new InvalidOperationException("No row of the schedule is due and the main farm is off.");
+            actions = row is null ? [schedule.Main]
+                : row.Kind == EActionType.Compound ? row.Children.Where(child => CSchedule.IsDue(child, DateTime.Now)).ToList()
+                : [row];
         }
-        Interlude = FarmInterlude.None;
-        var actions = row.Kind == EActionType.Compound
-            ? row.Children.Where(child => CSchedule.IsDue(child, DateTime.Now)).ToList()
-            : [row];
+        Interlude = row is null ? FarmInterlude.Main : FarmInterlude.None;
         foreach (var action in actions)
         {
-            RunAction(action, row.Id);
-            if (action != row) action.RepeatDone++;
+            RunAction(action, row?.Id ?? action.Id);
+            if (row is not null && action != row)
+                lock (schedule) action.RepeatDone++;
         }
-        row.RepeatDone++;
-        _bot.SaveSchedule();
+        if (row is null) return;
+        lock (schedule)
+        {
+            row.RepeatDone++;
+            _bot.SaveSchedule();
+        }
     }
 
     private void RunAction(CActionModel action, Guid rowId)
@@ -158,7 +163,10 @@ public sealed class FarmController : IFarmController
     private void RecordRoutine(EActionType kind, bool succeeded)
     {
         var now = DateTime.UtcNow;
-        _bot.Routine.Record(kind, succeeded, now, GameDayRule.From(_bot.MainSettings).DayOf(new DateTimeOffset(now)));
-        _bot.SaveRoutine();
+        lock (_bot.Routine)
+        {
+            _bot.Routine.Record(kind, succeeded, now, GameDayRule.From(_bot.MainSettings).DayOf(new DateTimeOffset(now)));
+            _bot.SaveRoutine();
+        }
     }
 }

@@ -35,12 +35,20 @@ public partial class BotInstance
             return Schedule.Read(DateTime.Now, FarmController.ActiveActionId, FarmController.FailedActionId);
     }
 
-    public RoutineInfo ReadRoutine() => Routine.Read(GameDayRule.From(MainSettings), DateTime.UtcNow, FarmController.CurrentFarm?.Kind);
+    public RoutineInfo ReadRoutine()
+    {
+        lock (Routine)
+            return Routine.Read(GameDayRule.From(MainSettings), DateTime.UtcNow, FarmController.CurrentFarm?.Kind);
+    }
 
     public BotStatusInfo ReadStatus() => Routine.Status(MagicShopOptions, ArenaOptions);
 
     /// <summary>False when the kind is no thing of the routine or the change could not be saved.</summary>
-    public bool SetRoutineEnabled(EActionType kind, bool enabled) => Routine.SetEnabled(kind, enabled) && SaveRoutine();
+    public bool SetRoutineEnabled(EActionType kind, bool enabled)
+    {
+        lock (Routine)
+            return Routine.SetEnabled(kind, enabled) && SaveRoutine();
+    }
 
     public void ResetTimer(BotCheck check) => Change(routine => routine.ResetTimer(check, DateTime.UtcNow));
     public void ExpireTimer(BotCheck check) => Change(routine => routine.ExpireTimer(check));
@@ -78,8 +86,11 @@ public partial class BotInstance
 
     private void Change(Action<CRoutine> change)
     {
-        change(Routine);
-        SaveRoutine();
+        lock (Routine)
+        {
+            change(Routine);
+            SaveRoutine();
+        }
     }
 
     private T Load<T>(string name) where T : class, new() => ProfileDocuments.Load<T>(ProfileId, name) ?? new T();
