@@ -171,6 +171,8 @@ builder.Services.AddSingleton(sp => new ReleaseNotesSource(
     sp.GetRequiredService<IHttpClientFactory>().CreateClient("ReleaseNotesSource"),
     sp.GetRequiredService<ILogger<ReleaseNotesSource>>()));
 builder.Services.AddHostedService<UpdateWorker>();
+// The feed of the event packs: `Daemon:EventPackFeed`, else SWBOT_EVENTPACK_FEED; unset, the sync only logs.
+CHttpEventPackFeed.Url = builder.Configuration["Daemon:EventPackFeed"] ?? CHttpEventPackFeed.Url;
 if (!mode.IsOn) builder.Services.AddHostedService<EventPackSyncWorker>();
 builder.Services.AddSingleton<DaemonSession>();
 builder.Services.AddSingleton<LoginThrottle>();
