@@ -78,6 +78,14 @@ internal static class CurrentFarmMapper {
             EActionType.WindRealm => FarmArt.WindRealm,
             EActionType.DarkRealm => FarmArt.DarkRealm,
             EActionType.GuildHunt => FarmArt.GuildHunt,
+            EActionType.Scenario => ScenarioArt(scenario),
+            EActionType.Dimension => DimensionHoleArt(dungeon),
+            EActionType.Cairos => FarmArt.Cairos,
+            EActionType.Hall => FarmArt.Essences,
+            EActionType.Rift => FarmArt.Rift,
+            EActionType.Tower => FarmArt.ToA,
+            EActionType.SecretDungeon => FarmArt.SecretDungeon,
+            EActionType.WorldBoss => FarmArt.WorldBoss,
             _ => FarmArt.Unknown,
         };
     }
