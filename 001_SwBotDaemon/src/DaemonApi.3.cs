@@ -247,8 +247,8 @@ internal static partial class DaemonApi
             return found.Error;
         if (developer.IsOn)
             return Conflict("The developer daemon has no real device: load a screenshot from the disk.");
-        // Any status other than NotStarted refuses, including a farm that is stopping.
-        if (bot.Farm.Status != ETaskStatus.NotStarted)
+        // A farm that runs or is stopping refuses; one that never ran or has stopped does not.
+        if (bot.Farm.Status is ETaskStatus.Running or ETaskStatus.Stopping)
             return Conflict("The farm is running on this device, stop it to take a screenshot.");
 
         byte[] bytes;
@@ -272,8 +272,8 @@ internal static partial class DaemonApi
         var found = FindBot(runtime, id, bots, out var bot);
         if (found.Error is not null)
             return found.Error;
-        // The same rule applies here: a screenshot is loaded only while the farm is NotStarted.
-        if (bot.Farm.Status != ETaskStatus.NotStarted)
+        // The same rule applies here: a screenshot is loaded only while the farm does not run.
+        if (bot.Farm.Status is ETaskStatus.Running or ETaskStatus.Stopping)
             return Conflict("The farm is running on this device, stop it to load a screenshot.");
         // ContentLength is null when the body is sent chunked, and null > MaxScreenshotBytes is
         // false. Such a body passes here and is only measured after it is read.
