@@ -12,9 +12,7 @@ public sealed class BluestacksTests
     public void Instances_are_listed_configured_and_started_from_the_install()
     {
         using var adb = new FakeAdb();
-        var folder = Directory.CreateDirectory(Path.Combine(adb.State, "bluestacks")).FullName;
-        foreach (var file in Directory.GetFiles(Path.Combine(FakeAdb.RepoRoot, "stubs", "bluestacks")))
-            File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        var folder = adb.CopyBluestacks();
         var emulators = EmulatorInstances.ForCurrentPlatform(folder);
 
         var listed = emulators.List();

@@ -34,6 +34,15 @@ public sealed class FakeAdb : IDisposable
     /// <summary>Every command the stand-in got, as "serial args".</summary>
     public string[] Commands() => File.ReadAllLines(Path.Combine(State, "commands.log"));
 
+    /// <summary>A copy of the stand-in BlueStacks install (stubs/bluestacks), free to be rewritten.</summary>
+    public string CopyBluestacks()
+    {
+        var folder = Directory.CreateDirectory(Path.Combine(State, "bluestacks")).FullName;
+        foreach (var file in Directory.GetFiles(Path.Combine(RepoRoot, "stubs", "bluestacks")))
+            File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        return folder;
+    }
+
     public void Dispose() => Directory.Delete(State, true);
 
     private static string FindRoot()
