@@ -1,7 +1,10 @@
 using OpenCvSharp;
+using SwBot.Core.Device;
+using SwBot.Core.Hosting;
 using SwBot.Core.Recognition;
 using SwBot.Core.Rewards;
 using SwBot.Model.Enums;
+using SwBot.Tests.Hosting;
 
 namespace SwBot.Tests.Vision;
 
@@ -38,9 +41,14 @@ public class RecognitionTests
     }
 
     [Fact]
-    public void InventoryRuneIsReadFromItsPanel()
+    public void TheBotReadsTheInventoryRuneOfItsLastScreenshot()
     {
         using var screens = new Screens();
+        var devices = new FakeDevices();
+        devices.Found.Add(FakeDevices.Device("a"));
+        var bot = new BotInstance(new DeviceManager(new SwDeviceHost(devices, devices), devices).Start().Single(), Guid.NewGuid());
+        Assert.Null(bot.ReadInventoryRune());
+
         string shot = screens.Draw(("+12 Swift Rune (2)", 670, 180), ("SPD +15", 670, 240), ("HP +120", 670, 290),
             ("ATK +5%", 670, 340), ("CRI Rate +4%", 670, 390));
         using (Mat screen = Cv2.ImRead(shot))
@@ -50,7 +58,8 @@ public class RecognitionTests
             screen.SaveImage(shot);
         }
 
-        var reading = InventoryRuneReading.Read(shot);
+        bot.LoadScreenshot(File.ReadAllBytes(shot));
+        var reading = bot.ReadInventoryRune()!;
         var rune = reading.Rune;
 
         Assert.Equal("+12 Swift Rune (2)", reading.NameText);
