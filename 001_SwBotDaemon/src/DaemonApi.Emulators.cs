@@ -20,7 +20,9 @@ internal static partial class DaemonApi
                 EmulatorCommandStatus.UnknownEmulator => Results.Problem(
                     $"There is no emulator {id}. Take the id from the list of emulators.",
                     statusCode: StatusCodes.Status404NotFound, title: "Unknown emulator"),
-                EmulatorCommandStatus.FarmDidNotStop => Conflict("The farm did not stop in time; the emulator is left as it was."),
+                EmulatorCommandStatus.FarmDidNotStop => Results.Problem(
+                    "The farm did not stop in time; the emulator is left as it was.",
+                    statusCode: StatusCodes.Status409Conflict, title: "Farm did not stop"),
                 _ => Results.Ok(EmulatorMapper.List(emulators, runtime)),
             };
         }
