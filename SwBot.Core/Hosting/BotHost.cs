@@ -61,9 +61,10 @@ public sealed class BotHost : IDisposable
         Enforcer.Start();
     }
 
-    /// <summary>Takes in a bot opened on one of the devices; it goes with the host.</summary>
+    /// <summary>Takes in a bot opened on one of the devices; it goes with the host and works for its account.</summary>
     public void Add(BotInstance instance)
     {
+        instance.User = User;
         lock (_lock) _instances.Add(instance);
     }
 
