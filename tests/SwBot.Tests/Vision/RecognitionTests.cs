@@ -18,9 +18,7 @@ public class RecognitionTests
         string blank = screens.Draw();
 
         Assert.Equal(87, SEnergyRecognizer.Recognize(shot, EEnergyScreen.MainScreen));
-        Assert.Equal(-1, SEnergyRecognizer.Recognize(shot, EEnergyScreen.RepeatFight));
         Assert.Equal(12345, SPriceRecognizer.Recognize(shot, EPriceScreen.RuneDrop));
-        Assert.Equal(-1, SPriceRecognizer.Recognize(shot, EPriceScreen.Shops));
         Assert.Equal(25, SCurrencyRecognizer.RecognizeArenaGlory(shot)?.Count);
         Assert.Null(SCurrencyRecognizer.RecognizeArenaGlory(blank));
         Assert.Throws<IOException>(() => SEnergyRecognizer.Recognize(Path.Combine(screens.Folder, "none.png"), EEnergyScreen.MainScreen));

@@ -12,10 +12,11 @@ public class VisionTests
     public void OcrReadsRowsInOrderOrOneLineAndKeepsOnlyTheWhitelist()
     {
         using var screens = new Screens();
-        using Mat screen = Cv2.ImRead(screens.Draw(("Glory", 100, 200), ("25", 400, 200), ("Victory", 100, 400)));
-        var image = new System.Drawing.Color[screen.Width, screen.Height];
-        for (int y = 0; y < 720; y++)
-            for (int x = 0; x < 1280; x++)
+        using Mat shot = Cv2.ImRead(screens.Draw(("Glory", 100, 100), ("25", 400, 100), ("Victory", 100, 200)));
+        using Mat screen = new Mat(shot, new Rect(0, 0, 600, 250));
+        var image = new System.Drawing.Color[600, 250];
+        for (int y = 0; y < 250; y++)
+            for (int x = 0; x < 600; x++)
             {
                 Vec3b p = screen.At<Vec3b>(y, x);
                 image[x, y] = System.Drawing.Color.FromArgb(p.Item2, p.Item1, p.Item0);
