@@ -30,13 +30,14 @@ public partial class BotInstance : IDisposable
     public TaskLog Log { get; } = new();
 
     /// <summary>
-    /// Works under another profile from now on: the parts of the old one are let go (disposed when
+    /// Works under another profile from now on, assigned to the device: the parts of the old one are let go (disposed when
     /// they can be) and made again from the new one when asked for.
     /// </summary>
     public void SwitchProfile(Guid profileId)
     {
         lock (_partsLock)
         {
+            Settings.CDeviceSettingsManager.Instance.AssignProfile(Device.Serial, profileId);
             ProfileId = profileId;
             ForgetParts();
         }
