@@ -20,7 +20,7 @@ public static class Log
     public static string LogDirectoryPath { get; set; } =
         Environment.GetEnvironmentVariable("SWBOT_LOG_DIR") is { Length: > 0 } dir
             ? dir
-            : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SwBot", "Logs");
+            : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "SwBot", "Logs");
 
     public static void Trace(string msg, string? logName = null) => Write("TRACE", msg, logName);
 

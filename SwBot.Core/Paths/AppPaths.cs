@@ -13,7 +13,7 @@ public static class AppPaths
     /// The program's folder under the user's local application data.
     /// </summary>
     public static string LocalApplicationFolder { get; set; } =
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SwBot");
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "SwBot");
 
     /// <summary>The SQLite database of the rewards.</summary>
     public static string DatabasePath
