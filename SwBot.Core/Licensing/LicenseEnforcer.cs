@@ -29,7 +29,8 @@ public sealed class LicenseEnforcer : IDisposable
     public event EventHandler<int>? FarmsStopped;
 
     /// <summary>
-    /// Checks every few minutes from now on, until disposed.
+    /// Checks every few minutes, the first time a while from now (the host has just read the
+    /// licence), until disposed.
     /// </summary>
     public void Start() => _timer ??= new Timer(_ =>
     {
@@ -41,7 +42,7 @@ public sealed class LicenseEnforcer : IDisposable
         {
             Log.Error(error, "The check of the licence failed.");
         }
-    }, null, TimeSpan.Zero, Interval);
+    }, null, Interval, Interval);
 
     /// <summary>
     /// Stops the farms the licence does not allow; returns how many.
