@@ -6,6 +6,7 @@ using SwBot.Daemon.Contracts;
 namespace SwBot.Tests.Packs;
 
 /// <summary>The mat-sample tool on a temporary copy of SwBot.Core/Profile/Enums.cs.</summary>
+[Collection("AppPaths")]
 public sealed class MatSampleToolTests : IDisposable
 {
     private readonly string _root = Directory.CreateTempSubdirectory("swbot-matsamples-").FullName;

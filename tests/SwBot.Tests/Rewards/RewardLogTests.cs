@@ -6,6 +6,7 @@ using SwBot.Model.Enums;
 
 namespace SwBot.Tests.Rewards;
 
+[Collection("AppPaths")]
 public sealed class RewardLogTests : IDisposable
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("rewardlog").FullName;
