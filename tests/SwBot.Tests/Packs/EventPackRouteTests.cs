@@ -1,83 +1,179 @@
 using System.Net;
 using System.Net.Http.Json;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using System.Text.RegularExpressions;
+using GarneRia.Common;
+using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
+using OpenCvSharp;
 using SwBot.Core.EventPacks;
-using SwBot.Core.Hosting;
-using SwBot.Daemon;
+using SwBot.Core.Paths;
+using SwBot.Core.Settings;
 using SwBot.Daemon.Contracts;
 
 namespace SwBot.Tests.Packs;
 
-/// <summary>The event-pack routes of the daemon on a loopback server with a store in a temporary folder.</summary>
-public sealed class EventPackRouteTests : IAsyncLifetime
+/// <summary>The event-pack and mat-sample routes through the daemon's Program in developer mode.</summary>
+[Collection("AppPaths")]
+public sealed class EventPackRouteTests : IDisposable
 {
-    private readonly string _root = Directory.CreateTempSubdirectory("swbot-pack-routes-").FullName;
-    private CEventPackStore _store = null!;
-    private WebApplication _app = null!;
-    private HttpClient _http = null!;
+    private const string Token = "0123456789abcdef-packs";
+    private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { Converters = { new JsonStringEnumConverter() } };
+    private readonly string _folder = Directory.CreateTempSubdirectory("swbot-pack-routes").FullName;
+    private readonly string _app = AppPaths.LocalApplicationFolder;
+    private readonly WebApplicationFactory<Program> _factory;
+    private readonly HttpClient _client;
+    private readonly byte[] _screen, _card, _reward;
 
-    public async Task InitializeAsync()
+    public EventPackRouteTests()
     {
-        var builder = WebApplication.CreateBuilder();
-        builder.WebHost.UseUrls("http://127.0.0.1:0");
-        _store = new CEventPackStore(Path.Combine(_root, "store"));
-        builder.Services.AddSingleton(_store).AddSingleton(new DaemonRuntime()).AddSingleton<IBots>(_ => null!);
-        _app = builder.Build();
-        _app.MapEventPackApi();
-        await _app.StartAsync();
-        _http = new HttpClient { BaseAddress = new Uri(_app.Urls.First()) };
+        AppPaths.LocalApplicationFolder = _folder;
+        // The developer device's screens: each screenshot it takes is the next of these files.
+        var device = Directory.CreateDirectory(Path.Combine(_folder, "Developer", "Device")).FullName;
+        (var shot, _card) = EventPackTests.Screen(device, "1.png");
+        for (var i = 2; i < 5; i++) File.Copy(shot, Path.Combine(device, $"{i}.png"));
+        _screen = File.ReadAllBytes(shot);
+        using (var screen = Cv2.ImDecode(_screen, ImreadModes.Color)) _reward = new Mat(screen, new Rect(600, 300, 80, 50)).ImEncode(".png");
+        _factory = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host
+            .UseSetting("Daemon:Developer", "true")
+            .UseSetting("Daemon:Directory", Path.Combine(_folder, "daemon"))
+            .UseSetting("Daemon:OpenBrowser", "false")
+            .UseSetting("Daemon:Token", Token));
+        _client = _factory.CreateClient();
+        _client.DefaultRequestHeaders.Authorization = new("Bearer", Token);
     }
 
-    public async Task DisposeAsync()
+    public void Dispose()
     {
-        await _app.DisposeAsync();
-        Directory.Delete(_root, true);
+        _factory.Dispose();
+        (AppPaths.LocalApplicationFolder, AppPaths.DatabasePath, AppPaths.SettingsFolder) = (_app, null!, null!);
+        Directory.Delete(_folder, true);
     }
+
+    /// <summary>The developer device once its bot is opened, with the drawn screen as its last screenshot.</summary>
+    private async Task<InstanceDto> Developer()
+    {
+        for (var i = 0; ; i++)
+        {
+            var list = await _client.GetFromJsonAsync<List<InstanceDto>>("/api/instances", Json);
+            if (list is [{ BotOpened: true } device])
+            {
+                Assert.Equal(HttpStatusCode.NoContent, (await _client.PutAsync($"/api/instances/{device.Id}/screenshot", new ByteArrayContent(_screen))).StatusCode);
+                return device;
+            }
+            Assert.True(i < 100, "The developer bot was not opened.");
+            await Task.Delay(100);
+        }
+    }
+
+    private static async Task<T> Ok<T>(Task<HttpResponseMessage> request)
+    {
+        var response = await request;
+        Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
+        return (await response.Content.ReadFromJsonAsync<T>(Json))!;
+    }
+
+    private static async Task<HttpStatusCode> Status(Task<HttpResponseMessage> request) => (await request).StatusCode;
 
     [Fact]
-    public async Task LocalPackIsMadeGivenSamplesChangedAndDeleted()
+    public async Task LocalPackIsMadeGivenSamplesFoundRunChangedAndDeleted()
     {
-        var (_, card) = EventPackTests.Screen(_root);
-        var body = new EventPackDto("", "Spring", "2026-03-01", null, new("card.png", 0, 10), 500, [new("card.png", 0, 0), new("card.png", 5, 5)], "");
-        var created = await _http.PostAsJsonAsync(ApiRoutes.EventPacks, body);
-        Assert.Equal(HttpStatusCode.Created, created.StatusCode);
-        var pack = (await created.Content.ReadFromJsonAsync<EventPackDto>())!;
-        Assert.Equal(("local", "2026-03-01", 2), (pack.Source, pack.ValidFrom, pack.Rewards!.Count));
-        Assert.Equal(HttpStatusCode.BadRequest, (await _http.PostAsJsonAsync(ApiRoutes.EventPacks, body with { ValidTo = "1.4.2026" })).StatusCode);
-        Assert.Equal(HttpStatusCode.Conflict, (await _http.PostAsJsonAsync(ApiRoutes.EventPacks, body with { Id = pack.Id })).StatusCode);
+        var device = await Developer();
+        var body = new EventPackDto("", "Spring", null, null, new("card.png", 7, 3), 0, [new("card.png", 0, 0), new("reward.png", 0, 0)], "");
+        var pack = await Ok<EventPackDto>(_client.PostAsJsonAsync(ApiRoutes.EventPacks, body, Json));
+        Assert.Equal(("local", 2), (pack.Source, pack.Rewards!.Count));
+        Assert.Equal(HttpStatusCode.BadRequest, await Status(_client.PostAsJsonAsync(ApiRoutes.EventPacks, body with { ValidTo = "1.4.2026" }, Json)));
 
-        var sample = ApiRoutes.EventPackSampleOf(pack.Id, "card.png");
-        Assert.Equal(HttpStatusCode.NoContent, (await _http.PutAsync(sample, new ByteArrayContent(card))).StatusCode);
-        Assert.Equal(HttpStatusCode.BadRequest, (await _http.PutAsync(sample, new ByteArrayContent("not a picture"u8.ToArray()))).StatusCode);
-        Assert.Equal(card, await _http.GetByteArrayAsync(sample));
-        Assert.Equal(["card.png"], (await _http.GetFromJsonAsync<EventPackSamplesDto>(ApiRoutes.EventPackSamplesOf(pack.Id)))!.Files);
+        var card = ApiRoutes.EventPackSampleOf(pack.Id, "card.png");
+        Assert.Equal(HttpStatusCode.NoContent, await Status(_client.PutAsync(card, new ByteArrayContent(_card))));
+        Assert.Equal(HttpStatusCode.NoContent, await Status(_client.PutAsync(ApiRoutes.EventPackSampleOf(pack.Id, "reward.png"), new ByteArrayContent(_reward))));
+        Assert.Equal(HttpStatusCode.BadRequest, await Status(_client.PutAsync(card, new ByteArrayContent("not a picture"u8.ToArray()))));
+        Assert.Equal(_card, await _client.GetByteArrayAsync(card));
+        Assert.Equal(["card.png", "reward.png"], (await Ok<EventPackSamplesDto>(_client.GetAsync(ApiRoutes.EventPackSamplesOf(pack.Id)))).Files);
 
-        var updated = await _http.PutAsJsonAsync(ApiRoutes.EventPackOf(pack.Id), pack with { Name = "Summer", Rewards = null });
-        Assert.Equal("Summer", (await updated.Content.ReadFromJsonAsync<EventPackDto>())!.Name);
-        Assert.Equal(["Summer"], (await _http.GetFromJsonAsync<List<EventPackDto>>(ApiRoutes.EventPacks))!.Select(p => p.Name));
+        var found = await Ok<EventPackFindDto>(_client.PostAsJsonAsync(ApiRoutes.EventPackFind(device.Id), new EventPackFindRequest(pack.Id, "reward", 1), Json));
+        Assert.Equal((true, 640, 325), (found.Found, found.X, found.Y));
+        var log = Path.Combine(Log.LogDirectoryPath, "main.log");
+        var logged = File.Exists(log) ? new FileInfo(log).Length : 0;
+        var run = await Ok<EventPackRunDto>(_client.PostAsJsonAsync(ApiRoutes.EventPackRun(device.Id), new EventPackRunRequest(pack.Id), Json));
+        Assert.Equal((true, 3), (run.Completed, run.Taps));
+        using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+        {
+            reader.BaseStream.Position = logged;
+            Assert.Contains("FAKE DEVICE: touch 647, 328", await reader.ReadToEndAsync());
+        }
 
-        Assert.Equal(HttpStatusCode.NoContent, (await _http.DeleteAsync(sample)).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await _http.GetAsync(sample)).StatusCode);
-        Assert.Equal(HttpStatusCode.NoContent, (await _http.DeleteAsync(ApiRoutes.EventPackOf(pack.Id))).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await _http.GetAsync(ApiRoutes.EventPackOf(pack.Id))).StatusCode);
+        // The day-stats expect the rewards of the packs the profile has turned on.
+        ProfileDocuments.Save(device.ProfileId!.Value, "event-packs", new[] { pack.Id });
+        Assert.All(await Ok<List<DayStatsDto>>(_client.GetAsync(ApiRoutes.DayStats(device.Id))), day => Assert.Equal(2, day.EventRewardsExpected));
+
+        await Ok<EventPackDto>(_client.PutAsJsonAsync(ApiRoutes.EventPackOf(pack.Id), pack with { Name = "Summer", Rewards = null }, Json));
+        var changed = await Ok<EventPackDto>(_client.GetAsync(ApiRoutes.EventPackOf(pack.Id)));
+        Assert.Equal(("Summer", 0), (changed.Name, changed.Rewards!.Count));
+        Assert.Equal(HttpStatusCode.NoContent, await Status(_client.DeleteAsync(card)));
+        Assert.Equal(HttpStatusCode.NotFound, await Status(_client.GetAsync(card)));
+        Assert.Equal(HttpStatusCode.NoContent, await Status(_client.DeleteAsync(ApiRoutes.EventPackOf(pack.Id))));
+        Assert.Equal(HttpStatusCode.NotFound, await Status(_client.GetAsync(ApiRoutes.EventPackOf(pack.Id))));
     }
 
     [Fact]
     public async Task ServerPackIsInTheNewsAndReadOnly()
     {
-        _store.SaveServer(new CEventPack { Id = "srv", Name = "From server" }, new Dictionary<string, byte[]>());
-        _store.AddNews("srv");
+        var store = _factory.Services.GetRequiredService<CEventPackStore>();
+        store.SaveServer(new CEventPack { Id = "srv", Name = "From server" }, new Dictionary<string, byte[]>());
+        store.AddNews("srv");
 
-        Assert.Equal("server", (await _http.GetFromJsonAsync<EventPackDto>(ApiRoutes.EventPackOf("srv")))!.Source);
-        Assert.Equal([new EventPackNewsItemDto("srv", "From server")], (await _http.GetFromJsonAsync<EventPackNewsDto>(ApiRoutes.EventPackNews))!.Packs);
-        Assert.Equal(HttpStatusCode.Conflict, (await _http.DeleteAsync(ApiRoutes.EventPackOf("srv"))).StatusCode);
-        Assert.Equal(HttpStatusCode.Conflict, (await _http.PutAsJsonAsync(ApiRoutes.EventPackOf("srv"),
-            new EventPackDto("srv", "Mine", null, null, new("a.png", 0, 0), 0, null, ""))).StatusCode);
-        Assert.Equal(HttpStatusCode.Conflict, (await _http.PutAsync(ApiRoutes.EventPackSampleOf("srv", "a.png"), new ByteArrayContent([1]))).StatusCode);
+        Assert.Equal([new EventPackNewsItemDto("srv", "From server")], (await Ok<EventPackNewsDto>(_client.GetAsync(ApiRoutes.EventPackNews))).Packs);
+        Assert.Equal("server", (await Ok<EventPackDto>(_client.GetAsync(ApiRoutes.EventPackOf("srv")))).Source);
+        Assert.Equal(HttpStatusCode.Conflict, await Status(_client.DeleteAsync(ApiRoutes.EventPackOf("srv"))));
+        Assert.Equal(HttpStatusCode.Conflict, await Status(_client.PutAsync(ApiRoutes.EventPackSampleOf("srv", "a.png"), new ByteArrayContent(_card))));
+        Assert.Equal(HttpStatusCode.NoContent, await Status(_client.DeleteAsync(ApiRoutes.EventPackNews)));
+        Assert.Empty((await Ok<EventPackNewsDto>(_client.GetAsync(ApiRoutes.EventPackNews))).Packs);
+    }
 
-        Assert.Equal(HttpStatusCode.NoContent, (await _http.DeleteAsync(ApiRoutes.EventPackNews)).StatusCode);
-        Assert.Empty((await _http.GetFromJsonAsync<EventPackNewsDto>(ApiRoutes.EventPackNews))!.Packs);
+    [Fact]
+    public async Task MatSampleIsAddedToASourceTreeListedFoundAndChanged()
+    {
+        var id = (await Developer()).Id;
+        var find = $"/api/instances/{id}/developer/mat-sample-find";
+        var area = new MatSampleAreaDto(500, 250, 300, 200);
+        var add = new AddMatSampleRequest("GoCard", "events", 0.9, Convert.ToBase64String(_card), area);
+        Assert.Empty((await Ok<MatSampleListDto>(_client.GetAsync("/api/developer/mat-samples"))).Samples);
+        Assert.Equal(HttpStatusCode.Conflict, await Status(_client.PostAsJsonAsync("/api/developer/mat-samples", add, Json)));
+        Assert.True((await Ok<EventPackFindDto>(_client.PostAsJsonAsync(find, new MatSampleFindRequest(null, Convert.ToBase64String(_reward), 0.9), Json))).Found);
+
+        // A source tree: Enums.cs and a solution by the name the tool looks for, read from the tool itself.
+        var repo = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(repo.FullName, "SwBot.sln"))) repo = repo.Parent!;
+        var tree = Directory.CreateDirectory(Path.Combine(_folder, "tree", "SwBot.Core", "Profile")).Parent!.Parent!.FullName;
+        File.Copy(Path.Combine(repo.FullName, "SwBot.Core", "Profile", "Enums.cs"), Path.Combine(tree, "SwBot.Core", "Profile", "Enums.cs"));
+        var solution = Regex.Match(File.ReadAllText(Path.Combine(repo.FullName, "001_SwBotDaemon", "src", "CMatSampleTool.cs")), @"""(\w+\.sln)""").Groups[1].Value;
+        File.WriteAllText(Path.Combine(tree, solution), "");
+        var cwd = Directory.GetCurrentDirectory();
+        Directory.SetCurrentDirectory(tree);
+        try
+        {
+            Assert.Equal("GoCard", (await Ok<MatSampleAddedDto>(_client.PostAsJsonAsync("/api/developer/mat-samples", add, Json))).EnumName);
+            Assert.Equal(HttpStatusCode.BadRequest, await Status(_client.PostAsJsonAsync("/api/developer/mat-samples", add, Json)));
+            Assert.Equal(HttpStatusCode.BadRequest, await Status(_client.PostAsJsonAsync("/api/developer/mat-samples",
+                add with { Name = "Text", ImageBase64 = Convert.ToBase64String("not a picture"u8.ToArray()) }, Json)));
+            Assert.Equal(new MatSampleInfoDto("GoCard", "events/GoCard.png", 0.9, area, 100, 70, true),
+                Assert.Single((await Ok<MatSampleListDto>(_client.GetAsync("/api/developer/mat-samples"))).Samples));
+            Assert.Equal(_card, await _client.GetByteArrayAsync("/api/developer/mat-samples/GoCard/image"));
+            Assert.Equal(["events"], (await Ok<MatSampleFoldersDto>(_client.GetAsync("/api/developer/mat-sample-folders"))).Folders);
+            var found = await Ok<EventPackFindDto>(_client.PostAsJsonAsync(find, new MatSampleFindRequest("GoCard", null, 0.9, area), Json));
+            Assert.Equal((true, 640, 325), (found.Found, found.X, found.Y));
+
+            await Ok<MatSampleAddedDto>(_client.PutAsJsonAsync("/api/developer/mat-samples/GoCard", new UpdateMatSampleRequest(0.7, null), Json));
+            var changed = Assert.Single((await Ok<MatSampleListDto>(_client.GetAsync("/api/developer/mat-samples"))).Samples);
+            Assert.Equal((0.7, null), (changed.Threshold, changed.SearchArea));
+            Assert.Equal(HttpStatusCode.BadRequest, await Status(_client.PutAsJsonAsync("/api/developer/mat-samples/GoCard", new UpdateMatSampleRequest(0.7, new(0, 0, 50, 50)), Json)));
+            Assert.Equal(HttpStatusCode.NotFound, await Status(_client.PutAsJsonAsync("/api/developer/mat-samples/Other", new UpdateMatSampleRequest(0.7, null), Json)));
+        }
+        finally
+        {
+            Directory.SetCurrentDirectory(cwd);
+        }
     }
 }
