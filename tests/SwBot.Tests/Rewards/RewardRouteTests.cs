@@ -1,54 +1,24 @@
 using System.Net;
 using System.Net.Http.Json;
-using System.Text.Json;
-using System.Text.Json.Serialization;
-using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using SwBot.Core.Hosting;
-using SwBot.Core.Paths;
 using SwBot.Core.Rewards;
 using SwBot.Core.Stats;
 using SwBot.Daemon;
 using SwBot.Daemon.Contracts;
 using SwBot.Model;
 using SwBot.Model.Enums;
+using SwBot.Tests.Infra;
 
 namespace SwBot.Tests.Rewards;
 
 /// <summary>The routes of rewards, day statistics and activity, through the daemon's Program in developer mode.</summary>
 [Collection("AppPaths")]
-public sealed class RewardRouteTests : IDisposable
+public sealed class RewardRouteTests : DeveloperRouteTests
 {
-    private const string Token = "0123456789abcdef-rewards";
-    private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { Converters = { new JsonStringEnumConverter() } };
-    private readonly string _folder = Directory.CreateTempSubdirectory("swbot-reward-routes").FullName;
-    private readonly string _app = AppPaths.LocalApplicationFolder;
-    private readonly WebApplicationFactory<Program> _factory;
-    private readonly HttpClient _client;
-
-    public RewardRouteTests()
-    {
-        AppPaths.LocalApplicationFolder = _folder;
-        _factory = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host
-            .UseSetting("Daemon:Developer", "true")
-            .UseSetting("Daemon:Directory", Path.Combine(_folder, "daemon"))
-            .UseSetting("Daemon:OpenBrowser", "false")
-            .UseSetting("Daemon:Token", Token));
-        _client = _factory.CreateClient();
-        _client.DefaultRequestHeaders.Authorization = new("Bearer", Token);
-    }
-
-    public void Dispose()
-    {
-        _factory.Dispose();
-        (AppPaths.LocalApplicationFolder, AppPaths.DatabasePath, AppPaths.SettingsFolder) = (_app, null!, null!);
-        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-        Directory.Delete(_folder, true);
-    }
-
     private async Task<T> Ok<T>(string url)
     {
-        var response = await _client.GetAsync(url);
+        var response = await Client.GetAsync(url);
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         return (await response.Content.ReadFromJsonAsync<T>(Json))!;
     }
@@ -56,21 +26,17 @@ public sealed class RewardRouteTests : IDisposable
     [Fact]
     public async Task RewardsAreReadByPageScreenGameDayAndDate()
     {
-        for (var i = 0; (await _client.GetFromJsonAsync<List<InstanceDto>>("/api/instances", Json)) is not [{ BotOpened: true }]; i++)
-        {
-            Assert.True(i < 100, "The developer bot was not opened.");
-            await Task.Delay(100);
-        }
-        var runtime = _factory.Services.GetRequiredService<DaemonRuntime>();
+        await Developer();
+        var runtime = Factory.Services.GetRequiredService<DaemonRuntime>();
         var device = runtime.Host!.Devices.Devices.Single();
-        var bot = _factory.Services.GetRequiredService<IBots>().TryGet(device)!;
+        var bot = Factory.Services.GetRequiredService<IBots>().TryGet(device)!;
         var url = $"/api/instances/{device.Id:N}";
 
         // Yesterday's world boss, then today's world boss (with a screen) and a giant battle that dropped a rune.
         var rule = GameDayRule.From(bot.MainSettings);
         var today = rule.DayOf(DateTimeOffset.UtcNow);
         var start = rule.StartOf(today).UtcDateTime;
-        var screen = Path.Combine(_folder, "reward.png");
+        var screen = Path.Combine(Folder, "reward.png");
         File.WriteAllBytes(screen, [137, 80, 78, 71]);
         var rune = new Rune { RuneType = RuneType.Swift, Stars = 6, Slot = 2, Main = new Stat { StatType = StatType.SpeedFlat, Value = 7 } };
         CRewardModel Battle(DateTime time, TypeOfFarm place, CRewardDrop drop) =>
@@ -87,8 +53,8 @@ public sealed class RewardRouteTests : IDisposable
         var older = await Ok<RewardPageDto>($"{url}/rewards?beforeSeq={seqs[2]}");
         Assert.Equal(seqs[..2], older.Rewards.Select(reward => reward.Seq));
 
-        Assert.Equal(await File.ReadAllBytesAsync(screen), await _client.GetByteArrayAsync($"{url}/rewards/{seqs[1]}/screen"));
-        Assert.Equal(HttpStatusCode.NotFound, (await _client.GetAsync($"{url}/rewards/{seqs[2]}/screen")).StatusCode);
+        Assert.Equal(await File.ReadAllBytesAsync(screen), await Client.GetByteArrayAsync($"{url}/rewards/{seqs[1]}/screen"));
+        Assert.Equal(HttpStatusCode.NotFound, (await Client.GetAsync($"{url}/rewards/{seqs[2]}/screen")).StatusCode);
 
         var stats = await Ok<List<DayStatsDto>>($"{url}/day-stats");
         Assert.Equal([(today, 1), (today.AddDays(-1), 1), (today.AddDays(-2), 0)], stats.Select(day => (day.Date, day.WorldBoss)));
@@ -97,6 +63,6 @@ public sealed class RewardRouteTests : IDisposable
         Assert.Equal([new(today.AddDays(-1), 1, 0), new(today, 2, 10)], activity);
         var day = await Ok<ActivityDayDetailsDto>($"{url}/activity/{today:yyyy-MM-dd}");
         Assert.Equal(seqs[1..], day.Rewards.Select(reward => reward.Seq));
-        Assert.Equal(HttpStatusCode.BadRequest, (await _client.GetAsync($"{url}/activity/{today:yyyy-M-d}x")).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await Client.GetAsync($"{url}/activity/{today:yyyy-M-d}x")).StatusCode);
     }
 }

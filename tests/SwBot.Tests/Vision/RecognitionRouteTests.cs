@@ -1,67 +1,35 @@
 using System.Net;
 using System.Net.Http.Json;
-using System.Text.Json;
-using System.Text.Json.Serialization;
-using Microsoft.AspNetCore.Mvc.Testing;
 using OpenCvSharp;
-using SwBot.Core.Paths;
 using SwBot.Daemon.Contracts;
+using SwBot.Tests.Infra;
 
 namespace SwBot.Tests.Vision;
 
 /// <summary>The developer's readings of the last screenshot, and its filing as a test case, through the daemon's Program.</summary>
 [Collection("AppPaths")]
-public sealed class RecognitionRouteTests : IDisposable
+public sealed class RecognitionRouteTests : DeveloperRouteTests
 {
-    private const string Token = "0123456789abcdef-vision";
-    private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { Converters = { new JsonStringEnumConverter() } };
-    private readonly string _app = AppPaths.LocalApplicationFolder;
-    private readonly string _folder = Directory.CreateTempSubdirectory("swbot-vision-routes").FullName;
     private readonly Screens _screens = new();
-    private readonly WebApplicationFactory<Program> _factory;
-    private readonly HttpClient _client;
     private string _url = "";
 
-    public RecognitionRouteTests()
-    {
-        AppPaths.LocalApplicationFolder = _folder;
-        Directory.CreateDirectory(TestData);
-        _factory = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host
-            .UseSetting("Daemon:Developer", "true")
-            .UseSetting("Daemon:Directory", Path.Combine(_folder, "daemon"))
-            .UseSetting("Daemon:OpenBrowser", "false")
-            .UseSetting("Daemon:TestData", TestData)
-            .UseSetting("Daemon:Token", Token));
-        _client = _factory.CreateClient();
-        _client.DefaultRequestHeaders.Authorization = new("Bearer", Token);
-    }
+    public RecognitionRouteTests() => Settings["Daemon:TestData"] = Directory.CreateDirectory(TestData).FullName;
 
-    public void Dispose()
+    public override void Dispose()
     {
-        _factory.Dispose();
+        base.Dispose();
         _screens.Dispose();
-        (AppPaths.LocalApplicationFolder, AppPaths.DatabasePath, AppPaths.SettingsFolder) = (_app, null!, null!);
-        Directory.Delete(_folder, true);
     }
 
-    private string TestData => Path.Combine(_folder, "testdata");
+    private string TestData => Path.Combine(Folder, "testdata");
 
     /// <summary>Waits for the developer bot to open and makes its routes the ones called.</summary>
-    private async Task Open()
-    {
-        for (var i = 0; ; i++)
-        {
-            var list = await _client.GetFromJsonAsync<List<InstanceDto>>("/api/instances", Json);
-            if (list is [{ BotOpened: true } device]) { _url = $"/api/instances/{device.Id}/developer/"; return; }
-            Assert.True(i < 100, "The developer bot was not opened.");
-            await Task.Delay(100);
-        }
-    }
+    private async Task Open() => _url = $"/api/instances/{(await Developer()).Id}/developer/";
 
     private async Task Show(string screen) => Assert.Equal(HttpStatusCode.NoContent,
-        (await _client.PutAsync(_url.Replace("developer/", "screenshot"), new ByteArrayContent(File.ReadAllBytes(screen)))).StatusCode);
+        (await Client.PutAsync(_url.Replace("developer/", "screenshot"), new ByteArrayContent(File.ReadAllBytes(screen)))).StatusCode);
 
-    private Task<HttpResponseMessage> Post(string route, object? body = null) => _client.PostAsJsonAsync(_url + route, body ?? new { }, Json);
+    private Task<HttpResponseMessage> Post(string route, object? body = null) => Client.PostAsJsonAsync(_url + route, body ?? new { }, Json);
 
     private async Task<T> Read<T>(string route, object? body = null)
     {
