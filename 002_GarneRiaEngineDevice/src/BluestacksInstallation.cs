@@ -6,7 +6,6 @@ namespace GarneRia.Engine.Device;
 /// <summary>
 /// Reads and writes the instances of an installed BlueStacks (Nxt) engine.
 /// </summary>
-[SupportedOSPlatform("windows")]
 public static class BluestacksInstallation
 {
     private const string RegistryPath = @"SOFTWARE\BlueStacks_nxt";
@@ -14,15 +13,19 @@ public static class BluestacksInstallation
     private const string ConfFileName = "bluestacks.conf";
     private const string PlayerFileName = "HD-Player.exe";
 
+    [SupportedOSPlatform("windows")]
     public static IReadOnlyList<BluestacksInstance> ReadInstances() => Read().Instances;
 
     /// <summary>
     /// The instances and the adb access of the installed engine, empty when
     /// there is no configuration file.
     /// </summary>
-    public static BluestacksConfContent Read()
+    [SupportedOSPlatform("windows")]
+    public static BluestacksConfContent Read() => Read(ConfPath());
+
+    /// <summary>The instances and the adb access of the configuration file at <paramref name="path"/>.</summary>
+    public static BluestacksConfContent Read(string? path)
     {
-        var path = ConfPath();
         // An engine that is not installed reads as empty, whereas Write throws.
         if (path == null || !File.Exists(path))
             return new BluestacksConfContent([], null);
@@ -36,9 +39,12 @@ public static class BluestacksInstallation
     /// line is written back as it was; the file is written as UTF-8 without
     /// a byte order mark and with <c>\n</c> line endings.
     /// </summary>
-    public static void Write(IReadOnlyDictionary<string, string> values)
+    [SupportedOSPlatform("windows")]
+    public static void Write(IReadOnlyDictionary<string, string> values) => Write(ConfPath(), values);
+
+    /// <summary>Applies <paramref name="values"/> to the configuration file at <paramref name="path"/>, as above.</summary>
+    public static void Write(string? path, IReadOnlyDictionary<string, string> values)
     {
-        var path = ConfPath();
         if (path == null || !File.Exists(path))
             throw new InvalidOperationException("BlueStacks is not installed: there is no bluestacks.conf.");
 
@@ -60,12 +66,14 @@ public static class BluestacksInstallation
     /// The emulator application, <c>HD-Player.exe</c>, in the directory
     /// BlueStacks is installed in.
     /// </summary>
+    [SupportedOSPlatform("windows")]
     public static string? PlayerPath()
     {
         var installDir = RegistryValue("InstallDir");
         return string.IsNullOrEmpty(installDir) ? null : Path.Combine(installDir, PlayerFileName);
     }
 
+    [SupportedOSPlatform("windows")]
     private static string? ConfPath()
     {
         var userDefinedDir = RegistryValue("UserDefinedDir");
@@ -73,6 +81,7 @@ public static class BluestacksInstallation
         return string.IsNullOrEmpty(userDefinedDir) ? null : Path.Combine(userDefinedDir, ConfFileName);
     }
 
+    [SupportedOSPlatform("windows")]
     private static string? RegistryValue(string name)
     {
         // The 64-bit registry view is opened explicitly, so a 32-bit process reads the same key.

@@ -37,8 +37,8 @@ public sealed class BluestacksInstances : IEmulatorInstances
         var conf = Path.Combine(folder, ConfFileName);
         var player = Path.Combine(folder, OperatingSystem.IsWindows() ? "HD-Player.exe" : "HD-Player");
         return new BluestacksInstances(
-            () => File.Exists(conf) ? BluestacksConf.Parse(File.ReadAllLines(conf)) : new BluestacksConfContent([], null),
-            values => File.WriteAllText(conf, string.Concat(BluestacksConf.SetValues(File.ReadAllLines(conf), values).Select(line => line + "\n"))),
+            () => BluestacksInstallation.Read(conf),
+            values => BluestacksInstallation.Write(conf, values),
             () => player);
     }
 
