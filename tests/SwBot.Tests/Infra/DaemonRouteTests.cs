@@ -1,49 +1,16 @@
 using System.Net;
 using System.Net.Http.Json;
-using Microsoft.AspNetCore.Mvc.Testing;
-using RemotingData;
-using SwBot.Core.Paths;
-using SwBot.Core.Remoting;
 using SwBot.Daemon;
 using SwBot.Daemon.Contracts;
 
 namespace SwBot.Tests.Infra;
 
 /// <summary>
-/// The daemon's own start and routes, through its Program. Sets the static paths and the remoting.
+/// The daemon's own start and routes, through its Program.
 /// </summary>
 [Collection("AppPaths")]
-public class DaemonRouteTests : IDisposable
+public class DaemonRouteTests : DeveloperRouteTests
 {
-    const string Token = "0123456789abcdef-test";
-    readonly string _folder = Directory.CreateTempSubdirectory("swbot-routes").FullName;
-    readonly (IUser, IReward, ICommunication) _remoting = (RemotingCore.User, RemotingCore.Reward, RemotingCore.Communication);
-    readonly List<IDisposable> _factories = [];
-
-    public DaemonRouteTests() => AppPaths.LocalApplicationFolder = _folder;
-
-    public void Dispose()
-    {
-        _factories.ForEach(factory => factory.Dispose());
-        (RemotingCore.User, RemotingCore.Reward, RemotingCore.Communication) = _remoting;
-        AppPaths.DatabasePath = AppPaths.SettingsFolder = null!;
-        Directory.Delete(_folder, true);
-    }
-
-    HttpClient Daemon(bool developer, bool bearer = true)
-    {
-        var factory = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host
-            .UseSetting("Daemon:Developer", developer.ToString())
-            .UseSetting("Daemon:Directory", Path.Combine(_folder, "daemon"))
-            .UseSetting("Daemon:OpenBrowser", "false")
-            .UseSetting("Daemon:Token", Token));
-        _factories.Add(factory);
-        var client = factory.CreateClient(new() { HandleCookies = true });
-        if (bearer)
-            client.DefaultRequestHeaders.Authorization = new("Bearer", Token);
-        return client;
-    }
-
     static async Task<DaemonDto> StateAfterStart(HttpClient client)
     {
         for (var i = 0; ; i++)
@@ -55,15 +22,10 @@ public class DaemonRouteTests : IDisposable
         }
     }
 
-    static readonly System.Text.Json.JsonSerializerOptions Json = new(System.Text.Json.JsonSerializerDefaults.Web)
-    {
-        Converters = { new System.Text.Json.Serialization.JsonStringEnumConverter() },
-    };
-
     [Fact]
     public async Task Developer_mode_starts_running_and_opens_the_developer_tools()
     {
-        var client = Daemon(developer: true);
+        var client = Client;
         var daemon = await StateAfterStart(client);
         Assert.Equal(DaemonState.Running, daemon.State);
         Assert.True(daemon.Developer);
@@ -74,7 +36,8 @@ public class DaemonRouteTests : IDisposable
     [Fact]
     public async Task Normal_mode_is_refused_by_the_licence_server_and_hides_the_developer_tools()
     {
-        var client = Daemon(developer: false);
+        Settings["Daemon:Developer"] = "false";
+        var client = Client;
         Assert.Equal(DaemonState.NeedsLogin, (await StateAfterStart(client)).State);
 
         var login = await client.PostAsJsonAsync(ApiRoutes.AuthLogin, new LoginRequest("player", "secret1"));
@@ -88,7 +51,7 @@ public class DaemonRouteTests : IDisposable
     [Fact]
     public async Task The_token_opens_a_session_cookie_until_logout()
     {
-        var client = Daemon(developer: true, bearer: false);
+        var client = Factory.CreateClient();
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync(ApiRoutes.Daemon)).StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.PostAsJsonAsync(ApiRoutes.AuthSession, new SessionRequest("wrong-token-of-16"))).StatusCode);
 
@@ -102,7 +65,7 @@ public class DaemonRouteTests : IDisposable
     [Fact]
     public async Task Only_loopback_hosts_are_answered_until_the_network_is_let_in()
     {
-        var client = Daemon(developer: true);
+        var client = Client;
         var outside = () => client.SendAsync(new HttpRequestMessage(HttpMethod.Get, ApiRoutes.Daemon) { Headers = { Host = "192.168.1.20" } });
         Assert.Equal(HttpStatusCode.BadRequest, (await outside()).StatusCode);
 
