@@ -7,6 +7,7 @@ using OpenCvSharp;
 using SwBot.Core.EventPacks;
 using SwBot.Core.Settings;
 using SwBot.Daemon.Contracts;
+using SwBot.Tests.Device;
 using SwBot.Tests.Infra;
 
 namespace SwBot.Tests.Packs;
@@ -112,11 +113,9 @@ public sealed class EventPackRouteTests : DeveloperRouteTests
         Assert.True((await Ok<EventPackFindDto>(Client.PostAsJsonAsync(find, new MatSampleFindRequest(null, Convert.ToBase64String(_reward), 0.9), Json))).Found);
 
         // A source tree: Enums.cs and a solution by the name the tool looks for, read from the tool itself.
-        var repo = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(repo.FullName, "SwBot.sln"))) repo = repo.Parent!;
         var tree = Directory.CreateDirectory(Path.Combine(Folder, "tree", "SwBot.Core", "Profile")).Parent!.Parent!.FullName;
-        File.Copy(Path.Combine(repo.FullName, "SwBot.Core", "Profile", "Enums.cs"), Path.Combine(tree, "SwBot.Core", "Profile", "Enums.cs"));
-        var solution = Regex.Match(File.ReadAllText(Path.Combine(repo.FullName, "001_SwBotDaemon", "src", "CMatSampleTool.cs")), @"""(\w+\.sln)""").Groups[1].Value;
+        File.Copy(Path.Combine(FakeAdb.RepoRoot, "SwBot.Core", "Profile", "Enums.cs"), Path.Combine(tree, "SwBot.Core", "Profile", "Enums.cs"));
+        var solution = Regex.Match(File.ReadAllText(Path.Combine(FakeAdb.RepoRoot, "001_SwBotDaemon", "src", "CMatSampleTool.cs")), @"""(\w+\.sln)""").Groups[1].Value;
         File.WriteAllText(Path.Combine(tree, solution), "");
         var cwd = Directory.GetCurrentDirectory();
         Directory.SetCurrentDirectory(tree);
