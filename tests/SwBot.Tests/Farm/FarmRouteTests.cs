@@ -14,12 +14,6 @@ public sealed class FarmRouteTests : DeveloperRouteTests
     /// <summary>The developer device once its bot is opened.</summary>
     private async Task<string> Instance() => (await Developer()).Id;
 
-    private async Task<T> Ok<T>(HttpResponseMessage response)
-    {
-        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-        return (await response.Content.ReadFromJsonAsync<T>(Json))!;
-    }
-
     private Task<HttpResponseMessage> Put(string url, string json, string type = "application/json") =>
         Client.PutAsync(url, new StringContent(json, Encoding.UTF8, type));
 

@@ -16,12 +16,7 @@ namespace SwBot.Tests.Rewards;
 [Collection("AppPaths")]
 public sealed class RewardRouteTests : DeveloperRouteTests
 {
-    private async Task<T> Ok<T>(string url)
-    {
-        var response = await Client.GetAsync(url);
-        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-        return (await response.Content.ReadFromJsonAsync<T>(Json))!;
-    }
+    private async Task<T> Ok<T>(string url) => await Ok<T>(await Client.GetAsync(url));
 
     [Fact]
     public async Task RewardsAreReadByPageScreenGameDayAndDate()

@@ -31,12 +31,7 @@ public sealed class RecognitionRouteTests : DeveloperRouteTests
 
     private Task<HttpResponseMessage> Post(string route, object? body = null) => Client.PostAsJsonAsync(_url + route, body ?? new { }, Json);
 
-    private async Task<T> Read<T>(string route, object? body = null)
-    {
-        var response = await Post(route, body);
-        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-        return (await response.Content.ReadFromJsonAsync<T>(Json))!;
-    }
+    private async Task<T> Read<T>(string route, object? body = null) => await Ok<T>(await Post(route, body));
 
     /// <summary>Files the case, checks its screenshot is saved and its row, with <paramref name="row"/>, is in <paramref name="file"/>.</summary>
     private async Task Filed(string route, object body, string file, string row)
