@@ -1,4 +1,3 @@
-using OpenCvSharp;
 using SwBot.Core.Actions;
 using SwBot.Core.Device;
 using SwBot.Core.FarmControl;
@@ -6,6 +5,7 @@ using SwBot.Core.Hosting;
 using SwBot.Core.Paths;
 using SwBot.Model.Enums;
 using SwBot.Tests.Hosting;
+using SwBot.Tests.Vision;
 
 namespace SwBot.Tests.Farm;
 
@@ -17,6 +17,7 @@ namespace SwBot.Tests.Farm;
 public sealed class FarmLoopTests : IDisposable
 {
     private readonly FakeDevices _fake = new();
+    private readonly Screens _screens = new();
     private readonly string _settings = Directory.CreateTempSubdirectory("swbot-farm").FullName;
     private BotInstance _bot = null!;
 
@@ -37,20 +38,17 @@ public sealed class FarmLoopTests : IDisposable
         SpinWait.SpinUntil(() => _bot.Farm.Status == ETaskStatus.Stopped, 5000);
         _bot.Dispose();
         (AppPaths.SettingsFolder, AppPaths.DatabasePath) = (null!, null!);
+        _screens.Dispose();
     }
 
-    private void Screen(string name, params string[] lines)
-    {
-        using var screen = new Mat(720, 1280, MatType.CV_8UC3, new Scalar(40, 30, 20));
-        for (var i = 0; i < lines.Length; i++)
-            Cv2.PutText(screen, lines[i], new Point(i == 0 ? 560 : 360, 130 + 70 * i), HersheyFonts.HersheySimplex, 1.2, Scalar.White, 2, LineTypes.AntiAlias);
-        screen.SaveImage(Path.Combine(_fake.Folder, name + ".png"));
-    }
+    /// <summary>The device's screen <paramref name="name"/>, drawn as the recognizers read it.</summary>
+    private void Screen(string name, params (string Text, int X, int Y)[] texts) =>
+        File.Copy(_screens.Draw(texts), Path.Combine(_fake.Folder, name + ".png"));
 
     [Fact]
     public void TheDueRowRunsUntilTheDeviceFailsAndTheFarmStops()
     {
-        Screen("1", "Reward", "Mystical Scroll x3");
+        Screen("1", ("Reward", 560, 130), ("Mystical Scroll x3", 360, 200));
         Screen("2");
         Open();
         var row = SActionModelFactory.Create(EActionType.Hall);
