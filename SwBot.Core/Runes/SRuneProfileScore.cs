@@ -49,8 +49,7 @@ public static class SRuneProfileScore
     {
         var now = Lines(rune, profile);
         var max = MaxLines(rune, profile);
-        var worst = profile.GemSwap ? now.Where(line => !line.Innate).MinBy(line => line.Points) : null;
-        if (worst != null && GemFor(rune, profile, now, worst) is { } gem && gem.Points > worst.Points)
+        if (GemSwap(rune, profile, now) is var (worst, gem))
             now[now.IndexOf(worst)] = worst with { Gem = gem };
         var factor = Factor(rune, profile);
         return new RuneBreakdown(profile.Name, IdealPoints(profile), Sum(rune, profile, now), Sum(rune, profile, max),
@@ -95,10 +94,17 @@ public static class SRuneProfileScore
         GemValues.Keys.Where(stat => stat != rune.Main?.StatType && lines.All(line => line.Stat != stat))
             .OrderByDescending(profile.SubstatRatio).Cast<StatType?>().FirstOrDefault();
 
-    /// <summary>The gem scoring most in place of the worst substat: any stat not on the rune but that one.</summary>
-    private static StatGem? GemFor(Rune rune, CRuneProfile profile, List<StatLine> lines, StatLine worst) =>
-        GemValues.Where(gem => gem.Key != rune.Main?.StatType && lines.All(line => line == worst || line.Stat != gem.Key))
+    /// <summary>
+    /// With GemSwap, the worst substat and the gem scoring most in its place (any stat not on the
+    /// rune but that one), when that gem scores more than it.
+    /// </summary>
+    private static (StatLine Worst, StatGem Gem)? GemSwap(Rune rune, CRuneProfile profile, List<StatLine> lines)
+    {
+        var worst = profile.GemSwap ? lines.Where(line => !line.Innate).MinBy(line => line.Points) : null;
+        var gem = worst == null ? null : GemValues.Where(gem => gem.Key != rune.Main?.StatType && lines.All(line => line == worst || line.Stat != gem.Key))
             .Select(gem => new StatGem(gem.Key, gem.Value, PointsOf(profile, gem.Key, gem.Value))).MaxBy(gem => gem.Points);
+        return gem != null && gem.Points > worst!.Points ? (worst, gem) : null;
+    }
 
     private static List<StatLine> MaxLines(Rune rune, CRuneProfile profile)
     {
@@ -110,8 +116,7 @@ public static class SRuneProfileScore
         if (best != null && procs > 0)
             lines[lines.IndexOf(best)] = best with { Value = best.Value + procs * CEfficiencyCalculator.MaxRoll(best.Stat) };
         lines = Priced(profile, lines);
-        var worst = profile.GemSwap ? lines.Where(line => !line.Innate).MinBy(line => line.Points) : null;
-        if (worst != null && GemFor(rune, profile, lines, worst) is { } gem && gem.Points > worst.Points)
+        if (GemSwap(rune, profile, lines) is var (worst, gem))
             lines[lines.IndexOf(worst)] = new StatLine(gem.Stat, false, StatOrigin.Gem, gem.Value, gem.Points);
         return lines;
     }
