@@ -107,9 +107,7 @@ public sealed class DaemonRuntime
 
         // An Unspecified value is relabelled, not converted: 10:00 Unspecified stays 10:00, now
         // read as UTC.
-        var end = license.EndDateTime.Kind == DateTimeKind.Local
-            ? license.EndDateTime.ToUniversalTime()
-            : DateTime.SpecifyKind(license.EndDateTime, DateTimeKind.Utc);
+        var end = SwBot.Core.Licensing.InstanceLimit.EndUtc(license);
 
         return new(end, license.CountOfAvailableInstance, ToTrialStatus(license.Trial.State),
             license.Trial.TrialDays);

@@ -22,14 +22,12 @@ public static class InstanceLimit
         : license!.CountOfAvailableInstance == CLicense.Unlimited ? int.MaxValue
         : license.CountOfAvailableInstance;
 
+    public static bool IsExpired(CLicense license) => EndUtc(license) <= DateTime.UtcNow;
+
     /// <summary>
-    /// The end is a local time when marked so, else taken as UTC.
+    /// The end as UTC: a local time when marked so is converted, any other is taken as UTC.
     /// </summary>
-    public static bool IsExpired(CLicense license)
-    {
-        var end = license.EndDateTime.Kind == DateTimeKind.Local
-            ? license.EndDateTime.ToUniversalTime()
-            : DateTime.SpecifyKind(license.EndDateTime, DateTimeKind.Utc);
-        return end <= DateTime.UtcNow;
-    }
+    public static DateTime EndUtc(CLicense license) => license.EndDateTime.Kind == DateTimeKind.Local
+        ? license.EndDateTime.ToUniversalTime()
+        : DateTime.SpecifyKind(license.EndDateTime, DateTimeKind.Utc);
 }
