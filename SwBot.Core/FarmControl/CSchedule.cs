@@ -18,8 +18,6 @@ public sealed class CSchedule
 
     public static CSchedule Load(Guid profileId) => ProfileDocuments.Load<CSchedule>(profileId, DocumentName) ?? new CSchedule();
 
-    public void Save(Guid profileId) => ProfileDocuments.Save(profileId, DocumentName, this);
-
     /// <summary>The action with that id (the main farm, a row or a row's child) and the list it is in (null for the main farm).</summary>
     public (CActionModel Action, List<CActionModel>? List)? Find(Guid id)
     {

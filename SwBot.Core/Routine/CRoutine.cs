@@ -38,8 +38,6 @@ public sealed class CRoutine
 
     public static CRoutine Load(Guid profileId) => ProfileDocuments.Load<CRoutine>(profileId, DocumentName) ?? new CRoutine();
 
-    public void Save(Guid profileId) => ProfileDocuments.Save(profileId, DocumentName, this);
-
     private Entry EntryOf(EActionType kind)
     {
         if (!Items.TryGetValue(kind, out var entry)) Items[kind] = entry = new Entry();
