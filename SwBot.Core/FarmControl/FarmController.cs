@@ -2,7 +2,6 @@ using GarneRia.Engine.Device;
 using SwBot.Core.Actions;
 using SwBot.Core.Hosting;
 using SwBot.Core.Rewards;
-using SwBot.Core.Stats;
 using SwBot.Model.Enums;
 
 namespace SwBot.Core.FarmControl;
@@ -142,7 +141,7 @@ public sealed class FarmController : IFarmController
                     Drops = [new CRewardDrop { Type = reading.Type, Count = reading.Count, Rune = reading.Rune, ScreenPath = screen }],
                 });
             _bot.Log.Update(step.Id, StepStatus.Succeeded, reading.Found ? $"Reward: {reading.Name} x{reading.Count}." : null);
-            RecordRoutine(action.Kind, true);
+            _bot.RecordRoutine(action.Kind, true);
         }
         catch (OperationCanceledException)
         {
@@ -153,20 +152,9 @@ public sealed class FarmController : IFarmController
         {
             FailedActionId = rowId;
             _bot.Log.Update(step.Id, StepStatus.Failed, error.Message);
-            RecordRoutine(action.Kind, false);
+            _bot.RecordRoutine(action.Kind, false);
             throw;
         }
         _bot.Session.ActionWait(DeviceSession.DefaultWaitMs);
-    }
-
-    /// <summary>An action of a kind of the routine counts for the routine too.</summary>
-    private void RecordRoutine(EActionType kind, bool succeeded)
-    {
-        var now = DateTime.UtcNow;
-        lock (_bot.Routine)
-        {
-            _bot.Routine.Record(kind, succeeded, now, GameDayRule.From(_bot.MainSettings).DayOf(new DateTimeOffset(now)));
-            _bot.SaveRoutine();
-        }
     }
 }
