@@ -59,11 +59,13 @@ public partial class BotInstance
         Change(routine => routine.MarkDone(kind, done, GameDayRule.From(MainSettings).DayOf(DateTimeOffset.UtcNow)));
 
     /// <summary>An action of a kind of the routine the farm ran counts for the routine too.</summary>
-    public void RecordRoutine(EActionType kind, bool succeeded) => Change(routine =>
+    public void RecordRoutine(EActionType kind, bool succeeded)
     {
         var now = DateTime.UtcNow;
-        routine.Record(kind, succeeded, now, GameDayRule.From(MainSettings).DayOf(new DateTimeOffset(now)));
-    });
+        lock (Routine)
+            if (Routine.Record(kind, succeeded, now, GameDayRule.From(MainSettings).DayOf(new DateTimeOffset(now))))
+                SaveRoutine();
+    }
 
     /// <summary>The account the bot works for; set by the host that takes the bot in.</summary>
     public CUser? User { get; set; }

@@ -76,17 +76,21 @@ public sealed class CRoutine
         entry.IsDue = !done;
     }
 
-    /// <summary>The farm did a thing of the kind (when it is one of the routine): one more for the day, its wait starts over.</summary>
-    public void Record(EActionType kind, bool succeeded, DateTime nowUtc, DateOnly today)
+    /// <summary>
+    /// The farm did a thing of the kind (when it is one of the routine): one more for the day, its wait starts over.
+    /// False, and nothing changes, when the kind is not a thing of the routine.
+    /// </summary>
+    public bool Record(EActionType kind, bool succeeded, DateTime nowUtc, DateOnly today)
     {
-        if (RoutineCatalog.Find(kind) is null) return;
+        if (RoutineCatalog.Find(kind) is null) return false;
         var entry = EntryOf(kind);
         entry.Failed = !succeeded;
-        if (!succeeded) return;
+        if (!succeeded) return true;
         entry.Done = (entry.Day == today ? entry.Done : 0) + 1;
         entry.Day = today;
         entry.LastAtUtc = nowUtc;
         entry.IsDue = false;
+        return true;
     }
 
     public void ResetTimer(BotCheck check, DateTime nowUtc) => SetChecked(check, nowUtc);
