@@ -53,11 +53,14 @@ public sealed class InventoryRuneReading
         return Read(screen, InventoryPanel);
     }
 
-    /// <summary>The rune of the panel whose name row starts at <paramref name="panel"/>.</summary>
-    internal static InventoryRuneReading Read(Mat screen, Point panel)
+    /// <summary>
+    /// The rune of the panel whose name row starts at <paramref name="panel"/>; <paramref name="name"/> is
+    /// the text of that row when the caller read it already.
+    /// </summary>
+    internal static InventoryRuneReading Read(Mat screen, Point panel, string? name = null)
     {
         Rect At(Rect row) => new(row.X + panel.X, row.Y + panel.Y, row.Width, row.Height);
-        string name = SScreenText.Read(screen, At(NameRow)).Replace('\n', ' ');
+        name ??= SScreenText.Read(screen, At(NameRow)).Replace('\n', ' ');
         string main = SScreenText.Read(screen, At(MainRow)).Replace('\n', ' ');
         string innate = SScreenText.Read(screen, At(InnateRow)).Replace('\n', ' ');
         string[] subs = SScreenText.Rows(SScreenText.Read(screen, At(SubRows)));

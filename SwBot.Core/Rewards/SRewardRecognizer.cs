@@ -45,7 +45,7 @@ public static class SRewardRecognizer
         string name = SScreenText.Read(screen, NameRow).Replace('\n', ' ');
         if (RuneName.IsMatch(name))
         {
-            InventoryRuneReading rune = InventoryRuneReading.Read(screen, Panel);
+            InventoryRuneReading rune = InventoryRuneReading.Read(screen, Panel, name);
             return new RewardRecognition
             {
                 Found = true, Kind = RewardRecognition.RuneKind, Title = title, Name = name, Count = 1,
