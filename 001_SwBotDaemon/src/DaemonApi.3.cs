@@ -275,20 +275,8 @@ internal static partial class DaemonApi
         // The same rule applies here: a screenshot is loaded only while the farm does not run.
         if (bot.Farm.Status is ETaskStatus.Running or ETaskStatus.Stopping)
             return Conflict("The farm is running on this device, stop it to load a screenshot.");
-        // ContentLength is null when the body is sent chunked, and null > MaxScreenshotBytes is
-        // false. Such a body passes here and is only measured after it is read.
-        if (request.ContentLength > MaxScreenshotBytes)
-            return Results.Problem($"The picture is larger than {MaxScreenshotBytes} bytes.", statusCode: 413, title: "Too large");
-
-        byte[] image;
-        using (var buffer = new MemoryStream())
-        {
-            await request.Body.CopyToAsync(buffer);
-            image = buffer.ToArray();
-        }
-        // This second check covers bodies without a ContentLength. The limit is 20000000 bytes,
-        // about 19 MiB.
-        if (image.Length > MaxScreenshotBytes)
+        // The limit is 20000000 bytes, about 19 MiB.
+        if (await ReadBodyAsync(request, MaxScreenshotBytes) is not { } image)
             return Results.Problem($"The picture is larger than {MaxScreenshotBytes} bytes.", statusCode: 413, title: "Too large");
 
         try

@@ -104,13 +104,8 @@ internal static partial class DaemonApi
     private static async Task<IResult> PutEventPackSampleAsync(string packId, string file, HttpRequest request, CEventPackStore store)
     {
         if (store.Get(packId) is null) return NoPack(packId);
-        if (request.ContentLength > MaxSampleBytes)
+        if (await ReadBodyAsync(request, MaxSampleBytes) is not { } image)
             return Results.Problem($"The picture is larger than {MaxSampleBytes} bytes.", statusCode: 413, title: "Too large");
-        using var buffer = new MemoryStream();
-        await request.Body.CopyToAsync(buffer);
-        if (buffer.Length > MaxSampleBytes)
-            return Results.Problem($"The picture is larger than {MaxSampleBytes} bytes.", statusCode: 413, title: "Too large");
-        var image = buffer.ToArray();
         return await Task.Run(() => LocalPack(store, packId, () =>
             store.SaveSample(packId, file, image) ? Results.NoContent() : NoPack(packId)));
     }

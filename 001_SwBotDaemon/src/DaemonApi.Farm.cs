@@ -111,18 +111,27 @@ internal static partial class DaemonApi
     {
         if (!request.HasJsonContentType())
             return (null, Results.Problem("Send the settings as application/json.", statusCode: StatusCodes.Status415UnsupportedMediaType, title: "Not JSON"));
-        var tooLarge = Results.Problem($"The settings are larger than {MaxSettingsDocumentBytes} bytes.",
-            statusCode: StatusCodes.Status413PayloadTooLarge, title: "Too large");
-        if (request.ContentLength > MaxSettingsDocumentBytes) return (null, tooLarge);
-        using var buffer = new MemoryStream();
-        await request.Body.CopyToAsync(buffer);
-        if (buffer.Length > MaxSettingsDocumentBytes) return (null, tooLarge);
+        if (await ReadBodyAsync(request, MaxSettingsDocumentBytes) is not { } body)
+            return (null, Results.Problem($"The settings are larger than {MaxSettingsDocumentBytes} bytes.",
+                statusCode: StatusCodes.Status413PayloadTooLarge, title: "Too large"));
         try
         {
-            if (JsonNode.Parse(buffer.ToArray()) is JsonObject patch) return (patch, null);
+            if (JsonNode.Parse(body) is JsonObject patch) return (patch, null);
         }
         catch (JsonException) { }
         return (null, Results.Problem("The settings are to be a JSON object.", statusCode: StatusCodes.Status400BadRequest, title: "Not an object"));
+    }
+
+    /// <summary>
+    /// The body, or null when it is larger than <paramref name="limit"/>: a declared length is refused
+    /// before the body is read, and a chunked body, which declares none, is measured once read.
+    /// </summary>
+    private static async Task<byte[]?> ReadBodyAsync(HttpRequest request, int limit)
+    {
+        if (request.ContentLength > limit) return null;
+        using var buffer = new MemoryStream();
+        await request.Body.CopyToAsync(buffer);
+        return buffer.Length > limit ? null : buffer.ToArray();
     }
 
     /// <summary>The given members over the current document; one that does not fit changes nothing.</summary>
