@@ -184,15 +184,18 @@ internal static partial class DaemonApi
         return Results.Ok(new MatSampleFoldersDto(folders));
     }
 
+    /// <summary>
+    /// 400 unless the threshold is from 0 to 1. Written as a negated range test so that NaN fails too,
+    /// because every comparison with NaN is false.
+    /// </summary>
+    private static IResult? WrongThreshold(double threshold) => threshold >= 0d && threshold <= 1d ? null
+        : Results.Problem("The threshold is from 0 to 1.", statusCode: StatusCodes.Status400BadRequest, title: "Wrong threshold");
+
     private static async Task<IResult> FindMatSampleAsync(string id, MatSampleFindRequest body, DaemonRuntime runtime, IBots bots)
     {
         if (FindBot(runtime, id, bots, out var bot).Error is { } error) return error;
 
-        // Written as a negated range test so that NaN fails too, because every comparison with NaN
-        // is false.
-        if (!(body.Threshold >= 0d && body.Threshold <= 1d))
-            return Results.Problem("The threshold is from 0 to 1.",
-                statusCode: StatusCodes.Status400BadRequest, title: "Wrong threshold");
+        if (WrongThreshold(body.Threshold) is { } wrong) return wrong;
 
         byte[] png = [];
         if (body.ImageBase64 is not null)

@@ -113,8 +113,7 @@ internal static partial class DaemonApi
     private static async Task<IResult> FindEventPackTargetAsync(string id, EventPackFindRequest body, DaemonRuntime runtime, IBots bots, CEventPackStore store)
     {
         if (FindBot(runtime, id, bots, out var bot).Error is { } error) return error;
-        if (!(body.Threshold >= 0d && body.Threshold <= 1d))
-            return Results.Problem("The threshold is from 0 to 1.", statusCode: StatusCodes.Status400BadRequest, title: "Wrong threshold");
+        if (WrongThreshold(body.Threshold) is { } wrong) return wrong;
         if (store.Get(body.PackId ?? string.Empty) is not { } pack) return NoPack(body.PackId ?? string.Empty);
 
         var target = body.Target switch
@@ -146,8 +145,7 @@ internal static partial class DaemonApi
         if (FindBot(runtime, id, bots, out var bot).Error is { } error) return error;
         if (bot.Farm.Status is ETaskStatus.Running or ETaskStatus.Stopping)
             return Conflict("The farm is running on this device, stop it to run an event pack.");
-        if (!(body.Threshold >= 0d && body.Threshold <= 1d))
-            return Results.Problem("The threshold is from 0 to 1.", statusCode: StatusCodes.Status400BadRequest, title: "Wrong threshold");
+        if (WrongThreshold(body.Threshold) is { } wrong) return wrong;
         if (store.Get(body.PackId ?? string.Empty) is not { } pack) return NoPack(body.PackId ?? string.Empty);
 
         var result = await Task.Run(() => bot.RunEventPack(store, pack, body.Threshold));
