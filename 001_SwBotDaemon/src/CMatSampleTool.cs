@@ -47,7 +47,7 @@ internal static class CMatSampleTool
         {
             for (DirectoryInfo? folder = new(start); folder is not null; folder = folder.Parent)
             {
-                if (File.Exists(Path.Combine(folder.FullName, "SummonersWarBot.sln"))
+                if (File.Exists(Path.Combine(folder.FullName, "SwBot.sln"))
                     && File.Exists(Path.Combine(folder.FullName, EnumsFile)))
                 {
                     return folder.FullName;

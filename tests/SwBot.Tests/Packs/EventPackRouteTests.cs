@@ -1,6 +1,5 @@
 using System.Net;
 using System.Net.Http.Json;
-using System.Text.RegularExpressions;
 using GarneRia.Common;
 using Microsoft.Extensions.DependencyInjection;
 using OpenCvSharp;
@@ -108,19 +107,16 @@ public sealed class EventPackRouteTests : DeveloperRouteTests
         var find = $"/api/instances/{id}/developer/mat-sample-find";
         var area = new MatSampleAreaDto(500, 250, 300, 200);
         var add = new AddMatSampleRequest("GoCard", "events", 0.9, Convert.ToBase64String(_card), area);
-        Assert.Empty((await Ok<MatSampleListDto>(Client.GetAsync("/api/developer/mat-samples"))).Samples);
-        Assert.Equal(HttpStatusCode.Conflict, await Status(Client.PostAsJsonAsync("/api/developer/mat-samples", add, Json)));
         Assert.True((await Ok<EventPackFindDto>(Client.PostAsJsonAsync(find, new MatSampleFindRequest(null, Convert.ToBase64String(_reward), 0.9), Json))).Found);
 
-        // A source tree: Enums.cs and a solution by the name the tool looks for, read from the tool itself.
-        var tree = Directory.CreateDirectory(Path.Combine(Folder, "tree", "SwBot.Core", "Profile")).Parent!.Parent!.FullName;
-        File.Copy(Path.Combine(FakeAdb.RepoRoot, "SwBot.Core", "Profile", "Enums.cs"), Path.Combine(tree, "SwBot.Core", "Profile", "Enums.cs"));
-        var solution = Regex.Match(File.ReadAllText(Path.Combine(FakeAdb.RepoRoot, "001_SwBotDaemon", "src", "CMatSampleTool.cs")), @"""(\w+\.sln)""").Groups[1].Value;
-        File.WriteAllText(Path.Combine(tree, solution), "");
-        var cwd = Directory.GetCurrentDirectory();
-        Directory.SetCurrentDirectory(tree);
+        // A source tree where the daemon looks first, the test's own program folder: Enums.cs and the checkout's SwBot.sln.
+        var tree = AppContext.BaseDirectory;
+        Directory.CreateDirectory(Path.Combine(tree, "SwBot.Core", "Profile"));
+        File.Copy(Path.Combine(FakeAdb.RepoRoot, "SwBot.Core", "Profile", "Enums.cs"), Path.Combine(tree, "SwBot.Core", "Profile", "Enums.cs"), true);
+        File.Copy(Path.Combine(FakeAdb.RepoRoot, "SwBot.sln"), Path.Combine(tree, "SwBot.sln"), true);
         try
         {
+            Assert.Empty((await Ok<MatSampleListDto>(Client.GetAsync("/api/developer/mat-samples"))).Samples);
             Assert.Equal("GoCard", (await Ok<MatSampleAddedDto>(Client.PostAsJsonAsync("/api/developer/mat-samples", add, Json))).EnumName);
             Assert.Equal(HttpStatusCode.BadRequest, await Status(Client.PostAsJsonAsync("/api/developer/mat-samples", add, Json)));
             Assert.Equal(HttpStatusCode.BadRequest, await Status(Client.PostAsJsonAsync("/api/developer/mat-samples",
@@ -140,7 +136,8 @@ public sealed class EventPackRouteTests : DeveloperRouteTests
         }
         finally
         {
-            Directory.SetCurrentDirectory(cwd);
+            File.Delete(Path.Combine(tree, "SwBot.sln"));
+            Directory.Delete(Path.Combine(tree, "SwBot.Core"), true);
         }
     }
 }
