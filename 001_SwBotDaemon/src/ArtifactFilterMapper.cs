@@ -48,18 +48,20 @@ internal static class ArtifactFilterMapper
     {
         StatType.HpPercent => ArtifactMainStat.Hp,
         StatType.AttackPercent => ArtifactMainStat.Atk,
+        StatType.DefensePercent => ArtifactMainStat.Def,
         StatType.SpeedFlat => ArtifactMainStat.Spd,
         _ => null
     };
 
     /// <summary>
-    /// Any stat but Hp or Atk becomes SPD; Validate has already refused values the enum does not
+    /// Any stat but Hp, Atk or Def becomes SPD; Validate has already refused values the enum does not
     /// define.
     /// </summary>
     private static StatType StatOf(ArtifactMainStat stat) => stat switch
     {
         ArtifactMainStat.Hp => StatType.HpPercent,
         ArtifactMainStat.Atk => StatType.AttackPercent,
+        ArtifactMainStat.Def => StatType.DefensePercent,
         _ => StatType.SpeedFlat
     };
 

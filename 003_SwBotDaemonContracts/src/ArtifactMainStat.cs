@@ -1,6 +1,6 @@
 namespace SwBot.Daemon.Contracts;
 
-// An artifact's main stat as a filter asks for it: HP%, ATK% or SPD (Def reads as SPD).
+// An artifact's main stat as a filter asks for it: HP%, ATK%, DEF% or SPD.
 public enum ArtifactMainStat
 {
     Hp,

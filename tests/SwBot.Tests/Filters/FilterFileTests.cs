@@ -54,7 +54,7 @@ public class FilterFileTests
     [Fact]
     public void Artifact_and_grind_filters_round_trip_through_their_files()
     {
-        ArtifactFiltersDto artifacts = new([new(true, "A", [ArtifactKind.Support, ArtifactKind.Fire], [ArtifactMainStat.Atk, ArtifactMainStat.Spd],
+        ArtifactFiltersDto artifacts = new([new(true, "A", [ArtifactKind.Support, ArtifactKind.Fire], [ArtifactMainStat.Atk, ArtifactMainStat.Def, ArtifactMainStat.Spd],
             ArtifactGrade.ThreeToFour, 2, [ArtifactEffect.CritDmg, ArtifactEffect.LifeDrain])]);
         Assert.Equal(Json(artifacts), Json(ArtifactFilterMapper.ParseFile(ArtifactFilterMapper.ToFile(artifacts))));
 
