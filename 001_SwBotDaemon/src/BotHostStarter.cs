@@ -1,6 +1,8 @@
+using GarneRia.Engine.Device;
 using Microsoft.Extensions.Logging;
 using SwBot.Core.Actions;
 using SwBot.Core.Hosting;
+using SwBot.Core.Remoting;
 using SwBot.Model;
 
 namespace SwBot.Daemon;
@@ -17,10 +19,13 @@ public sealed class BotHostStarter : IHostStarter
     private static readonly TimeSpan FarmStopTimeout = TimeSpan.FromSeconds(60);
 
     private readonly Microsoft.Extensions.Logging.ILogger<BotHostStarter> _logger;
+    private readonly IEmulatorInstances _emulators;
 
-    public BotHostStarter(Microsoft.Extensions.Logging.ILogger<BotHostStarter> logger)
+    /// <param name="emulators">The daemon's emulator instances, which name the devices they run.</param>
+    public BotHostStarter(Microsoft.Extensions.Logging.ILogger<BotHostStarter> logger, IEmulatorInstances emulators)
     {
         _logger = logger;
+        _emulators = emulators;
     }
 
     /// <summary>
@@ -30,7 +35,7 @@ public sealed class BotHostStarter : IHostStarter
     {
         // No synchronization context: the daemon has no thread that reads a queue,
         // so completions posted to one would never run.
-        var host = new BotHost(user, null);
+        var host = new BotHost(user, null, _emulators);
 
         // The host has no logger of its own, so the daemon has to hear about it.
         host.Enforcer.FarmsStopped += (_, count) =>
@@ -68,5 +73,15 @@ public sealed class BotHostStarter : IHostStarter
         // Reached whether or not every farm reported Stopped; the timeout only bounds how long
         // Stop blocks.
         host.Dispose();
+
+        // The server hears that the bot of the account stopped here; an error of its own does not stop the shutdown.
+        try
+        {
+            RemotingCore.User.CloseInstance(host.User);
+        }
+        catch (Exception error)
+        {
+            _logger.LogWarning(error, "The server was not told that the bot of {Account} stopped.", host.User.Nickname);
+        }
     }
 }

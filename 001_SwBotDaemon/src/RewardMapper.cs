@@ -322,41 +322,9 @@ internal static class RewardMapper
     {
         TypeOfFarm.ImmortalTower => FarmArt.ImmortalTower,
         TypeOfFarm.Emblem => FarmArt.Emblem,
-        _ when KindOf(place) is { } kind => CurrentFarmMapper.ArtOf(kind, place),
+        _ when ActionSettings.KindOf(place) is { } kind => CurrentFarmMapper.ArtOf(kind, place),
         _ => default,
     };
-
-    private static EActionType? KindOf(TypeOfFarm place)
-    {
-        // The dimension-hole check runs before the switch, so such a place always resolves to
-        // Dimension.
-        if (place.IsDimensionHole()) return EActionType.Dimension;
-        return place switch
-        {
-            TypeOfFarm.Scenario => EActionType.Scenario,
-            TypeOfFarm.Tower_Normal or TypeOfFarm.Tower_Hard or TypeOfFarm.Tower_Hell or
-                TypeOfFarm.Tower_Event or TypeOfFarm.Tower_Challenge or TypeOfFarm.Tower_Infinity => EActionType.Tower,
-            TypeOfFarm.Giant or TypeOfFarm.Dragon or TypeOfFarm.Necropolis or TypeOfFarm.Steel or
-                TypeOfFarm.Punisher or TypeOfFarm.Spirit => EActionType.Cairos,
-            TypeOfFarm.Hall_Magic or TypeOfFarm.Hall_Fire or TypeOfFarm.Hall_Water or TypeOfFarm.Hall_Wind or
-                TypeOfFarm.Hall_Light or TypeOfFarm.Hall_Dark => EActionType.Hall,
-            TypeOfFarm.Rift_Raid or TypeOfFarm.Rift_Beast or TypeOfFarm.Rift_Dungeon => EActionType.Rift,
-            TypeOfFarm.Secret_Dungeon or TypeOfFarm.Secret_Dungeon_Craft or TypeOfFarm.Secret_Dungeon_Event => EActionType.SecretDungeon,
-            TypeOfFarm.World_Boss => EActionType.WorldBoss,
-            TypeOfFarm.Navigation => EActionType.Navigation,
-            TypeOfFarm.Guardian => EActionType.Guardian,
-            TypeOfFarm.Siege => EActionType.Siege,
-            TypeOfFarm.Nightmare => EActionType.Nightmare,
-            TypeOfFarm.Craft => EActionType.Craft,
-            TypeOfFarm.Event => EActionType.Event,
-            TypeOfFarm.Guild => EActionType.Guild,
-            TypeOfFarm.Summon => EActionType.Summon,
-            TypeOfFarm.Mail => EActionType.Mail,
-            TypeOfFarm.Mission => EActionType.Mission,
-            TypeOfFarm.Magic_Shop or TypeOfFarm.Ancient_Shop => EActionType.Shop,
-            _ => null,
-        };
-    }
 
     internal static RuneDto? ToDto(Rune? rune, CRuneProfileSettings profiles)
     {

@@ -38,6 +38,43 @@ public static class ActionSettings
     public static Enum? PlaceOf(EActionType kind, string? name) =>
         PlacesOf(kind).FirstOrDefault(place => place.ToString() == name);
 
+    /// <summary>The kind that farms the place; null for a place that no kind farms.</summary>
+    public static EActionType? KindOf(TypeOfFarm place)
+    {
+        // The dimension-hole check runs before the switch, so such a place always resolves to
+        // Dimension.
+        if (place.IsDimensionHole()) return EActionType.Dimension;
+        return place switch
+        {
+            TypeOfFarm.Scenario => EActionType.Scenario,
+            TypeOfFarm.Tower_Normal or TypeOfFarm.Tower_Hard or TypeOfFarm.Tower_Hell or
+                TypeOfFarm.Tower_Event or TypeOfFarm.Tower_Challenge or TypeOfFarm.Tower_Infinity => EActionType.Tower,
+            TypeOfFarm.Giant or TypeOfFarm.Dragon or TypeOfFarm.Necropolis or TypeOfFarm.Steel or
+                TypeOfFarm.Punisher or TypeOfFarm.Spirit => EActionType.Cairos,
+            TypeOfFarm.Hall_Magic or TypeOfFarm.Hall_Fire or TypeOfFarm.Hall_Water or TypeOfFarm.Hall_Wind or
+                TypeOfFarm.Hall_Light or TypeOfFarm.Hall_Dark => EActionType.Hall,
+            TypeOfFarm.Rift_Raid or TypeOfFarm.Rift_Beast or TypeOfFarm.Rift_Dungeon => EActionType.Rift,
+            TypeOfFarm.Secret_Dungeon or TypeOfFarm.Secret_Dungeon_Craft or TypeOfFarm.Secret_Dungeon_Event => EActionType.SecretDungeon,
+            TypeOfFarm.World_Boss => EActionType.WorldBoss,
+            TypeOfFarm.Navigation => EActionType.Navigation,
+            TypeOfFarm.Guardian => EActionType.Guardian,
+            TypeOfFarm.Siege => EActionType.Siege,
+            TypeOfFarm.Nightmare => EActionType.Nightmare,
+            TypeOfFarm.Craft => EActionType.Craft,
+            TypeOfFarm.Event => EActionType.Event,
+            TypeOfFarm.Guild => EActionType.Guild,
+            TypeOfFarm.Summon => EActionType.Summon,
+            TypeOfFarm.Mail => EActionType.Mail,
+            TypeOfFarm.Mission => EActionType.Mission,
+            TypeOfFarm.Magic_Shop or TypeOfFarm.Ancient_Shop => EActionType.Shop,
+            _ => null,
+        };
+    }
+
+    /// <summary>The place a kind farms when it has no choice of place: the first that <see cref="KindOf"/> gives the kind; null for none.</summary>
+    public static TypeOfFarm? FarmOf(EActionType kind) =>
+        Enum.GetValues<TypeOfFarm>().Cast<TypeOfFarm?>().FirstOrDefault(place => KindOf(place!.Value) == kind);
+
     /// <summary>The blocks of the form of the kind's settings where it stands; empty when it has none.</summary>
     public static IReadOnlyList<string> SectionsOf(EActionType kind, ActionPlacement placement)
     {

@@ -86,6 +86,8 @@ public sealed class FarmController : IFarmController
         {
             lock (_gate)
             {
+                // The session's later screenshots and runs are no longer the farm's to cancel.
+                _bot.Session.Cancellation.Bind(CancellationToken.None);
                 (CurrentFarm, ActiveActionId, Interlude) = (null, null, FarmInterlude.None);
                 _status = ETaskStatus.Stopped;
             }
@@ -136,9 +138,9 @@ public sealed class FarmController : IFarmController
             if (reading.Found)
                 _bot.Rewards.Add(new CRewardModel
                 {
-                    TypeOfFarm = farm?.Place as Scenario? is null ? farm?.Place as TypeOfFarm? : TypeOfFarm.Scenario,
+                    TypeOfFarm = farm?.Place as Scenario? is null ? farm?.Place as TypeOfFarm? ?? ActionSettings.FarmOf(action.Kind) : TypeOfFarm.Scenario,
                     Scenario = farm?.Place as Scenario?,
-                    Drops = [new CRewardDrop { Type = reading.Type, Count = reading.Count, Rune = reading.Rune, ScreenPath = screen }],
+                    Drops = [Drop(reading, screen)],
                 });
             _bot.Log.Update(step.Id, StepStatus.Succeeded, reading.Found ? $"Reward: {reading.Name} x{reading.Count}." : null);
             _bot.RecordRoutine(action.Kind, true);
@@ -156,5 +158,17 @@ public sealed class FarmController : IFarmController
             throw;
         }
         _bot.Session.ActionWait(DeviceSession.DefaultWaitMs);
+    }
+
+    /// <summary>The drop read on the screen; a rune no rune filter of the bot keeps is sold, a kept one names the filters that keep it.</summary>
+    private CRewardDrop Drop(RewardRecognition reading, string screen)
+    {
+        var drop = new CRewardDrop { Type = reading.Type, Count = reading.Count, Rune = reading.Rune, ScreenPath = screen };
+        if (reading.Rune is null) return drop;
+        var filters = _bot.RuneFilters;
+        var verdict = filters.Check(reading.Rune);
+        drop.IsSold = !verdict.IsKept;
+        drop.NameFilter = verdict.Passed.Concat(verdict.Predicted).Select(index => filters.RuneFilters[index].Name).ToList();
+        return drop;
     }
 }

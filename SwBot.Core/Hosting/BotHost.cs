@@ -18,11 +18,11 @@ public sealed class BotHost : IDisposable
     private readonly List<BotInstance> _instances = [];
 
     /// <summary>
-    /// A host over the devices adb sees; their screens are kept under the application folder.
+    /// A host over the devices adb sees, named by <paramref name="emulators"/>; their screens are kept under the application folder.
     /// </summary>
     /// <param name="context">Where completions would be posted; the host posts none, so null does.</param>
-    public BotHost(CUser user, SynchronizationContext? context)
-        : this(user, context, AdbDevices(), new CLicenseManager(user))
+    public BotHost(CUser user, SynchronizationContext? context, IEmulatorInstances emulators)
+        : this(user, context, AdbDevices(emulators), new CLicenseManager(user))
     {
     }
 
@@ -83,10 +83,10 @@ public sealed class BotHost : IDisposable
             .Select(farm => (Action)farm.Stop)
             .ToList();
 
-    private static DeviceManager AdbDevices()
+    private static DeviceManager AdbDevices(IEmulatorInstances emulators)
     {
         var adb = CAdbController.Instance;
-        var discovery = new DeviceDiscovery(adb, new CBluestacksSettings(EmulatorInstances.ForCurrentPlatform()));
+        var discovery = new DeviceDiscovery(adb, new CBluestacksSettings(emulators));
         var screens = Path.Combine(AppPaths.LocalApplicationFolder, "Devices");
         return new DeviceManager(new SwDeviceHost(new AdbDeviceCatalog(discovery), new AdbDeviceSessions(adb, screens)), adb);
     }

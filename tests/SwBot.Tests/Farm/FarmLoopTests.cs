@@ -3,6 +3,7 @@ using SwBot.Core.Device;
 using SwBot.Core.FarmControl;
 using SwBot.Core.Hosting;
 using SwBot.Core.Paths;
+using SwBot.Model;
 using SwBot.Model.Enums;
 using SwBot.Tests.Hosting;
 using SwBot.Tests.Vision;
@@ -72,6 +73,23 @@ public sealed class FarmLoopTests : IDisposable
     }
 
     [Fact]
+    public void ARewardOfAKindWithNoPlaceCarriesItsKindAndItsRuneIsJudgedByTheFilters()
+    {
+        Screen("1", ("Reward", 560, 130), ("+3 Swift Rune (2)", 350, 200), ("SPD +7", 350, 260));
+        Screen("2", ("Reward", 560, 130), ("+3 Violent Rune (4)", 350, 200), ("HP +5%", 350, 260));
+        Open();
+        _bot.RuneFilters.RuneFilters = [new(true, "Swift", 0, [], [RuneType.Swift], [], Grade.None, 0, [], StatType.None, StatType.None,
+            EPowerUpIntervals.None, 0, false, false)];
+        _bot.Schedule.Rows.Add(SActionModelFactory.Create(EActionType.WorldBoss));
+
+        _bot.Farm.Start(StartOrigin.Toggle);
+        Assert.True(SpinWait.SpinUntil(() => _bot.Farm.Status == ETaskStatus.Stopped, 20000));
+
+        Assert.Equal([(TypeOfFarm.World_Boss, RuneType.Swift, false, "Swift"), (TypeOfFarm.World_Boss, RuneType.Violent, true, "")],
+            _bot.Rewards.Items.Select(reward => (reward.TypeOfFarm, reward.Drops[0].Rune!.RuneType, reward.Drops[0].IsSold, string.Join(",", reward.Drops[0].NameFilter!))));
+    }
+
+    [Fact]
     public void StopEndsARunningFarmAndAnIdleOneAtOnce()
     {
         Screen("1");
@@ -87,6 +105,8 @@ public sealed class FarmLoopTests : IDisposable
         _bot.Farm.Stop();
         Assert.NotEqual(ETaskStatus.Running, _bot.Farm.Status);
         Assert.True(SpinWait.SpinUntil(() => _bot.Farm.Status == ETaskStatus.Stopped, 5000));
+        // The farm's stop cancels no screenshot after it.
+        Assert.NotEmpty(_bot.CaptureScreenshot());
 
         var steps = _bot.Log.ExportSteps(0);
         Assert.Equal("The farm is stopped.", steps[^1].Message);

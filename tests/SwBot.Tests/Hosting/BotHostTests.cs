@@ -5,6 +5,8 @@ using SwBot.Core.Actions;
 using SwBot.Core.FarmControl;
 using SwBot.Core.Hosting;
 using SwBot.Core.Paths;
+using SwBot.Core.Remoting;
+using RemotingData;
 using SwBot.Daemon;
 using SwBot.Model;
 using SwBot.Tests.Device;
@@ -27,6 +29,7 @@ public sealed class BotHostTests : IDisposable
 {
     readonly FakeAdb _adb = new("127.0.0.1:5555\tdevice", "127.0.0.1:5565\tdevice");
     readonly string _folder = AppPaths.LocalApplicationFolder;
+    readonly IUser _server = RemotingCore.User;
 
     public BotHostTests()
     {
@@ -38,18 +41,22 @@ public sealed class BotHostTests : IDisposable
 
     public void Dispose()
     {
+        RemotingCore.User = _server;
         CAdbController.Instance = null!;
         AppPaths.LocalApplicationFolder = _folder;
         _adb.Dispose();
     }
 
     [Fact]
-    public void TheStarterFindsTheDevicesAndStopWaitsForTheFarms()
+    public void TheStarterFindsTheDevicesAndStopWaitsForTheFarmsThenTellsTheServer()
     {
-        var starter = new BotHostStarter(NullLogger<BotHostStarter>.Instance);
+        var server = new ClosingServer(RemotingCore.User);
+        RemotingCore.User = server;
+        var starter = new BotHostStarter(NullLogger<BotHostStarter>.Instance, EmulatorInstances.ForCurrentPlatform(_adb.CopyBluestacks()));
         var host = starter.Start(new CUser { Nickname = "tester" });
         Assert.Null(host.LastLicense);
-        Assert.Equal(["127.0.0.1:5555", "127.0.0.1:5565"], host.Devices.Devices.Where(d => d.IsConnected).Select(d => d.Serial));
+        Assert.Equal([("127.0.0.1:5555", "Main"), ("127.0.0.1:5565", "Second")],
+            host.Devices.Devices.Where(d => d.IsConnected).Select(d => (d.Serial, d.Info.Device.DisplayName)));
         foreach (var device in host.Devices.Devices)
             host.Add(new BotInstance(device, Guid.NewGuid()));
         var bot = host.Instances[0];
@@ -61,12 +68,14 @@ public sealed class BotHostTests : IDisposable
         starter.Stop(host);
         Assert.Equal(ETaskStatus.Stopped, bot.FarmController.Status);
         Assert.Contains(_adb.Commands(), command => command.EndsWith("screencap -p /sdcard/screen.png"));
+        // Told once, though the server failed.
+        Assert.Equal([host.User], server.Closed);
     }
 
     [Fact]
     public void WithoutALicenceTheHostStopsTheFarmsThatRun()
     {
-        var host = new BotHostStarter(NullLogger<BotHostStarter>.Instance).Start(new CUser { Nickname = "tester" });
+        var host = new BotHostStarter(NullLogger<BotHostStarter>.Instance, NoEmulatorInstances.Instance).Start(new CUser { Nickname = "tester" });
         var bot = new BotInstance(host.Devices.Devices[0], Guid.NewGuid());
         host.Add(bot);
         bot.FarmController.Start(StartOrigin.Toggle);
@@ -77,5 +86,20 @@ public sealed class BotHostTests : IDisposable
         Assert.Equal(1, stopped);
         Assert.True(SpinWait.SpinUntil(() => bot.FarmController.Status == ETaskStatus.Stopped, 10000));
         host.Dispose();
+    }
+
+    /// <summary>The licence server stand-in, but that it counts the accounts it is told of and then fails.</summary>
+    sealed class ClosingServer(IUser server) : IUser
+    {
+        public readonly List<CUser> Closed = [];
+        public string RegisterNewUser(string nickname, string passwordHash, string hardwareId) => server.RegisterNewUser(nickname, passwordHash, hardwareId);
+        public string GetTokenForTelegram(User user, string hardwareId) => server.GetTokenForTelegram(user, hardwareId);
+        public CUserServerInfo GetUserInfo(User user) => server.GetUserInfo(user);
+        public CLicense GetLicense(CUser user) => server.GetLicense(user);
+        public void CloseInstance(CUser user)
+        {
+            Closed.Add(user);
+            throw new IOException("The server is gone.");
+        }
     }
 }
