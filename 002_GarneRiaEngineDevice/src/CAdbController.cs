@@ -83,6 +83,10 @@ public class CAdbController : IAdbController
             {
                 Log.Error("Can not kill adb: " + e.Message, Log.DefaultLogName);
             }
+            finally
+            {
+                process.Dispose();
+            }
         }
     }
 

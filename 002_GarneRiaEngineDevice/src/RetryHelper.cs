@@ -24,6 +24,7 @@ public static class RetryHelper
             Log.Error(e, "Failed do ADB command.", logName);
         }
 
+        Thread.Sleep(TimeSpan.FromSeconds(10));
         action.Invoke();
     }
 

@@ -123,12 +123,13 @@ public sealed class ScreenBuffer
     /// Reserves the path of the next screenshot.
     /// </summary>
     /// <remarks>
-    /// The name carries milliseconds and gets "_2", "_3" appended while the buffer or the disk still
-    /// holds a file with it. File ordering by name is therefore not a chronological ordering.
+    /// The name carries the time in UTC to the millisecond and gets "_2", "_3" appended while the
+    /// buffer or the disk still holds a file with it. File ordering by name is therefore not a
+    /// chronological ordering.
     /// </remarks>
     public string NextPath()
     {
-        var stamp = DateTime.Now.ToString("yyyyMMdd_HHmmss_fff");
+        var stamp = DateTime.UtcNow.ToString("yyyyMMdd_HHmmss_fff");
         lock (_lock)
         {
             var name = stamp + ".png";
