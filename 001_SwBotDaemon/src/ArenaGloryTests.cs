@@ -36,6 +36,8 @@ internal static class ArenaGloryTests
     public static ArenaGloryTestAddedDto Add(string root, AddArenaGloryTestRequest request,
         byte[] screenshot, string extension, DateTimeOffset now)
     {
+        // One record at a time: two at once would read the same rows and could pick the same name.
+        using Lock.Scope scope = TestDataFolder.Gate.EnterScope();
         var folder = Path.Combine(root, Scenario);
         Directory.CreateDirectory(folder);
         var file = Path.Combine(folder, FileName);
@@ -47,12 +49,12 @@ internal static class ArenaGloryTests
         var screenshotPath = Path.Combine(folder, name);
         File.WriteAllBytes(screenshotPath, screenshot);
 
+        // Written under a temporary name and then moved over the file, so a failed write
+        // leaves the old file whole.
+        var temporary = file + "." + Guid.NewGuid().ToString("N") + ".tmp";
         try
         {
             rows.Add(RowOf(name, request));
-            // Written under a temporary name and then moved over the file, so a failed write
-            // leaves the old file whole.
-            var temporary = file + "." + Guid.NewGuid().ToString("N") + ".tmp";
             File.WriteAllText(temporary,
                 "[\n" + string.Join(",\n", rows.Select(row => "  " + row)) + "\n]\n",
                 new System.Text.UTF8Encoding(false));
@@ -63,6 +65,7 @@ internal static class ArenaGloryTests
             // Removes the screenshot again so the folder does not keep one the file has no row
             // for.
             File.Delete(screenshotPath);
+            File.Delete(temporary);
             throw;
         }
 

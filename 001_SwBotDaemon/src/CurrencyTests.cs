@@ -47,6 +47,8 @@ internal static class CurrencyTests
     public static CurrencyTestAddedDto Add(string root, AddCurrencyTestRequest request, byte[] screenshot,
         string extension, DateTimeOffset now)
     {
+        // One record at a time: two at once would read the same rows and could pick the same name.
+        using Lock.Scope scope = TestDataFolder.Gate.EnterScope();
         var folder = Path.Combine(root, Scenario);
         Directory.CreateDirectory(folder);
         var path = Path.Combine(folder, FileName);
@@ -60,10 +62,10 @@ internal static class CurrencyTests
         var screen = Path.Combine(folder, file);
         File.WriteAllBytes(screen, screenshot);
 
+        var temp = path + "." + Guid.NewGuid().ToString("N") + ".tmp";
         try
         {
             rows.Add(RowOf(file, request));
-            var temp = path + "." + Guid.NewGuid().ToString("N") + ".tmp";
             File.WriteAllText(temp, "[\n" + string.Join(",\n", rows.Select(row => "  " + row)) + "\n]\n",
                 new UTF8Encoding(false));
             File.Move(temp, path, overwrite: true);
@@ -71,6 +73,7 @@ internal static class CurrencyTests
         catch
         {
             File.Delete(screen);
+            File.Delete(temp);
             throw;
         }
 

@@ -219,8 +219,7 @@ internal static class CurrentFarmMapper {
 
         // A "/" joins an enum's primary name with its abbreviation; keep the full name.
         string[] parts = attribute.Description.Split('/');
-        // Split always returns at least one element, so this index never goes below zero. A
-        // description without a "/" comes back whole.
-        return parts[parts.Length - 1];
+        // Split always returns at least one element: a description without a "/" comes back whole.
+        return parts[0];
     }
 }

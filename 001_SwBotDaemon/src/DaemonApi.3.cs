@@ -308,10 +308,12 @@ internal static partial class DaemonApi
         // reported only when the reading succeeds.
         var watch = Stopwatch.StartNew();
         InventoryRuneReading? reading;
+        // The rune and the id are read from this one screenshot, whatever the bot takes meanwhile.
+        var path = bot.ScreenshotPath;
         try
         {
             // Reading the screenshot and the rune is not work for the request loop.
-            reading = await Task.Run(bot.ReadInventoryRune);
+            reading = await Task.Run(() => path is null ? null : InventoryRuneReading.Read(path));
         }
         catch (IOException)
         {
@@ -329,17 +331,16 @@ internal static partial class DaemonApi
             return Results.Problem("The bot has not taken a screenshot of this device yet.", statusCode: 404, title: "No screenshot");
 
         return Results.Ok(DeveloperMapper.ToDto(
-            reading, watch.ElapsedMilliseconds, ScreenshotIdOf(bot), bot.RuneFilters, bot.RuneProfiles.Settings));
+            reading, watch.ElapsedMilliseconds, ScreenshotIdOf(path), bot.RuneFilters, bot.RuneProfiles.Settings));
     }
 
     /// <summary>
-    /// The id of the last screenshot of the bot, or empty when there is none or it can not be read.
+    /// The id of the screenshot at <paramref name="path"/>, or empty when there is none or it can not be read.
     /// </summary>
-    static string ScreenshotIdOf(IBot bot)
+    static string ScreenshotIdOf(string? path)
     {
         try
         {
-            var path = bot.ScreenshotPath;
             // Only IOException gives an empty id. Other exceptions from reading the file are not
             // caught.
             return path is null ? "" : InventoryRuneTests.ScreenshotId(File.ReadAllBytes(path));

@@ -59,7 +59,8 @@ internal static partial class DaemonApi
         if (profiles.Current(device.Serial)?.Id != profile.Id)
         {
             // The holder check runs before the bot is touched, so a refusal leaves both devices
-            // unchanged.
+            // unchanged; a farm that then does not stop gives the holder its profile back.
+            var holders = profiles.Holders();
             if (TakeFromHolder(runtime, bots, profiles, device, profile, request.TakeOver) is { } conflict)
                 return conflict;
             var bot = bots.TryGet(device);
@@ -81,10 +82,14 @@ internal static partial class DaemonApi
                     bot.Farm.Stop();
                     return SpinWait.SpinUntil(() => bot.Farm.Status == ETaskStatus.Stopped, ProfileSwitchTimeout);
                 });
-                // When SpinUntil times out, the profile is left unchanged and the farm stays
-                // stopped.
+                // When SpinUntil times out, the profile is left unchanged, the holder gets back
+                // what TakeFromHolder released, and the farm stays stopped.
                 if (!stopped)
+                {
+                    if (holders.TryGetValue(profile.Id, out var holder))
+                        profiles.Assign(holder, profile.Id);
                     return Conflict("The farm did not stop in time, so the profile was not changed. Try again in a moment.");
+                }
                 await Task.Run(() => bot.SwitchProfile(profile.Id));
             }
         }

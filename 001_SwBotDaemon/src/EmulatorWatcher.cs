@@ -343,8 +343,10 @@ public sealed class EmulatorWatcher
         // Opening the device runs off the watch, so the watch does not wait for it.
         _lastAttach[instance.Key] = now;
         string key = instance.Key;
-        _attaching[key] = Task.Run(() => Attach(devices, instance, port))
-            .ContinueWith(_ => _attaching.TryRemove(key, out _), TaskScheduler.Default);
+        Task attach = new(() => Attach(devices, instance, port));
+        _attaching[key] = attach.ContinueWith(_ => _attaching.TryRemove(key, out _), TaskScheduler.Default);
+        // Started once it is stored, so a quick attach can not remove its entry before it is there.
+        attach.Start(TaskScheduler.Default);
     }
 
     /// <summary>

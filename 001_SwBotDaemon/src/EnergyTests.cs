@@ -57,6 +57,8 @@ internal static class EnergyTests
     public static EnergyTestAddedDto Add(
         string root, AddEnergyTestRequest request, byte[] screenshot, string extension, DateTimeOffset now)
     {
+        // One record at a time: two at once would read the same rows and could pick the same name.
+        using Lock.Scope scope = TestDataFolder.Gate.EnterScope();
         string folder = Path.Combine(root, Folder, Scenario(request.Screen));
         Directory.CreateDirectory(folder);
 
@@ -72,13 +74,13 @@ internal static class EnergyTests
         // saved.
         File.WriteAllBytes(picture, screenshot);
 
+        // The whole file is written beside it and moved over, so energy.json is never left
+        // half written.
+        string temp = @catalog + "." + Guid.NewGuid().ToString("N") + ".tmp";
         try
         {
             rows.Add(RowOf(file, request));
 
-            // The whole file is written beside it and moved over, so energy.json is never left
-            // half written.
-            string temp = @catalog + "." + Guid.NewGuid().ToString("N") + ".tmp";
             // Two rows give "[\n  {…},\n  {…}\n]\n", in UTF-8 with no byte order mark.
             File.WriteAllText(temp, "[\n" + string.Join(",\n", rows.Select(row => "  " + row)) + "\n]\n",
                 new UTF8Encoding(false));
@@ -86,6 +88,7 @@ internal static class EnergyTests
         } catch
         {
             File.Delete(picture);
+            File.Delete(temp);
             throw;
         }
 

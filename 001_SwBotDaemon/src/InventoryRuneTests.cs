@@ -60,6 +60,8 @@ internal static class InventoryRuneTests
     public static RuneTestAddedDto Add(string root, string deviceName, byte[] screenshot,
         AddRuneTestRequest request, DateTimeOffset now)
     {
+        // One record at a time: two at once would read the same rows and could pick the same name.
+        using Lock.Scope scope = TestDataFolder.Gate.EnterScope();
         var folder = Path.Combine(root, Scenario);
         Directory.CreateDirectory(folder);
         var file = Path.Combine(folder, FileName);
@@ -72,12 +74,12 @@ internal static class InventoryRuneTests
         // The screenshot goes to disk before the list names it, so an entry never points at a
         // missing file.
         File.WriteAllBytes(target, screenshot);
+        // Through a temporary file: a crash in the middle of the writing must not leave
+        // runes.json empty, which is what losing every test would look like.
+        var temporary = file + "." + Guid.NewGuid().ToString("N") + ".tmp";
         try
         {
             entries.Add(EntryOf(name, request));
-            // Through a temporary file: a crash in the middle of the writing must not leave
-            // runes.json empty, which is what losing every test would look like.
-            var temporary = file + "." + Guid.NewGuid().ToString("N") + ".tmp";
             File.WriteAllText(temporary, Write(entries), new UTF8Encoding(false));
             File.Move(temporary, file, true);
         }
@@ -86,6 +88,7 @@ internal static class InventoryRuneTests
             // Removes the screenshot again when the list could not be written, so a failed
             // addition leaves no stray image.
             File.Delete(target);
+            File.Delete(temporary);
             throw;
         }
 

@@ -40,6 +40,8 @@ internal static class PriceTests
     public static PriceTestAddedDto Add(string root, AddPriceTestRequest request, byte[] screenshot,
         string extension, DateTimeOffset now)
     {
+        // One record at a time: two at once would read the same rows and could pick the same name.
+        using Lock.Scope scope = TestDataFolder.Gate.EnterScope();
         var folder = Path.Combine(root, Folder, Scenario(request.Screen));
         Directory.CreateDirectory(folder);
         var file = Path.Combine(folder, FileName);
@@ -51,12 +53,12 @@ internal static class PriceTests
         var target = Path.Combine(folder, name);
         // The screenshot is written first and deleted again if the list cannot be saved.
         File.WriteAllBytes(target, screenshot);
+        // Through a temporary file: a crash in the middle of the writing must not leave
+        // prices.json empty, which is what losing every test would look like.
+        var temporary = file + "." + Guid.NewGuid().ToString("N") + ".tmp";
         try
         {
             rows.Add(RowOf(name, request));
-            // Through a temporary file: a crash in the middle of the writing must not leave
-            // prices.json empty, which is what losing every test would look like.
-            var temporary = file + "." + Guid.NewGuid().ToString("N") + ".tmp";
             // Never empty here, since a row was just added.
             File.WriteAllText(temporary,
                 "[\n" + string.Join(",\n", rows.Select(row => "  " + row)) + "\n]\n",
@@ -66,6 +68,7 @@ internal static class PriceTests
         catch
         {
             File.Delete(target);
+            File.Delete(temporary);
             throw;
         }
 

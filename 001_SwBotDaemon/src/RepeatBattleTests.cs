@@ -66,6 +66,8 @@ internal static class RepeatBattleTests
     public static RepeatBattleTestAddedDto Add(string root, AddRepeatBattleTestRequest request, byte[] screenshot,
         string extension, DateTimeOffset now)
     {
+        // One record at a time: two at once would read the same rows and could pick the same name.
+        using Lock.Scope scope = TestDataFolder.Gate.EnterScope();
         var folder = Path.Combine(root, Scenario);
         Directory.CreateDirectory(folder);
 
@@ -80,13 +82,13 @@ internal static class RepeatBattleTests
         var screen = Path.Combine(folder, file);
         File.WriteAllBytes(screen, screenshot);
 
+        // A new name for each call, so two records being added at once never write the same
+        // temp file.
+        var temp = path + "." + Guid.NewGuid().ToString("N") + ".tmp";
         try
         {
             rows.Add(RowOf(file, request));
 
-            // A new name for each call, so two records being added at once never write the same
-            // temp file.
-            var temp = path + "." + Guid.NewGuid().ToString("N") + ".tmp";
             // Two rows give "[\n  a,\n  b\n]\n"; the encoding writes no BOM.
             File.WriteAllText(temp, "[\n" + string.Join(",\n", rows.Select((row) => "  " + row)) + "\n]\n",
                 new UTF8Encoding(false));
@@ -97,6 +99,7 @@ internal static class RepeatBattleTests
         {
             //A screen with no record beside it is worth nothing to the tests
             File.Delete(screen);
+            File.Delete(temp);
             throw;
         }
 

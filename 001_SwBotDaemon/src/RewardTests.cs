@@ -79,6 +79,8 @@ internal static class RewardTests
         string extension,
         DateTimeOffset now)
     {
+        // One record at a time: two at once would read the same rows and could pick the same name.
+        using Lock.Scope scope = TestDataFolder.Gate.EnterScope();
         var folder = Path.Combine(root, Scenario);
         Directory.CreateDirectory(folder);
 
@@ -96,13 +98,13 @@ internal static class RewardTests
         // manifest update leaves no image without an entry.
         File.WriteAllBytes(image, screenshot);
 
+        // The full text goes to a uniquely named file first. The manifest is replaced only
+        // after that write has succeeded.
+        var temp = manifest + "." + Guid.NewGuid().ToString("N") + ".tmp";
         try
         {
             rows.Add(Compact(EntryOf(file, request)));
 
-            // The full text goes to a uniquely named file first. The manifest is replaced only
-            // after that write has succeeded.
-            var temp = manifest + "." + Guid.NewGuid().ToString("N") + ".tmp";
             // With two rows the result is "[\n  {...},\n  {...}\n]\n". The list is never empty
             // here because a row was just added.
             File.WriteAllText(temp, "[\n" + string.Join(",\n", rows.Select(row => "  " + row)) + "\n]\n");
@@ -111,6 +113,7 @@ internal static class RewardTests
         catch
         {
             File.Delete(image);
+            File.Delete(temp);
             throw;
         }
 

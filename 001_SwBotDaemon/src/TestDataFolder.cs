@@ -4,6 +4,9 @@ namespace SwBot.Daemon;
 
 internal static class TestDataFolder
 {
+    /// <summary>Lets one record at a time be added to the test data.</summary>
+    public static readonly Lock Gate = new();
+
     public static string Root(IConfiguration configuration)
     {
         // The configuration key wins over the environment variable unless it is blank. With both
