@@ -34,14 +34,14 @@ public class DeviceDiscovery : IDeviceDiscovery
 
         // An emulator console whose address is not listed as a device of its
         // own: connect that address as well.
-        var emulatorTether = online
+        var unlistedAddresses = online
             .Where(device => device.IsEmulatorConsole && online.All(other => other.Serial != device.EmulatorAddress))
             .Select(device => device.EmulatorAddress)
             .ToList();
-        if (emulatorTether.Count > 0)
+        if (unlistedAddresses.Count > 0)
         {
-            foreach (var tether in emulatorTether)
-                _adb.RunCommand($"connect {tether}");
+            foreach (var address in unlistedAddresses)
+                _adb.RunCommand($"connect {address}");
             // The list is taken again only when new addresses were connected, so that they can be
             // described.
             online = Online();

@@ -10,7 +10,7 @@ public class DeviceSession
     private const int SwipeWaitMs = 2500;
     private const int DeleteWaitMs = 2000;
 
-    public ScreenshotTimings Timings { get; } = new(1000);
+    public ScreenshotTimings Timings { get; } = new(ScreenshotTimings.DefaultCapacity);
 
     public DeviceSession(IDeviceController controller, ActionCancellation cancellation)
     {
@@ -19,7 +19,7 @@ public class DeviceSession
 
         // The screen folder must exist before the buffer writes screenshots into it.
         Directory.CreateDirectory(Adb.LocalScreenPath);
-        Screens = new ScreenBuffer(Adb.LocalScreenPath, 150, Adb.DeviceInfo?.GetFriendlyName());
+        Screens = new ScreenBuffer(Adb.LocalScreenPath, ScreenBuffer.DefaultCapacity, Adb.DeviceInfo?.GetFriendlyName());
     }
 
     public IDeviceController Adb { get; }
@@ -42,7 +42,7 @@ public class DeviceSession
         ActionWait(timeoutInMs);
     }
 
-    public void LongClick(int x, int y, int timeMs, int wait = 1500)
+    public void LongClick(int x, int y, int timeMs, int wait = DefaultWaitMs)
     {
         Cancellation.ThrowIfCancelled();
         // A swipe that starts and ends at the same point, held for timeMs, acts as a long press.
@@ -57,8 +57,8 @@ public class DeviceSession
         ActionWait(SwipeWaitMs);
     }
 
-    public void SendBack(int wait = 1500) => SendKey(KeyCode.Back, wait);
-    public void SendEnter(int wait = 1500) => SendKey(KeyCode.Enter, wait);
+    public void SendBack(int wait = DefaultWaitMs) => SendKey(KeyCode.Back, wait);
+    public void SendEnter(int wait = DefaultWaitMs) => SendKey(KeyCode.Enter, wait);
     public void SendDelete() => SendKey(KeyCode.Del, DeleteWaitMs);
 
     public void SendText(string text)

@@ -151,7 +151,7 @@ public static class FileLockers
     private static FileLocker Describe(RmProcessInfo info)
     {
         var id = info.Process.ProcessId;
-        string? name = string.IsNullOrEmpty(info.AppName) ? null : info.AppName!;
+        string? name = string.IsNullOrEmpty(info.AppName) ? null : info.AppName;
         try
         {
             using var process = Process.GetProcessById(id);
