@@ -50,7 +50,7 @@ internal static partial class DaemonApi
         {
             DefenderExclusionStatus.Added => Results.NoContent(),
             DefenderExclusionStatus.Declined => Conflict("Administrator rights were not given, so nothing was changed."),
-            _ => Results.Problem(result.Error, statusCode: 500, title: "Windows Defender did not take the exclusion"),
+            _ => Results.Problem(result.Error, statusCode: StatusCodes.Status500InternalServerError, title: "Windows Defender did not take the exclusion"),
         };
     }
 
@@ -78,7 +78,7 @@ internal static partial class DaemonApi
             && configuration["urls"] is not null)
             return Results.Problem(
                 "The address of the daemon was given when it was started (--urls or ASPNETCORE_URLS), so this setting changes nothing.",
-                statusCode: 409,
+                statusCode: StatusCodes.Status409Conflict,
                 title: "The address is fixed");
 
         // Only file and access errors become 500. Any other exception from Update is not caught
@@ -89,7 +89,7 @@ internal static partial class DaemonApi
         }
         catch (Exception error) when (error is IOException or UnauthorizedAccessException)
         {
-            return Results.Problem(error.Message, statusCode: 500, title: "Can not save the settings of the daemon");
+            return Results.Problem(error.Message, statusCode: StatusCodes.Status500InternalServerError, title: "Can not save the settings of the daemon");
         }
         // The answer is built from the settings after Update, so the phone sees what was saved.
         return Results.Ok(ToDto(settings, configuration, defender));
@@ -134,7 +134,7 @@ internal static partial class DaemonApi
         }
         catch (Exception error)
         {
-            return Results.Problem(error.Message, statusCode: 500, title: "Can not open the bot on the device");
+            return Results.Problem(error.Message, statusCode: StatusCodes.Status500InternalServerError, title: "Can not open the bot on the device");
         }
 
         // Only Enabled starts the farm. Running also answers 200 with the device, so starting a
@@ -219,7 +219,7 @@ internal static partial class DaemonApi
         if (path is null)
             return Results.Problem(
                 "The bot has not taken a screenshot of this device yet.",
-                statusCode: 404, title: "No screenshot");
+                statusCode: StatusCodes.Status404NotFound, title: "No screenshot");
 
         byte[] bytes;
         try
@@ -231,7 +231,7 @@ internal static partial class DaemonApi
         catch (IOException)
         {
             // The bot is replacing the file right now: the phone asks again.
-            return Results.Problem("The screenshot is being replaced, try again.", statusCode: 503, title: "Busy");
+            return Results.Problem("The screenshot is being replaced, try again.", statusCode: StatusCodes.Status503ServiceUnavailable, title: "Busy");
         }
 
         // The picture moves while the farm runs: none of these may be kept.
@@ -259,7 +259,7 @@ internal static partial class DaemonApi
         }
         catch (Exception error)
         {
-            return Results.Problem(error.Message, statusCode: 500, title: "Can not take a screenshot");
+            return Results.Problem(error.Message, statusCode: StatusCodes.Status500InternalServerError, title: "Can not take a screenshot");
         }
 
         response.Headers.CacheControl = "no-store";
@@ -277,7 +277,7 @@ internal static partial class DaemonApi
             return Conflict("The farm is running on this device, stop it to load a screenshot.");
         // The limit is 20000000 bytes, about 19 MiB.
         if (await ReadBodyAsync(request, MaxScreenshotBytes) is not { } image)
-            return Results.Problem($"The picture is larger than {MaxScreenshotBytes} bytes.", statusCode: 413, title: "Too large");
+            return Results.Problem($"The picture is larger than {MaxScreenshotBytes} bytes.", statusCode: StatusCodes.Status413PayloadTooLarge, title: "Too large");
 
         try
         {
@@ -287,11 +287,11 @@ internal static partial class DaemonApi
         {
             // LoadScreenshot throws ArgumentException for bytes it can not use as a picture, and
             // that is the caller's fault (400).
-            return Results.Problem(error.Message, statusCode: 400, title: "Not a picture");
+            return Results.Problem(error.Message, statusCode: StatusCodes.Status400BadRequest, title: "Not a picture");
         }
         catch (Exception error) when (error is IOException or UnauthorizedAccessException)
         {
-            return Results.Problem(error.Message, statusCode: 500, title: "Can not load the screenshot");
+            return Results.Problem(error.Message, statusCode: StatusCodes.Status500InternalServerError, title: "Can not load the screenshot");
         }
         return Results.NoContent();
     }
@@ -318,17 +318,17 @@ internal static partial class DaemonApi
         catch (IOException)
         {
             // The bot is replacing the screenshot right now: the phone asks again.
-            return Results.Problem("The screenshot is being replaced, try again.", statusCode: 503, title: "Busy");
+            return Results.Problem("The screenshot is being replaced, try again.", statusCode: StatusCodes.Status503ServiceUnavailable, title: "Busy");
         }
         catch (Exception error)
         {
-            return Results.Problem(error.Message, statusCode: 500, title: "Can not read the rune");
+            return Results.Problem(error.Message, statusCode: StatusCodes.Status500InternalServerError, title: "Can not read the rune");
         }
         watch.Stop();
 
         // A null reading means there was no screenshot to read.
         if (reading is null)
-            return Results.Problem("The bot has not taken a screenshot of this device yet.", statusCode: 404, title: "No screenshot");
+            return Results.Problem("The bot has not taken a screenshot of this device yet.", statusCode: StatusCodes.Status404NotFound, title: "No screenshot");
 
         return Results.Ok(DeveloperMapper.ToDto(
             reading, watch.ElapsedMilliseconds, ScreenshotIdOf(path), bot.RuneFilters, bot.RuneProfiles.Settings));
@@ -359,7 +359,7 @@ internal static partial class DaemonApi
 
         var path = bot.ScreenshotPath;
         if (path is null)
-            return Results.Problem("The bot has not taken a screenshot of this device yet.", statusCode: 404, title: "No screenshot");
+            return Results.Problem("The bot has not taken a screenshot of this device yet.", statusCode: StatusCodes.Status404NotFound, title: "No screenshot");
 
         byte[] screenshot;
         try
@@ -369,7 +369,7 @@ internal static partial class DaemonApi
         catch (IOException)
         {
             return Results.Problem(
-                "The screenshot is being replaced, try again.", statusCode: 503, title: "Busy");
+                "The screenshot is being replaced, try again.", statusCode: StatusCodes.Status503ServiceUnavailable, title: "Busy");
         }
 
         var watch = Stopwatch.StartNew();
@@ -380,7 +380,7 @@ internal static partial class DaemonApi
         }
         catch (Exception error)
         {
-            return Results.Problem(error.Message, statusCode: 500, title: "Can not read the reward");
+            return Results.Problem(error.Message, statusCode: StatusCodes.Status500InternalServerError, title: "Can not read the reward");
         }
         watch.Stop();
 
@@ -402,11 +402,11 @@ internal static partial class DaemonApi
         // The request is checked before the screenshot is read.
         var problem = RewardTests.Validate(request);
         if (problem is not null)
-            return Results.Problem(problem, statusCode: 400, title: "Wrong reward");
+            return Results.Problem(problem, statusCode: StatusCodes.Status400BadRequest, title: "Wrong reward");
 
         var path = bot.ScreenshotPath;
         if (path is null)
-            return Results.Problem("The bot has not taken a screenshot of this device yet.", statusCode: 404, title: "No screenshot");
+            return Results.Problem("The bot has not taken a screenshot of this device yet.", statusCode: StatusCodes.Status404NotFound, title: "No screenshot");
 
         byte[] screenshot;
         try
@@ -416,7 +416,7 @@ internal static partial class DaemonApi
         catch (IOException)
         {
             return Results.Problem(
-                "The screenshot is being replaced, try again.", statusCode: 503, title: "Busy");
+                "The screenshot is being replaced, try again.", statusCode: StatusCodes.Status503ServiceUnavailable, title: "Busy");
         }
         // A test is saved only with the screenshot the phone read. If the file changed since the
         // reading, the ids differ and the answer is 409.
@@ -440,7 +440,7 @@ internal static partial class DaemonApi
         catch (Exception error) when (error is IOException or UnauthorizedAccessException
             or JsonException or InvalidOperationException)
         {
-            return Results.Problem(error.Message, statusCode: 500, title: "Can not add the reward to the tests");
+            return Results.Problem(error.Message, statusCode: StatusCodes.Status500InternalServerError, title: "Can not add the reward to the tests");
         }
     }
 
@@ -452,7 +452,7 @@ internal static partial class DaemonApi
 
         var path = bot.ScreenshotPath;
         if (path is null)
-            return Results.Problem("The bot has not taken a screenshot of this device yet.", statusCode: 404, title: "No screenshot");
+            return Results.Problem("The bot has not taken a screenshot of this device yet.", statusCode: StatusCodes.Status404NotFound, title: "No screenshot");
 
         byte[] screenshot;
         try
@@ -462,7 +462,7 @@ internal static partial class DaemonApi
         catch (IOException)
         {
             return Results.Problem(
-                "The screenshot is being replaced, try again.", statusCode: 503, title: "Busy");
+                "The screenshot is being replaced, try again.", statusCode: StatusCodes.Status503ServiceUnavailable, title: "Busy");
         }
 
         var watch = Stopwatch.StartNew();
@@ -473,7 +473,7 @@ internal static partial class DaemonApi
         }
         catch (Exception error)
         {
-            return Results.Problem(error.Message, statusCode: 500, title: "Can not read the currency");
+            return Results.Problem(error.Message, statusCode: StatusCodes.Status500InternalServerError, title: "Can not read the currency");
         }
         watch.Stop();
 
@@ -493,11 +493,11 @@ internal static partial class DaemonApi
         // when there is no screenshot.
         var problem = CurrencyTests.Validate(request);
         if (problem is not null)
-            return Results.Problem(problem, statusCode: 400, title: "Wrong currency");
+            return Results.Problem(problem, statusCode: StatusCodes.Status400BadRequest, title: "Wrong currency");
 
         var path = bot.ScreenshotPath;
         if (path is null)
-            return Results.Problem("The bot has not taken a screenshot of this device yet.", statusCode: 404, title: "No screenshot");
+            return Results.Problem("The bot has not taken a screenshot of this device yet.", statusCode: StatusCodes.Status404NotFound, title: "No screenshot");
 
         byte[] screenshot;
         try
@@ -507,7 +507,7 @@ internal static partial class DaemonApi
         catch (IOException)
         {
             return Results.Problem(
-                "The screenshot is being replaced, try again.", statusCode: 503, title: "Busy");
+                "The screenshot is being replaced, try again.", statusCode: StatusCodes.Status503ServiceUnavailable, title: "Busy");
         }
         // Same rule as for rewards: the id from the reading must match the current file, or
         // nothing is saved.
@@ -527,7 +527,7 @@ internal static partial class DaemonApi
         catch (Exception error) when (error is IOException or UnauthorizedAccessException
             or JsonException or InvalidOperationException)
         {
-            return Results.Problem(error.Message, statusCode: 500, title: "Can not add the currency to the tests");
+            return Results.Problem(error.Message, statusCode: StatusCodes.Status500InternalServerError, title: "Can not add the currency to the tests");
         }
     }
 
@@ -539,7 +539,7 @@ internal static partial class DaemonApi
 
         var path = bot.ScreenshotPath;
         if (path is null)
-            return Results.Problem("The bot has not taken a screenshot of this device yet.", statusCode: 404, title: "No screenshot");
+            return Results.Problem("The bot has not taken a screenshot of this device yet.", statusCode: StatusCodes.Status404NotFound, title: "No screenshot");
 
         // The recognition does not run on the request loop.
         byte[] screenshot;
@@ -550,7 +550,7 @@ internal static partial class DaemonApi
         catch (IOException)
         {
             return Results.Problem(
-                "The screenshot is being replaced, try again.", statusCode: 503, title: "Busy");
+                "The screenshot is being replaced, try again.", statusCode: StatusCodes.Status503ServiceUnavailable, title: "Busy");
         }
 
         var watch = Stopwatch.StartNew();
@@ -561,7 +561,7 @@ internal static partial class DaemonApi
         }
         catch (Exception error)
         {
-            return Results.Problem(error.Message, statusCode: 500, title: "Can not read the window of Repeat Battle");
+            return Results.Problem(error.Message, statusCode: StatusCodes.Status500InternalServerError, title: "Can not read the window of Repeat Battle");
         }
         watch.Stop();
 

@@ -373,7 +373,7 @@ internal static partial class DaemonApi {
         CRuneFilter[] filters = RuneFilterMapper.ToModel(list);
         // The impact is measured against the bot's current rewards, so two calls with the same
         // list can differ once new rewards arrive.
-        return Results.Ok(RuneFilterMapper.Impact(filters, RewardMapper.RunesOf(bot.Rewards, 7).ToList()));
+        return Results.Ok(RuneFilterMapper.Impact(filters, RewardMapper.RunesOf(bot.Rewards, ApiRoutes.ImpactDays).ToList()));
     }
 
     // SEE ApiEndpoints.GetTelegram.
@@ -437,7 +437,7 @@ internal static partial class DaemonApi {
 
         CArtifactFilter[] filters = ArtifactFilterMapper.ToModel(list);
         // The impact is computed against this list of the bot's current rewards; nothing is saved.
-        List<CArtifact> unused = [.. RewardMapper.ArtifactsOf(bot.Rewards, 7)];
+        List<CArtifact> unused = [.. RewardMapper.ArtifactsOf(bot.Rewards, ApiRoutes.ImpactDays)];
         return Results.Ok(ArtifactFilterMapper.Impact(filters, unused));
     }
 

@@ -35,7 +35,7 @@ internal static partial class DaemonApi
 
     // Validate runs before ToModel, so the model is only built from a list that passed validation.
     return Results.Ok(GrindFilterMapper.Impact(GrindFilterMapper.ToModel(list),
-                                               RewardMapper.GrindsOf(bot.Rewards, 7).ToList()));
+                                               RewardMapper.GrindsOf(bot.Rewards, ApiRoutes.ImpactDays).ToList()));
   }
 
   private static async Task<IResult> PostGrindFiltersImportAsync(HttpRequest request)
@@ -304,7 +304,7 @@ internal static partial class DaemonApi
   /// reward store. A beforeSeq above 0 asks for the page older than it, limited by days; otherwise
   /// the page after afterSeq is returned.
   /// </summary>
-  private static IResult GetRewards(string id, DaemonRuntime runtime, IBots bots, long afterSeq = 0, long beforeSeq = 0, int days = 31)
+  private static IResult GetRewards(string id, DaemonRuntime runtime, IBots bots, long afterSeq = 0, long beforeSeq = 0, int days = ApiRoutes.RewardsMaxDays)
   {
     var found = Find(runtime, id);
     if (found.Error is not null)
@@ -333,7 +333,7 @@ internal static partial class DaemonApi
     var rewards = bot?.Rewards.Items ?? Array.Empty<CRewardModel>();
     // Statistics cover the last 3 game days. Expected event rewards come from the bot's enabled
     // packs.
-    var stats = DayStatsCalculator.Last(rewards, 3, rule, TimeProvider.System, ExpectedEventRewards(bot, packs),
+    var stats = DayStatsCalculator.Last(rewards, ApiRoutes.DayStatsCount, rule, TimeProvider.System, ExpectedEventRewards(bot, packs),
                                         GameDayRule.Events);
     return Results.Ok(stats.Select(day => new DayStatsDto(day.Date,
       day.WorldBoss, day.GuildRival, day.DimensionHole, day.GwShopChecks, day.MagicShopChecks,
@@ -375,12 +375,12 @@ internal static partial class DaemonApi
         : "The device is not connected: " + found.Device.Error);
     }
     bool saved;
-    if (kind == "MagicShop")
+    if (kind == RoutineMapper.MagicShop)
     {
       bot.MagicShopOptions.IsTurnOn = request.Enabled;
       saved = bot.SaveMagicShopOptions();
     }
-    else if (kind == "Arena")
+    else if (kind == RoutineMapper.Arena)
     {
       bot.ArenaOptions.IsTurnOn = request.Enabled;
       saved = bot.SaveArenaOptions();
@@ -424,13 +424,13 @@ internal static partial class DaemonApi
     // rejected before any timer is touched.
     var daily = command is RoutineCommandKind.Done or RoutineCommandKind.Undone;
     RoutineDuty? duty;
-    if (kind == "MagicShop" || kind == "Arena")
+    if (kind == RoutineMapper.MagicShop || kind == RoutineMapper.Arena)
     {
       if (daily)
       {
         return NotDaily(kind);
       }
-      var check = kind == "MagicShop" ? BotCheck.MagicShop : BotCheck.Arena;
+      var check = kind == RoutineMapper.MagicShop ? BotCheck.MagicShop : BotCheck.Arena;
       // Reset starts the timer over. Every other non-daily command expires the timer, so the check
       // is due at once.
       if (command == RoutineCommandKind.Reset)

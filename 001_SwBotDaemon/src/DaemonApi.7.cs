@@ -20,32 +20,32 @@ internal static partial class DaemonApi
            .WithSummary("A piece cut out of a screenshot becomes a new member of Enums.MatSamples in the "
                + "source of the bot: its picture goes to Src/Texture and the enum gets a [SampleFile] "
                + "member, with a search area if one is given")
-           .WithTags("Developer")
-           .Produces<MatSampleAddedDto>().ProducesProblem(400).ProducesProblem(409).ProducesProblem(500);
+           .WithTags(MatSampleTag)
+           .Produces<MatSampleAddedDto>().ProducesProblem(StatusCodes.Status400BadRequest).ProducesProblem(StatusCodes.Status409Conflict).ProducesProblem(StatusCodes.Status500InternalServerError);
 
         app.MapGet("/api/developer/mat-samples", GetMatSamplesAsync)
            .WithName("GetMatSamples")
            .WithSummary("The samples the bot has: the ones a [SampleFile] defines (editable on a dev "
                + "checkout) and the ones made in code (only shown), with their threshold and search area")
-           .WithTags("Developer")
+           .WithTags(MatSampleTag)
            .Produces<MatSampleListDto>();
 
         app.MapGet("/api/developer/mat-samples/{name}/image", GetMatSampleImageAsync)
            .WithName("GetMatSampleImage")
            .WithSummary("The picture of a sample as a PNG, so a person can see what the bot looks for")
-           .WithTags("Developer")
-           .Produces(200, contentType: "image/png").ProducesProblem(404);
+           .WithTags(MatSampleTag)
+           .Produces(StatusCodes.Status200OK, contentType: "image/png").ProducesProblem(StatusCodes.Status404NotFound);
 
         app.MapPut("/api/developer/mat-samples/{name}", PutMatSampleAsync)
            .WithName("UpdateMatSample")
            .WithSummary("Changes the threshold and search area of a sample that a [SampleFile] defines, and its picture if one is sent")
-           .WithTags("Developer")
-           .Produces<MatSampleAddedDto>().ProducesProblem(400).ProducesProblem(404).ProducesProblem(409).ProducesProblem(500);
+           .WithTags(MatSampleTag)
+           .Produces<MatSampleAddedDto>().ProducesProblem(StatusCodes.Status400BadRequest).ProducesProblem(StatusCodes.Status404NotFound).ProducesProblem(StatusCodes.Status409Conflict).ProducesProblem(StatusCodes.Status500InternalServerError);
 
         app.MapGet("/api/developer/mat-sample-folders", GetMatSampleFolders)
            .WithName("GetMatSampleFolders")
            .WithSummary("The subfolders of Src/Texture there are already, for a person to pick one instead of typing it; empty if this daemon is not a dev checkout")
-           .WithTags("Developer")
+           .WithTags(MatSampleTag)
            .Produces<MatSampleFoldersDto>();
 
         // Unlike the routes above, this one belongs to a device instance, because it needs that
@@ -54,9 +54,9 @@ internal static partial class DaemonApi
            .WithName("FindMatSample")
            .WithSummary("Where a piece cut out of a screenshot, or a sample the bot has already, is on the "
                + "last screenshot of the device and how sure the bot is; changes nothing")
-           .WithTags("Developer")
-           .Produces<EventPackFindDto>().ProducesProblem(400).ProducesProblem(404)
-           .ProducesProblem(409).ProducesProblem(500).ProducesProblem(503);
+           .WithTags(MatSampleTag)
+           .Produces<EventPackFindDto>().ProducesProblem(StatusCodes.Status400BadRequest).ProducesProblem(StatusCodes.Status404NotFound)
+           .ProducesProblem(StatusCodes.Status409Conflict).ProducesProblem(StatusCodes.Status500InternalServerError).ProducesProblem(StatusCodes.Status503ServiceUnavailable);
 
         return app;
     }

@@ -14,18 +14,18 @@ internal static partial class DaemonApi
            .WithTags(EventPackNewsTag).Produces<List<EventPackDto>>();
         app.MapPost(ApiRoutes.EventPacks, CreateEventPack)
            .WithName("CreateEventPack").WithSummary("Makes a local event pack; it gets an id when it has none")
-           .WithTags(EventPackTag).Produces<EventPackDto>(201).ProducesProblem(400).ProducesProblem(409);
+           .WithTags(EventPackTag).Produces<EventPackDto>(StatusCodes.Status201Created).ProducesProblem(StatusCodes.Status400BadRequest).ProducesProblem(StatusCodes.Status409Conflict);
         app.MapGet(ApiRoutes.EventPack, (string packId, CEventPackStore store) => store.Get(packId) is { } pack
                ? Results.Ok(EventPackMapper.ToDto(pack, store)) : NoPack(packId))
            .WithName("GetEventPack").WithSummary("One event pack").WithTags(EventPackNewsTag)
-           .Produces<EventPackDto>().ProducesProblem(404);
+           .Produces<EventPackDto>().ProducesProblem(StatusCodes.Status404NotFound);
         app.MapPut(ApiRoutes.EventPack, UpdateEventPack)
            .WithName("UpdateEventPack").WithSummary("Changes a local event pack; a server pack is changed only by the server")
-           .WithTags(EventPackTag).Produces<EventPackDto>().ProducesProblem(400).ProducesProblem(404).ProducesProblem(409);
+           .WithTags(EventPackTag).Produces<EventPackDto>().ProducesProblem(StatusCodes.Status400BadRequest).ProducesProblem(StatusCodes.Status404NotFound).ProducesProblem(StatusCodes.Status409Conflict);
         app.MapDelete(ApiRoutes.EventPack, (string packId, CEventPackStore store) => LocalPack(store, packId, () =>
                store.DeleteLocal(packId) ? Results.NoContent() : NoPack(packId)))
            .WithName("DeleteEventPack").WithSummary("Deletes a local event pack with its samples")
-           .WithTags(EventPackTag).Produces(204).ProducesProblem(404).ProducesProblem(409);
+           .WithTags(EventPackTag).Produces(StatusCodes.Status204NoContent).ProducesProblem(StatusCodes.Status404NotFound).ProducesProblem(StatusCodes.Status409Conflict);
 
         app.MapGet(ApiRoutes.EventPackNews, (CEventPackStore store) =>
                Results.Ok(new EventPackNewsDto(store.News().Select(pack => new EventPackNewsItemDto(pack.Id, pack.Name)).ToList())))
@@ -33,30 +33,30 @@ internal static partial class DaemonApi
            .WithTags(EventPackNewsTag).Produces<EventPackNewsDto>();
         app.MapDelete(ApiRoutes.EventPackNews, (CEventPackStore store) => { store.ClearNews(); return Results.NoContent(); })
            .WithName("ClearEventPackNews").WithSummary("Marks the news of the event packs as seen")
-           .WithTags(EventPackNewsTag).Produces(204);
+           .WithTags(EventPackNewsTag).Produces(StatusCodes.Status204NoContent);
 
         app.MapGet(ApiRoutes.EventPackSamples, (string packId, CEventPackStore store) => store.Samples(packId) is { } files
                ? Results.Ok(new EventPackSamplesDto(files)) : NoPack(packId))
            .WithName("GetEventPackSamples").WithSummary("The sample pictures of an event pack")
-           .WithTags(EventPackTag).Produces<EventPackSamplesDto>().ProducesProblem(404);
+           .WithTags(EventPackTag).Produces<EventPackSamplesDto>().ProducesProblem(StatusCodes.Status404NotFound);
         app.MapGet(ApiRoutes.EventPackSample, (string packId, string file, CEventPackStore store) => store.SamplePath(packId, file) is { } path
                ? Results.File(path, "image/png") : NoSample(packId, file))
            .WithName("GetEventPackSample").WithSummary("One sample picture of an event pack, as PNG")
-           .WithTags(EventPackTag).Produces(200, contentType: "image/png").ProducesProblem(404);
+           .WithTags(EventPackTag).Produces(StatusCodes.Status200OK, contentType: "image/png").ProducesProblem(StatusCodes.Status404NotFound);
         app.MapPut(ApiRoutes.EventPackSample, PutEventPackSampleAsync)
            .WithName("PutEventPackSample").WithSummary("Writes a sample picture of a local event pack (the body is the picture, kept as PNG)")
-           .WithTags(EventPackTag).Produces(204).ProducesProblem(400).ProducesProblem(404).ProducesProblem(409).ProducesProblem(413);
+           .WithTags(EventPackTag).Produces(StatusCodes.Status204NoContent).ProducesProblem(StatusCodes.Status400BadRequest).ProducesProblem(StatusCodes.Status404NotFound).ProducesProblem(StatusCodes.Status409Conflict).ProducesProblem(StatusCodes.Status413PayloadTooLarge);
         app.MapDelete(ApiRoutes.EventPackSample, (string packId, string file, CEventPackStore store) => LocalPack(store, packId, () =>
                store.DeleteSample(packId, file) ? Results.NoContent() : NoSample(packId, file)))
            .WithName("DeleteEventPackSample").WithSummary("Deletes a sample picture of a local event pack")
-           .WithTags(EventPackTag).Produces(204).ProducesProblem(404).ProducesProblem(409);
+           .WithTags(EventPackTag).Produces(StatusCodes.Status204NoContent).ProducesProblem(StatusCodes.Status404NotFound).ProducesProblem(StatusCodes.Status409Conflict);
 
         app.MapPost(ApiRoutes.InstanceEventPackFind, FindEventPackTargetAsync)
            .WithName("FindEventPackTarget").WithSummary("Where the event card or a reward of a pack is on the last screenshot of the device; changes nothing")
-           .WithTags(EventPackTag).Produces<EventPackFindDto>().ProducesProblem(400).ProducesProblem(404).ProducesProblem(409).ProducesProblem(503);
+           .WithTags(EventPackTag).Produces<EventPackFindDto>().ProducesProblem(StatusCodes.Status400BadRequest).ProducesProblem(StatusCodes.Status404NotFound).ProducesProblem(StatusCodes.Status409Conflict).ProducesProblem(StatusCodes.Status503ServiceUnavailable);
         app.MapPost(ApiRoutes.InstanceEventPackRun, RunEventPackAsync)
            .WithName("RunEventPack").WithSummary("Runs a pack on the device: taps its event card, waits, then taps each reward found, on fresh screenshots")
-           .WithTags(EventPackTag).Produces<EventPackRunDto>().ProducesProblem(400).ProducesProblem(404).ProducesProblem(409).ProducesProblem(500);
+           .WithTags(EventPackTag).Produces<EventPackRunDto>().ProducesProblem(StatusCodes.Status400BadRequest).ProducesProblem(StatusCodes.Status404NotFound).ProducesProblem(StatusCodes.Status409Conflict).ProducesProblem(StatusCodes.Status500InternalServerError);
         return app;
     }
 
@@ -105,7 +105,7 @@ internal static partial class DaemonApi
     {
         if (store.Get(packId) is null) return NoPack(packId);
         if (await ReadBodyAsync(request, MaxSampleBytes) is not { } image)
-            return Results.Problem($"The picture is larger than {MaxSampleBytes} bytes.", statusCode: 413, title: "Too large");
+            return Results.Problem($"The picture is larger than {MaxSampleBytes} bytes.", statusCode: StatusCodes.Status413PayloadTooLarge, title: "Too large");
         return await Task.Run(() => LocalPack(store, packId, () =>
             store.SaveSample(packId, file, image) ? Results.NoContent() : NoPack(packId)));
     }

@@ -86,7 +86,7 @@ var listensByHand = builder.Configuration["urls"] is not null;
 if (!listensByHand)
 {
     // Developer mode takes 5781 and the normal daemon 5780, so both can listen at once.
-    var listen = new ListenAddress(settings.ListenOnNetwork, mode.IsOn ? 5781 : 5780);
+    var listen = new ListenAddress(settings.ListenOnNetwork, mode.IsOn ? DeveloperMode.Port : ListenAddress.DefaultPort);
     // reloadOnChange lets listen.Set move the address at runtime without a restart.
     builder.WebHost.ConfigureKestrel(kestrel => kestrel.Configure(listen.Configuration, reloadOnChange: true));
     settings.Changed += (_, _) => listen.Set(settings.ListenOnNetwork);

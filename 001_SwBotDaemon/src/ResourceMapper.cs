@@ -27,7 +27,7 @@ public static class ResourceMapper
             // sent as in a full response.
             return new(level, null, 0, 0, 0, 0, 0, null, null,
                 Array.Empty<ResourceHolderDto>(), Array.Empty<ResourcePointDto>(),
-                0.85, 0.95);
+                ResourceMonitor.WarningFraction, ResourceMonitor.CriticalFraction);
         }
 
         return new(
@@ -51,8 +51,8 @@ public static class ResourceMapper
                 process.Count)).ToList(),
             state.History.Select((sample) => new ResourcePointDto(sample.Time.ToUniversalTime(), sample.CommitBytes))
                 .ToList(),
-            0.85,
-            0.95);
+            ResourceMonitor.WarningFraction,
+            ResourceMonitor.CriticalFraction);
     }
 
     /// <summary>

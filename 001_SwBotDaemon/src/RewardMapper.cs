@@ -39,7 +39,7 @@ internal static class RewardMapper
             return new RewardPageDto(ProcessEpoch.Value, 0, []);
         // Zero days is passed through unclamped. Any other value is forced into 1..31, so -5
         // becomes 1 and 40 becomes 31.
-        var page = rewards.Older(beforeSeq, days == 0 ? 0 : Math.Clamp(days, 1, 31)).OrderBy(reward => reward.Seq).Select(reward => ToDto(reward, profiles)).ToList();
+        var page = rewards.Older(beforeSeq, days == 0 ? 0 : Math.Clamp(days, 1, ApiRoutes.RewardsMaxDays)).OrderBy(reward => reward.Seq).Select(reward => ToDto(reward, profiles)).ToList();
         // Older pages always report active sequence 0. Only ToPage reports the live maximum.
         return new RewardPageDto(rewards.Epoch, 0, page);
     }

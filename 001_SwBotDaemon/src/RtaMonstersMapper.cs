@@ -35,9 +35,9 @@ internal static class RtaMonstersMapper
             page.TakenAtUtc is { } taken ? new DateTimeOffset(DateTime.SpecifyKind(taken, DateTimeKind.Utc)) : null,
             visible,
             priority,
-            10,
+            CRtaMonsterBook.MaxPriority,
             page.Leaders.Select((tile, index) => new RtaMonsterTileDto(tile.Id, Convert.ToBase64String(tile.Png), index)).ToList(),
-            5);
+            CRtaMonsterBook.MaxLeaders);
     }
 
     private static int? PriorityIndexOf(RtaMonsterTile tile, IReadOnlyList<RtaMonsterTile> chosen)

@@ -21,7 +21,7 @@ internal static class TokenAuth
         else
         {
             context.Response.Headers.WWWAuthenticate = "Bearer";
-            await Results.Problem("Send the access token from daemon.json as 'Authorization: Bearer', or sign in at /auth/session.", statusCode: 401, title: "Unauthorized").ExecuteAsync(context);
+            await Results.Problem("Send the access token from daemon.json as 'Authorization: Bearer', or sign in at /auth/session.", statusCode: StatusCodes.Status401Unauthorized, title: "Unauthorized").ExecuteAsync(context);
         }
     }));
 
