@@ -35,10 +35,10 @@ internal static class ActionSettingsMapper
 
             // A name that this kind's enum does not know keeps its entry unchanged, with no art
             // added.
-            var place2 = PlaceOf(actionType, name);
-            if (place2 == null) continue;
+            var farmPlace = PlaceOf(actionType, name);
+            if (farmPlace == null) continue;
             // Replaces any art the entry already had.
-            place["art"] = CurrentFarmMapper.ArtOf(actionType, place2).ToString();
+            place["art"] = CurrentFarmMapper.ArtOf(actionType, farmPlace).ToString();
         }
         return root.ToJsonString();
     }

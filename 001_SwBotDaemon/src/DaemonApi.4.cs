@@ -14,11 +14,11 @@ internal static partial class DaemonApi {
 
     private static IResult AddRepeatBattleTest(string id, AddRepeatBattleTestRequest request, DaemonRuntime runtime, IBots bots, IConfiguration configuration) {
 
-        // bot is meaningful only when device.Error is null; every handler returns the error before
+        // bot is meaningful only when found.Error is null; every handler returns the error before
         // touching bot.
-        Found device = FindBot(runtime, id, bots, out IBot bot);
-        if (device.Error is not null)
-            return device.Error;
+        Found found = FindBot(runtime, id, bots, out IBot bot);
+        if (found.Error is not null)
+            return found.Error;
 
         // The request is validated before the screenshot is read, so a bad request never touches
         // the file.
@@ -63,9 +63,9 @@ internal static partial class DaemonApi {
     // and taking another would read another screen.
     private static async Task<IResult> RecognizeEnergyAsync(string id, RecognizeEnergyRequest request, DaemonRuntime runtime, IBots bots) {
 
-        Found device = FindBot(runtime, id, bots, out IBot bot);
-        if (device.Error is not null)
-            return device.Error;
+        Found found = FindBot(runtime, id, bots, out IBot bot);
+        if (found.Error is not null)
+            return found.Error;
 
         // System.Text.Json accepts any number for an enum by default, so a screen like 99
         // deserializes without error and has to be rejected here before it reaches the mapper.
@@ -104,9 +104,9 @@ internal static partial class DaemonApi {
     // SEE EnergyTests: the last screenshot, with the energy read from it.
     private static IResult AddEnergyTest(string id, AddEnergyTestRequest request, DaemonRuntime runtime, IBots bots, IConfiguration configuration) {
 
-        Found device = FindBot(runtime, id, bots, out IBot bot);
-        if (device.Error is not null)
-            return device.Error;
+        Found found = FindBot(runtime, id, bots, out IBot bot);
+        if (found.Error is not null)
+            return found.Error;
 
         string? error = EnergyTests.Validate(request);
         if (error is not null)
@@ -141,9 +141,9 @@ internal static partial class DaemonApi {
     // taken here, as in the energy.
     private static async Task<IResult> RecognizePriceAsync(string id, RecognizePriceRequest request, DaemonRuntime runtime, IBots bots) {
 
-        Found device = FindBot(runtime, id, bots, out IBot bot);
-        if (device.Error is not null)
-            return device.Error;
+        Found found = FindBot(runtime, id, bots, out IBot bot);
+        if (found.Error is not null)
+            return found.Error;
 
         if (!Enum.IsDefined(request.Screen))
             return Results.Problem($"There is no screen {request.Screen}.", statusCode: StatusCodes.Status400BadRequest, title: "Wrong screen");
@@ -174,9 +174,9 @@ internal static partial class DaemonApi {
     // SEE PriceTests: the last screenshot, with the price read from it.
     private static IResult AddPriceTest(string id, AddPriceTestRequest request, DaemonRuntime runtime, IBots bots, IConfiguration configuration) {
 
-        Found device = FindBot(runtime, id, bots, out IBot bot);
-        if (device.Error is not null)
-            return device.Error;
+        Found found = FindBot(runtime, id, bots, out IBot bot);
+        if (found.Error is not null)
+            return found.Error;
 
         string? error = PriceTests.Validate(request);
         if (error is not null)
@@ -211,9 +211,9 @@ internal static partial class DaemonApi {
     // other readings here, this call reads the last screenshot and takes no new one.
     private static async Task<IResult> RecognizeArenaGloryAsync(string id, DaemonRuntime runtime, IBots bots) {
 
-        Found device = FindBot(runtime, id, bots, out IBot bot);
-        if (device.Error is not null)
-            return device.Error;
+        Found found = FindBot(runtime, id, bots, out IBot bot);
+        if (found.Error is not null)
+            return found.Error;
 
         string? path = bot.ScreenshotPath;
         if (path is null)
@@ -243,9 +243,9 @@ internal static partial class DaemonApi {
     // The last screenshot, with the glory read from it.
     private static IResult AddArenaGloryTest(string id, AddArenaGloryTestRequest request, DaemonRuntime runtime, IBots bots, IConfiguration configuration) {
 
-        Found device = FindBot(runtime, id, bots, out IBot bot);
-        if (device.Error is not null)
-            return device.Error;
+        Found found = FindBot(runtime, id, bots, out IBot bot);
+        if (found.Error is not null)
+            return found.Error;
 
         string? error = ArenaGloryTests.Validate(request);
         if (error is not null)
@@ -279,9 +279,9 @@ internal static partial class DaemonApi {
     // SEE ApiEndpoints.
     private static IResult AddInventoryRuneTest(string id, AddRuneTestRequest request, DaemonRuntime runtime, IBots bots, IConfiguration configuration) {
 
-        Found device = FindBot(runtime, id, bots, out IBot bot);
-        if (device.Error is not null)
-            return device.Error;
+        Found found = FindBot(runtime, id, bots, out IBot bot);
+        if (found.Error is not null)
+            return found.Error;
 
         string? error = InventoryRuneTests.Validate(request);
         if (error is not null)
@@ -308,7 +308,7 @@ internal static partial class DaemonApi {
         try {
             // Rune tests are filed under the device's display name, and this Add can also throw
             // KeyNotFoundException, which the filter below includes.
-            return Results.Ok(InventoryRuneTests.Add(root, device.Device.Info.Device.DisplayName, screenshot, request,
+            return Results.Ok(InventoryRuneTests.Add(root, found.Device.Info.Device.DisplayName, screenshot, request,
                 DateTimeOffset.UtcNow));
         } catch (Exception e) when (e is IOException or UnauthorizedAccessException or JsonException
                                          or KeyNotFoundException or InvalidOperationException) {
@@ -320,9 +320,9 @@ internal static partial class DaemonApi {
     // SEE ApiEndpoints.GetRuneFilters.
     private static IResult GetRuneFilters(string id, DaemonRuntime runtime, IBots bots) {
 
-        Found device = FindBot(runtime, id, bots, out IBot bot);
-        if (device.Error is not null)
-            return device.Error;
+        Found found = FindBot(runtime, id, bots, out IBot bot);
+        if (found.Error is not null)
+            return found.Error;
 
         return Results.Ok(RuneFilterMapper.ToDto(bot.RuneFilters.RuneFilters));
     }
@@ -330,9 +330,9 @@ internal static partial class DaemonApi {
     // SEE ApiEndpoints.PutRuneFilters.
     private static IResult PutRuneFilters(string id, RuneFiltersDto list, DaemonRuntime runtime, IBots bots) {
 
-        Found device = FindBot(runtime, id, bots, out IBot bot);
-        if (device.Error is not null)
-            return device.Error;
+        Found found = FindBot(runtime, id, bots, out IBot bot);
+        if (found.Error is not null)
+            return found.Error;
 
         string? error = RuneFilterMapper.Validate(list);
         if (error is not null)
@@ -359,9 +359,9 @@ internal static partial class DaemonApi {
     // SEE ApiEndpoints.PostRuneFiltersImpact.
     private static IResult PostRuneFiltersImpact(string id, RuneFiltersDto list, DaemonRuntime runtime, IBots bots) {
 
-        Found device = FindBot(runtime, id, bots, out IBot bot);
-        if (device.Error is not null)
-            return device.Error;
+        Found found = FindBot(runtime, id, bots, out IBot bot);
+        if (found.Error is not null)
+            return found.Error;
 
         // This may be unsaved: ask about it all the same, and check it the way before saving.
         string? error = RuneFilterMapper.Validate(list);
@@ -379,9 +379,9 @@ internal static partial class DaemonApi {
     // SEE ApiEndpoints.GetTelegram.
     private static IResult GetTelegram(string id, DaemonRuntime runtime, IBots bots) {
 
-        Found device = FindBot(runtime, id, bots, out IBot bot);
-        if (device.Error is not null)
-            return device.Error;
+        Found found = FindBot(runtime, id, bots, out IBot bot);
+        if (found.Error is not null)
+            return found.Error;
 
         // The bot link is the same for every bot; only the register command is per bot.
         return Results.Ok(new TelegramDto(bot.TelegramRegisterCommand, TelegramBotUrl));
@@ -390,9 +390,9 @@ internal static partial class DaemonApi {
     // SEE ArtifactFilterMapper.
     private static IResult GetArtifactFilters(string id, DaemonRuntime runtime, IBots bots) {
 
-        Found device = FindBot(runtime, id, bots, out IBot bot);
-        if (device.Error is not null)
-            return device.Error;
+        Found found = FindBot(runtime, id, bots, out IBot bot);
+        if (found.Error is not null)
+            return found.Error;
 
         return Results.Ok(ArtifactFilterMapper.ToDto(bot.ArtifactFilters.ArtifactFilters));
     }
@@ -400,9 +400,9 @@ internal static partial class DaemonApi {
     // SEE ArtifactFilterMapper.
     private static IResult PutArtifactFilters(string id, ArtifactFiltersDto list, DaemonRuntime runtime, IBots bots) {
 
-        Found device = FindBot(runtime, id, bots, out IBot bot);
-        if (device.Error is not null)
-            return device.Error;
+        Found found = FindBot(runtime, id, bots, out IBot bot);
+        if (found.Error is not null)
+            return found.Error;
 
         string? error = ArtifactFilterMapper.Validate(list);
         if (error is not null)
@@ -427,9 +427,9 @@ internal static partial class DaemonApi {
     private static IResult PostArtifactFiltersImpact(string id, ArtifactFiltersDto list,
             DaemonRuntime runtime, IBots bots) {
 
-        Found device = FindBot(runtime, id, bots, out IBot bot);
-        if (device.Error is not null)
-            return device.Error;
+        Found found = FindBot(runtime, id, bots, out IBot bot);
+        if (found.Error is not null)
+            return found.Error;
 
         string? error = ArtifactFilterMapper.Validate(list);
         if (error is not null)
@@ -437,8 +437,8 @@ internal static partial class DaemonApi {
 
         CArtifactFilter[] filters = ArtifactFilterMapper.ToModel(list);
         // The impact is computed against this list of the bot's current rewards; nothing is saved.
-        List<CArtifact> unused = [.. RewardMapper.ArtifactsOf(bot.Rewards, ApiRoutes.ImpactDays)];
-        return Results.Ok(ArtifactFilterMapper.Impact(filters, unused));
+        List<CArtifact> artifacts = [.. RewardMapper.ArtifactsOf(bot.Rewards, ApiRoutes.ImpactDays)];
+        return Results.Ok(ArtifactFilterMapper.Impact(filters, artifacts));
     }
 
     // SEE ApiEndpoints.PostArtifactFiltersImport.
@@ -481,9 +481,9 @@ internal static partial class DaemonApi {
     // SEE ApiEndpoints.GetGrindFilters.
     private static IResult GetGrindFilters(string id, DaemonRuntime runtime, IBots bots) {
 
-        Found device = FindBot(runtime, id, bots, out IBot bot);
-        if (device.Error is not null)
-            return device.Error;
+        Found found = FindBot(runtime, id, bots, out IBot bot);
+        if (found.Error is not null)
+            return found.Error;
 
         return Results.Ok(GrindFilterMapper.ToDto(bot.GrindFilters.GrindFilters));
     }
@@ -491,9 +491,9 @@ internal static partial class DaemonApi {
     // SEE ApiEndpoints.PutGrindFilters.
     private static IResult PutGrindFilters(string id, GrindFiltersDto list, DaemonRuntime runtime, IBots bots) {
 
-        Found device = FindBot(runtime, id, bots, out IBot bot);
-        if (device.Error is not null)
-            return device.Error;
+        Found found = FindBot(runtime, id, bots, out IBot bot);
+        if (found.Error is not null)
+            return found.Error;
 
         string? error = GrindFilterMapper.Validate(list);
         if (error is not null)

@@ -496,8 +496,8 @@ internal static partial class DaemonApi
 
     // A negative days is clamped to 0. Activity days follow local time even when the bot has its
     // own day rule.
-    var days7 = ActivityCalculator.Days(bot.Rewards.Times(Math.Max(0, days)), GameDayRule.LocalTime());
-    return Results.Ok(days7.Select(day => new ActivityDayDto(day.Date, day.Runs, day.WorkedMinutes)).ToList());
+    var activityDays = ActivityCalculator.Days(bot.Rewards.Times(Math.Max(0, days)), GameDayRule.LocalTime());
+    return Results.Ok(activityDays.Select(day => new ActivityDayDto(day.Date, day.Runs, day.WorkedMinutes)).ToList());
   }
 
   /// <summary>One day's rewards. Wrong date → 400.</summary>

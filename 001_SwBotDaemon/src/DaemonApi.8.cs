@@ -5,7 +5,7 @@ namespace SwBot.Daemon;
 
 internal static partial class DaemonApi
 {
-    private readonly partial record struct Found(BotHost? Host, DeviceEntry? Device, IResult? Error);
+    private readonly record struct Found(BotHost? Host, DeviceEntry? Device, IResult? Error);
 
     /// <summary>
     /// Which routine command a request carries; one value per command.

@@ -45,16 +45,16 @@ static class EmulatorRequirements
         var ram = recommended ? RecommendedRamMb : MinRamMb;
         var cpus = recommended ? RecommendedCpus : MinCpus;
         // Only the fields to change are set; null leaves that setting as it is.
-        var fixed_ = new EmulatorSettings(
+        var changes = new EmulatorSettings(
             display ? 1280 : null,
             display ? 720 : null,
-            settings.Dpi is { } hasDpi && hasDpi != Dpi ? Dpi : null,
-            settings.RamMb is { } hasRam && hasRam < ram ? ram : null,
-            settings.Cpus is { } hasCpus && hasCpus < cpus ? cpus : null,
-            settings.Renderer is { } hasRenderer && hasRenderer != Renderer ? Renderer : null);
+            settings.Dpi is { } currentDpi && currentDpi != Dpi ? Dpi : null,
+            settings.RamMb is { } currentRam && currentRam < ram ? ram : null,
+            settings.Cpus is { } currentCpus && currentCpus < cpus ? cpus : null,
+            settings.Renderer is { } currentRenderer && currentRenderer != Renderer ? Renderer : null);
 
         // null tells the caller there is nothing to apply.
-        return fixed_ == EmulatorSettings.Unknown ? null : fixed_;
+        return changes == EmulatorSettings.Unknown ? null : changes;
     }
 
     static bool WrongScreen(EmulatorSettings settings) =>

@@ -62,10 +62,10 @@ internal static class EnergyTests
         string folder = Path.Combine(root, Folder, Scenario(request.Screen));
         Directory.CreateDirectory(folder);
 
-        string @catalog = Path.Combine(folder, FileName);
+        string catalog = Path.Combine(folder, FileName);
         // An energy.json that is not a JSON array throws here, before the screenshot is written,
         // so nothing is saved.
-        List<string> rows = File.Exists(@catalog) ? ReadRows(File.ReadAllText(@catalog)) : new List<string>();
+        List<string> rows = File.Exists(catalog) ? ReadRows(File.ReadAllText(catalog)) : new List<string>();
 
         // The name is chosen once for all, so its row and its screenshot do not disagree.
         string file = UniqueName(folder, extension, now);
@@ -76,7 +76,7 @@ internal static class EnergyTests
 
         // The whole file is written beside it and moved over, so energy.json is never left
         // half written.
-        string temp = @catalog + "." + Guid.NewGuid().ToString("N") + ".tmp";
+        string temp = catalog + "." + Guid.NewGuid().ToString("N") + ".tmp";
         try
         {
             rows.Add(RowOf(file, request));
@@ -84,7 +84,7 @@ internal static class EnergyTests
             // Two rows give "[\n  {…},\n  {…}\n]\n", in UTF-8 with no byte order mark.
             File.WriteAllText(temp, "[\n" + string.Join(",\n", rows.Select(row => "  " + row)) + "\n]\n",
                 new UTF8Encoding(false));
-            File.Move(temp, @catalog, overwrite: true);
+            File.Move(temp, catalog, overwrite: true);
         } catch
         {
             File.Delete(picture);

@@ -30,7 +30,7 @@ internal static class EventPackMapper
 
     public static CEventPack FromDto(EventPackDto dto)
     {
-        CEventPack pack = new()
+        return new CEventPack
         {
             Id = dto.Id ?? string.Empty,
             Name = dto.Name?.Trim() ?? string.Empty,
@@ -40,7 +40,6 @@ internal static class EventPackMapper
             OpenWaitMs = dto.OpenWaitMs,
             Rewards = (dto.Rewards ?? Array.Empty<EventPackTargetDto>()).Select(FromDto).ToList(),
         };
-        return pack;
     }
 
     /// <summary>

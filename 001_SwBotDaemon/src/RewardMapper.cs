@@ -308,9 +308,9 @@ internal static class RewardMapper
         if (reward.TypeOfFarm == null)
             return (default, null);
         // A scenario farm without a scenario value falls back to the farm type's own name and art.
-        var fragment = reward.TypeOfFarm == TypeOfFarm.Scenario && reward.Scenario != null;
-        var english = fragment ? CurrentFarmMapper.EnglishName(reward.Scenario!.Value) : CurrentFarmMapper.EnglishName(reward.TypeOfFarm.Value);
-        var art = fragment ? CurrentFarmMapper.ArtOf(EActionType.Scenario, reward.Scenario!.Value) : ArtOf(reward.TypeOfFarm.Value);
+        var byScenario = reward.TypeOfFarm == TypeOfFarm.Scenario && reward.Scenario != null;
+        var english = byScenario ? CurrentFarmMapper.EnglishName(reward.Scenario!.Value) : CurrentFarmMapper.EnglishName(reward.TypeOfFarm.Value);
+        var art = byScenario ? CurrentFarmMapper.ArtOf(EActionType.Scenario, reward.Scenario!.Value) : ArtOf(reward.TypeOfFarm.Value);
         return (art, english);
     }
 
@@ -331,8 +331,8 @@ internal static class RewardMapper
         // A no-main rune has nothing renderable.
         if (rune?.Main == null)
             return null;
-        // A missing or empty off-stat ships as a null Sub.
-        var sub = ToDto(rune.OffStat);
+        // A missing or empty off-stat ships as a null Innate.
+        var innate = ToDto(rune.OffStat);
         // Null sub-stats count as none. Stats that map to null, because they are empty or of the
         // None type, are dropped, so Subs can be shorter than the stored list.
         var subs = (rune.AddStats ?? []).Select(ToDto).OfType<RuneStatDto>().ToList();
@@ -346,7 +346,7 @@ internal static class RewardMapper
             Stars: rune.Stars,
             Level: rune.Level,
             Main: ToDto(rune.Main) ?? new RuneStatDto("?", 0, false),
-            Innate: sub,
+            Innate: innate,
             Subs: subs,
             Efficiency: Efficiency(() => CEfficiencyCalculator.Calculate(rune)),
             MaxEfficiency: Efficiency(() => CEfficiencyCalculator.CalculateMaximum(rune)),

@@ -267,13 +267,13 @@ internal static class RuneFilterMapper
 		foreach (Rune rune in runes)
 		{
 			RuneVerdict verdict = checker.Check(rune);
-			foreach (int received in verdict.Passed)
+			foreach (int index in verdict.Passed)
 			{
-				keeps[received]++;
+				keeps[index]++;
 			}
-			foreach (int received in verdict.Predicted)
+			foreach (int index in verdict.Predicted)
 			{
-				predicts[received]++;
+				predicts[index]++;
 			}
 			if (verdict.IsKept)
 			{
