@@ -18,11 +18,11 @@ public sealed class BotHostStarter : IHostStarter
     /// thread on it.
     private static readonly TimeSpan FarmStopTimeout = TimeSpan.FromSeconds(60);
 
-    private readonly Microsoft.Extensions.Logging.ILogger<BotHostStarter> _logger;
+    private readonly ILogger<BotHostStarter> _logger;
     private readonly IEmulatorInstances _emulators;
 
     /// <param name="emulators">The daemon's emulator instances, which name the devices they run.</param>
-    public BotHostStarter(Microsoft.Extensions.Logging.ILogger<BotHostStarter> logger, IEmulatorInstances emulators)
+    public BotHostStarter(ILogger<BotHostStarter> logger, IEmulatorInstances emulators)
     {
         _logger = logger;
         _emulators = emulators;

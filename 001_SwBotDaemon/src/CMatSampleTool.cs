@@ -128,7 +128,7 @@ internal static class CMatSampleTool
         // Example: X 1200 with Width 100 ends at 1300 and is rejected; X 1180 with Width 100 ends
         // at 1280 exactly and passes.
         if (area.X < 0 || area.Y < 0 || area.Width <= 0 || area.Height <= 0 || area.X + area.Width > 1280 || area.Y + area.Height > 720)
-            return $"The area is inside the screen of {1280} x {720} pixels.";
+            return "The area is inside the screen of 1280 x 720 pixels.";
 
         // A sample size of 0 x 0, as ImageSize gives for an unreadable picture, lets any area pass
         // here.

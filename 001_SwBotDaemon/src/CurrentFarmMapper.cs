@@ -30,13 +30,13 @@ internal static class CurrentFarmMapper {
     /// <summary>
     /// Translates the Core's interlude into the wire vocabulary.
     /// </summary>
-    private static Daemon.Contracts.Interlude ToDto(SwBot.Core.FarmControl.FarmInterlude interlude) {
+    private static Interlude ToDto(SwBot.Core.FarmControl.FarmInterlude interlude) {
         // Any Core value without an arm, including one added later, reaches clients as
         // Interlude.None.
         return interlude switch {
-            SwBot.Core.FarmControl.FarmInterlude.Main => Daemon.Contracts.Interlude.Main,
-            SwBot.Core.FarmControl.FarmInterlude.Event => Daemon.Contracts.Interlude.Event,
-            _ => Daemon.Contracts.Interlude.None,
+            SwBot.Core.FarmControl.FarmInterlude.Main => Interlude.Main,
+            SwBot.Core.FarmControl.FarmInterlude.Event => Interlude.Event,
+            _ => Interlude.None,
         };
     }
 
@@ -45,7 +45,7 @@ internal static class CurrentFarmMapper {
     /// farms off their scenario; the rest are fixed by the kind of content. Anything without a
     /// dedicated art falls to <see cref="FarmArt.Unknown"/>.
     /// </summary>
-    public static Daemon.Contracts.FarmArt ArtOf(EActionType kind, System.Enum? place) {
+    public static FarmArt ArtOf(EActionType kind, System.Enum? place) {
         // Each cast yields null when place is null or is of another enum type. At most one of the
         // two is non-null, and a null sends every helper to its default arm.
         TypeOfFarm? dungeon = place as TypeOfFarm?;
@@ -94,7 +94,7 @@ internal static class CurrentFarmMapper {
     /// The RTA sub-mode is the dungeon — Rift / Dimension Hole / Cairos. Any other falls to the
     /// generic one.
     /// </summary>
-    private static Daemon.Contracts.FarmArt RtaArt(TypeOfFarm? place) {
+    private static FarmArt RtaArt(TypeOfFarm? place) {
         // A null place or any dungeon besides these three gets FarmArt.Generic, not FarmArt.Unknown.
         return place switch {
             TypeOfFarm.RiftOfWorlds => FarmArt.RtaRift,
@@ -107,7 +107,7 @@ internal static class CurrentFarmMapper {
     /// <summary>
     /// A place that is not a Scenario arrives here as null and gets the plain Encyclopedia art.
     /// </summary>
-    private static Daemon.Contracts.FarmArt ScenarioArt(Scenario? scenario) {
+    private static FarmArt ScenarioArt(Scenario? scenario) {
         return scenario switch {
             Scenario.WildSpawn => FarmArt.WildSpawn,
             Scenario.FairySpawn => FarmArt.FairySpawn,
@@ -130,7 +130,7 @@ internal static class CurrentFarmMapper {
     /// Each dimension-hole fight resolves off its dungeon to its own illustration; anything else
     /// falls to the generic dimension-hole art.
     /// </summary>
-    private static Daemon.Contracts.FarmArt DimensionHoleArt(TypeOfFarm? place) {
+    private static FarmArt DimensionHoleArt(TypeOfFarm? place) {
         // Only the dungeons listed get their own art; a null or other place shows the generic
         // dimension-hole art.
         return place switch {
@@ -161,7 +161,7 @@ internal static class CurrentFarmMapper {
         };
     }
 
-    private static Daemon.Contracts.FarmArt CairosArt(TypeOfFarm? dungeon) {
+    private static FarmArt CairosArt(TypeOfFarm? dungeon) {
         // Cairos dungeons without an arm, and a missing place, share the plain Cairos art.
         return dungeon switch {
             TypeOfFarm.BossChallenge => FarmArt.CairosBoss,
@@ -178,7 +178,7 @@ internal static class CurrentFarmMapper {
     /// A rift farm's art is the dungeon (or the Normal/Hard-Mode split), so each rift gets its own
     /// illustration rather than the one generic Rift of Worlds image.
     /// </summary>
-    private static Daemon.Contracts.FarmArt RiftArt(TypeOfFarm? dungeon) {
+    private static FarmArt RiftArt(TypeOfFarm? dungeon) {
         // A null or unlisted dungeon shows GenericRift.
         return dungeon switch {
             TypeOfFarm.RiftNormal => FarmArt.RiftNormal,
@@ -191,7 +191,7 @@ internal static class CurrentFarmMapper {
         };
     }
 
-    private static Daemon.Contracts.FarmArt EssencesArt(TypeOfFarm? dungeon) {
+    private static FarmArt EssencesArt(TypeOfFarm? dungeon) {
         // A null or unlisted dungeon shows GenericEssences.
         return dungeon switch {
             TypeOfFarm.FireSprite => FarmArt.FireSprite,

@@ -24,7 +24,7 @@ internal static partial class DaemonApi
 
     static DaemonSettingsDto ToDto(
         DaemonSettings settings,
-        Microsoft.Extensions.Configuration.IConfiguration configuration,
+        IConfiguration configuration,
         IDefenderExclusion defender) =>
         new(
             ListenOnNetwork: settings.ListenOnNetwork,
@@ -68,7 +68,7 @@ internal static partial class DaemonApi
     static IResult PutDaemonSettings(
         DaemonSettingsRequest request,
         DaemonSettings settings,
-        Microsoft.Extensions.Configuration.IConfiguration configuration,
+        IConfiguration configuration,
         IDefenderExclusion defender)
     {
         // The address of a daemon started with --urls or ASPNETCORE_URLS is decided at
@@ -393,7 +393,7 @@ internal static partial class DaemonApi
 
     static IResult AddRewardTest(
         string id, AddRewardTestRequest request,
-        DaemonRuntime runtime, IBots bots, Microsoft.Extensions.Configuration.IConfiguration configuration)
+        DaemonRuntime runtime, IBots bots, IConfiguration configuration)
     {
         var found = FindBot(runtime, id, bots, out var bot);
         if (found.Error is not null)
@@ -483,7 +483,7 @@ internal static partial class DaemonApi
 
     static IResult AddCurrencyTest(
         string id, AddCurrencyTestRequest request,
-        DaemonRuntime runtime, IBots bots, Microsoft.Extensions.Configuration.IConfiguration configuration)
+        DaemonRuntime runtime, IBots bots, IConfiguration configuration)
     {
         var found = FindBot(runtime, id, bots, out var bot);
         if (found.Error is not null)

@@ -75,7 +75,7 @@ internal static partial class DaemonApi
         try { raw = Convert.FromBase64String(imageBase64 ?? string.Empty); }
         catch (FormatException)
         { return Results.Problem("The picture is not valid base64.", statusCode: StatusCodes.Status400BadRequest, title: "Not a picture"); }
-        try { png = SwBot.Core.EventPacks.CEventPackStore.NormalizeSample(raw); }
+        try { png = CEventPackStore.NormalizeSample(raw); }
         catch (EventPackException e)
         { return Results.Problem(e.Message, statusCode: StatusCodes.Status400BadRequest, title: "Not a picture"); }
         size = CMatSampleTool.ImageSize(png);
@@ -218,7 +218,7 @@ internal static partial class DaemonApi
         if (screenshot is null)
         {
             return Results.Problem(
-                $"The bot has not taken a screenshot of this device yet.",
+                "The bot has not taken a screenshot of this device yet.",
                 statusCode: StatusCodes.Status404NotFound, title: "No screenshot");
         }
 

@@ -20,7 +20,7 @@ public sealed class DaemonRegistration : IHostedService
     private readonly DaemonFiles _files;
     private readonly DaemonToken _token;
     private readonly DaemonSettings _settings;
-    private readonly Microsoft.Extensions.Logging.ILogger _logger;
+    private readonly ILogger _logger;
     private readonly IBrowserOpener? _browser;
 
     public DaemonRegistration(IHostApplicationLifetime lifetime,
@@ -28,7 +28,7 @@ public sealed class DaemonRegistration : IHostedService
         DaemonFiles files,
         DaemonToken token,
         DaemonSettings settings,
-        Microsoft.Extensions.Logging.ILogger<DaemonRegistration> logger,
+        ILogger<DaemonRegistration> logger,
         IBrowserOpener? browser = null)
     {
         _browser = browser;

@@ -48,16 +48,16 @@ public sealed class DaemonSession
     private readonly DaemonRuntime _runtime;
     private readonly IAccounts _accounts;
     private readonly IHostStarter _starter;
-    private readonly SwBot.Core.Hosting.IBots _bots;
-    private readonly SwBot.Core.Settings.IProfiles _profiles;
-    private readonly Microsoft.Extensions.Logging.ILogger _logger;
+    private readonly IBots _bots;
+    private readonly IProfiles _profiles;
+    private readonly ILogger _logger;
 
     public DaemonSession(DaemonRuntime runtime,
         IAccounts accounts,
         IHostStarter starter,
-        SwBot.Core.Hosting.IBots bots,
-        SwBot.Core.Settings.IProfiles profiles,
-        Microsoft.Extensions.Logging.ILogger<DaemonSession> logger)
+        IBots bots,
+        IProfiles profiles,
+        ILogger<DaemonSession> logger)
     {
         _runtime = runtime;
         _accounts = accounts;

@@ -10,7 +10,7 @@ namespace SwBot.Daemon;
 /// </summary>
 public sealed class LoginThrottle
 {
-    private readonly System.TimeProvider _time;
+    private readonly TimeProvider _time;
     private const int FreeAttempts = 5;
     private static readonly TimeSpan FirstLock = TimeSpan.FromSeconds(30);
     private static readonly TimeSpan LongestLock = TimeSpan.FromMinutes(15);

@@ -25,7 +25,7 @@ internal static class PriceTests
         if (!Enum.IsDefined(request.Screen))
             return $"There is no screen {request.Screen}.";
         if (request.Price is < 1 or > 5_000_000)
-            return $"The price is from 1 to {5_000_000}, or empty if the screen has none.";
+            return "The price is from 1 to 5000000, or empty if the screen has none.";
         return null;
     }
 

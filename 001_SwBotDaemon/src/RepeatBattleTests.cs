@@ -29,7 +29,7 @@ internal static class RepeatBattleTests
 
         // Only -1 is allowed below 1; 0 and other negative counts are refused.
         if (request.Done != -1 && request.Done < 1)
-            return $"The runs done are from 1, or {-1} for a screen that has no counter.";
+            return "The runs done are from 1, or -1 for a screen that has no counter.";
 
         var known = Known();
 
@@ -40,7 +40,7 @@ internal static class RepeatBattleTests
 
             // Inclusive range: 0 and 999999 pass, -1 and 1000000 do not.
             if (drop.Count is < 0 or > 999_999)
-                return $"The count of {drop.Type} is from {0} to {999_999}.";
+                return $"The count of {drop.Type} is from 0 to 999999.";
         }
 
         // Runs after the loop, so an unknown or out-of-range currency is reported before a

@@ -14,8 +14,8 @@ public static class ResourceMapper
         // Any level other than Warning or Critical is reported as Normal.
         var level = state.Level switch
         {
-            SwBot.Core.Resources.ResourceLevel.Warning => ResourceLevelDto.High,
-            SwBot.Core.Resources.ResourceLevel.Critical => ResourceLevelDto.Critical,
+            ResourceLevel.Warning => ResourceLevelDto.High,
+            ResourceLevel.Critical => ResourceLevelDto.Critical,
             _ => ResourceLevelDto.Normal,
         };
 

@@ -68,12 +68,12 @@ internal static class RuneProfileMapper
         // past the range tests.
         if (double.IsNaN(list.MinimumPercent) || list.MinimumPercent < 1 || list.MinimumPercent > 100)
         {
-            return $"The minimum percent has to be from {1} to {100}.";
+            return "The minimum percent has to be from 1 to 100.";
         }
 
         if (double.IsNaN(list.ShopMinimumPercent) || list.ShopMinimumPercent < 1 || list.ShopMinimumPercent > 100)
         {
-            return $"The minimum percent for the shop has to be from {1} to {100}.";
+            return "The minimum percent for the shop has to be from 1 to 100.";
         }
 
         if (list.Profiles.Count > MaxProfiles)
