@@ -39,7 +39,7 @@ internal static partial class DaemonApi {
             // UnauthorizedAccessException, are not caught here.
             return Results.Problem("The screenshot is being replaced, try again.", statusCode: StatusCodes.Status503ServiceUnavailable, title: "Busy");
         }
-        // SEE RepeatBattleTests: the window it files must be the one this daemon read.
+        // The window RepeatBattleTests files must be the one this daemon read.
         if (InventoryRuneTests.ScreenshotId(screenshot) != request.ScreenshotId)
             return Conflict("The last screenshot of the device is not the one that was read: read the window again.");
 
@@ -58,7 +58,7 @@ internal static partial class DaemonApi {
         }
     }
 
-    // SEE ApiEndpoints: the energy read from the last screenshot of a screen. The
+    // The energy read from the last screenshot of a screen. The
     // screenshot is not taken here: the reading of a screen is the screenshot that showed it,
     // and taking another would read another screen.
     private static async Task<IResult> RecognizeEnergyAsync(string id, RecognizeEnergyRequest request, DaemonRuntime runtime, IBots bots) {
@@ -101,7 +101,7 @@ internal static partial class DaemonApi {
         return Results.Ok(DeveloperMapper.ToDto(request.Screen, energy, watch.ElapsedMilliseconds, InventoryRuneTests.ScreenshotId(screenshot)));
     }
 
-    // SEE EnergyTests: the last screenshot, with the energy read from it.
+    // EnergyTests files the last screenshot, with the energy read from it.
     private static IResult AddEnergyTest(string id, AddEnergyTestRequest request, DaemonRuntime runtime, IBots bots, IConfiguration configuration) {
 
         Found found = FindBot(runtime, id, bots, out IBot bot);
@@ -122,7 +122,7 @@ internal static partial class DaemonApi {
         } catch (IOException) {
             return Results.Problem("The screenshot is being replaced, try again.", statusCode: StatusCodes.Status503ServiceUnavailable, title: "Busy");
         }
-        // SEE EnergyTests: the screen it files must be the one this daemon read.
+        // The screen EnergyTests files must be the one this daemon read.
         if (InventoryRuneTests.ScreenshotId(screenshot) != request.ScreenshotId)
             return Conflict("The last screenshot of the device is not the one that was read: read the energy again.");
 
@@ -171,7 +171,7 @@ internal static partial class DaemonApi {
         return Results.Ok(DeveloperMapper.ToDto(request.Screen, price, watch.ElapsedMilliseconds, InventoryRuneTests.ScreenshotId(screenshot)));
     }
 
-    // SEE PriceTests: the last screenshot, with the price read from it.
+    // PriceTests files the last screenshot, with the price read from it.
     private static IResult AddPriceTest(string id, AddPriceTestRequest request, DaemonRuntime runtime, IBots bots, IConfiguration configuration) {
 
         Found found = FindBot(runtime, id, bots, out IBot bot);
@@ -192,7 +192,7 @@ internal static partial class DaemonApi {
         } catch (IOException) {
             return Results.Problem("The screenshot is being replaced, try again.", statusCode: StatusCodes.Status503ServiceUnavailable, title: "Busy");
         }
-        // SEE PriceTests: the screen it files must be the one this daemon read.
+        // The screen PriceTests files must be the one this daemon read.
         if (InventoryRuneTests.ScreenshotId(screenshot) != request.ScreenshotId)
             return Conflict("The last screenshot of the device is not the one that was read: read the price again.");
 
@@ -207,7 +207,7 @@ internal static partial class DaemonApi {
         }
     }
 
-    // SEE SCurrencyRecognizer: the glory read from the last screenshot of the Arena screen. As the
+    // The glory SCurrencyRecognizer reads from the last screenshot of the Arena screen. As the
     // other readings here, this call reads the last screenshot and takes no new one.
     private static async Task<IResult> RecognizeArenaGloryAsync(string id, DaemonRuntime runtime, IBots bots) {
 
@@ -261,7 +261,7 @@ internal static partial class DaemonApi {
         } catch (IOException) {
             return Results.Problem("The screenshot is being replaced, try again.", statusCode: StatusCodes.Status503ServiceUnavailable, title: "Busy");
         }
-        // SEE ArenaGloryTests: the screen it files must be the one this daemon read.
+        // The screen ArenaGloryTests files must be the one this daemon read.
         if (InventoryRuneTests.ScreenshotId(screenshot) != request.ScreenshotId)
             return Conflict("The last screenshot of the device is not the one that was read: read the glory again.");
 
@@ -276,7 +276,6 @@ internal static partial class DaemonApi {
         }
     }
 
-    // SEE ApiEndpoints.
     private static IResult AddInventoryRuneTest(string id, AddRuneTestRequest request, DaemonRuntime runtime, IBots bots, IConfiguration configuration) {
 
         Found found = FindBot(runtime, id, bots, out IBot bot);
@@ -317,7 +316,6 @@ internal static partial class DaemonApi {
         }
     }
 
-    // SEE ApiEndpoints.GetRuneFilters.
     private static IResult GetRuneFilters(string id, DaemonRuntime runtime, IBots bots) {
 
         Found found = FindBot(runtime, id, bots, out IBot bot);
@@ -327,7 +325,6 @@ internal static partial class DaemonApi {
         return Results.Ok(RuneFilterMapper.ToDto(bot.RuneFilters.RuneFilters));
     }
 
-    // SEE ApiEndpoints.PutRuneFilters.
     private static IResult PutRuneFilters(string id, RuneFiltersDto list, DaemonRuntime runtime, IBots bots) {
 
         Found found = FindBot(runtime, id, bots, out IBot bot);
@@ -356,7 +353,6 @@ internal static partial class DaemonApi {
         return Results.Ok(RuneFilterMapper.ToDto(bot.RuneFilters.RuneFilters));
     }
 
-    // SEE ApiEndpoints.PostRuneFiltersImpact.
     private static IResult PostRuneFiltersImpact(string id, RuneFiltersDto list, DaemonRuntime runtime, IBots bots) {
 
         Found found = FindBot(runtime, id, bots, out IBot bot);
@@ -376,7 +372,6 @@ internal static partial class DaemonApi {
         return Results.Ok(RuneFilterMapper.Impact(filters, RewardMapper.RunesOf(bot.Rewards, ApiRoutes.ImpactDays).ToList()));
     }
 
-    // SEE ApiEndpoints.GetTelegram.
     private static IResult GetTelegram(string id, DaemonRuntime runtime, IBots bots) {
 
         Found found = FindBot(runtime, id, bots, out IBot bot);
@@ -423,7 +418,6 @@ internal static partial class DaemonApi {
         return Results.Ok(ArtifactFilterMapper.ToDto(bot.ArtifactFilters.ArtifactFilters));
     }
 
-    // SEE ApiEndpoints.PostArtifactFiltersImpact.
     private static IResult PostArtifactFiltersImpact(string id, ArtifactFiltersDto list,
             DaemonRuntime runtime, IBots bots) {
 
@@ -441,7 +435,6 @@ internal static partial class DaemonApi {
         return Results.Ok(ArtifactFilterMapper.Impact(filters, artifacts));
     }
 
-    // SEE ApiEndpoints.PostArtifactFiltersImport.
     private static async Task<IResult> PostArtifactFiltersImportAsync(HttpRequest request) {
 
         // The check uses the declared Content-Length, so an oversized upload is refused before its
@@ -465,7 +458,6 @@ internal static partial class DaemonApi {
         }
     }
 
-    // SEE ApiEndpoints.PostArtifactFiltersExport.
     private static IResult PostArtifactFiltersExport(ArtifactFiltersDto list) {
 
         // The same body the server takes.
@@ -478,7 +470,6 @@ internal static partial class DaemonApi {
         return Results.Content(ArtifactFilterMapper.ToFile(list), "application/json");
     }
 
-    // SEE ApiEndpoints.GetGrindFilters.
     private static IResult GetGrindFilters(string id, DaemonRuntime runtime, IBots bots) {
 
         Found found = FindBot(runtime, id, bots, out IBot bot);
@@ -488,7 +479,6 @@ internal static partial class DaemonApi {
         return Results.Ok(GrindFilterMapper.ToDto(bot.GrindFilters.GrindFilters));
     }
 
-    // SEE ApiEndpoints.PutGrindFilters.
     private static IResult PutGrindFilters(string id, GrindFiltersDto list, DaemonRuntime runtime, IBots bots) {
 
         Found found = FindBot(runtime, id, bots, out IBot bot);

@@ -1,7 +1,7 @@
 namespace SwBot.Daemon;
 
 /// <summary>
-/// HTTP, gRPC and static-file endpoints exposed by the daemon.
+/// HTTP endpoints exposed by the daemon.
 /// </summary>
 internal static partial class DaemonApi
 {
